@@ -1,0 +1,27 @@
+namespace Sellaza.AndroidUI.Fragments {
+	using Android.App;
+	using Android.OS;
+	using Android.Support.V4.App;
+	using Android.Views;
+	using Android.Widget;
+	using Sellaza.AndroidUI.Adapters;
+
+	/// <summary>
+	/// Placeholder fragment that adds nothing to the base view creation, so it shows whatever the
+	/// base class returns.
+	/// </summary>
+	public class NavigationMenuFragment : Fragment {
+
+		public static NavigationMenuFragment NewInstance ()
+		{
+			var fragment = new NavigationMenuFragment ();
+
+			return fragment;
+		}
+
+		public override View OnCreateView (LayoutInflater p0, ViewGroup p1, Bundle p2)
+		{
+			return base.OnCreateView (p0, p1, p2);
+		}
+	}
+}

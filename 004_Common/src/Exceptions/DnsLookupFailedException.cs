@@ -1,0 +1,15 @@
+namespace Common.Exceptions
+{
+    using System;
+
+    /// <summary>
+    /// Raised when a DNS lookup fails.
+    /// </summary>
+    public class DnsLookupFailedException : Exception
+    {
+        public DnsLookupFailedException(string p)
+            : base(p)
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Common.Exceptions
+{
+    /// <summary>
+    /// Wraps the underlying failure as the inner exception when connecting through a proxy fails.
+    /// </summary>
+    public class ProxyConnectException : Exception
+    {
+        public ProxyConnectException(string p, Exception ex)
+            : base(p, ex)
+            {}
+    }
+}

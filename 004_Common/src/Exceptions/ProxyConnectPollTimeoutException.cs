@@ -1,0 +1,15 @@
+namespace Common.Exceptions
+{
+    using System;
+
+    /// <summary>
+    /// Raised when polling a proxy connect times out.
+    /// </summary>
+    public class ProxyConnectPollTimeoutException : Exception
+    {
+        public ProxyConnectPollTimeoutException(string s)
+            : base(s)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Common
+{
+    public interface ICommandContainer
+    {
+        /// <summary>
+        /// Raw command bytes held by the container.
+        /// </summary>
+        byte[] JWoww { get; }
+    }
+}
