@@ -20,6 +20,14 @@ namespace BusinessLogic
 		/// <summary>
 		/// Constructor.
 		/// </summary>
+		/// <param name="response">Response string of a reply that carries no object.</param>
+		public HubResponse(string response) : this(response, null)
+		{
+		}
+
+		/// <summary>
+		/// Constructor.
+		/// </summary>
 		/// <param name="response">Response string.</param>
 		/// <param name="item">Object responded.</param>
 		public HubResponse(string response, ISellazaSerializable item)

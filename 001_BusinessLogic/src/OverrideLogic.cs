@@ -124,7 +124,7 @@ namespace BusinessLogic
             // The caller's object is changed in place. With Mode set to None, Create stores it as
             // the replacement override, which isLocal/isGlobalOverrideSet then treat as no
             // override at all.
-            item.Mode = OverrideMode.None;
+            item.Mode = OverrideMode.Normal;
             this.Create(item);
         }
 
@@ -222,7 +222,7 @@ namespace BusinessLogic
 
                 switch (item.Type)
                 {
-                    case OverrideType.Duration:
+                    case OverrideType.Timer:
                         // Times are compared only to the minute through the yyyyMMddHHmm format.
                         // For example, 10:15:07 and 10:15:59 count as equal, so differences in
                         // seconds from the hub do not block the match.
@@ -233,7 +233,7 @@ namespace BusinessLogic
 
                         break;
 
-                    case OverrideType.Period:
+                    case OverrideType.FromTo:
                         var overridePeriod = (IFromToOverride) item;
                         var aOverridePeriod = (IFromToOverride) @override;
 
@@ -258,7 +258,7 @@ namespace BusinessLogic
         public bool isLocalOverrideSet(IZone zone, ref IOverride overrideInstanceRef)
         {
             IOverride localOverride = ItemStore.Items.FirstOrDefault(o => o.TargetId == zone.Id);
-            if (localOverride != null && localOverride.Mode != OverrideMode.None)
+            if (localOverride != null && localOverride.Mode != OverrideMode.Normal)
             {
                 overrideInstanceRef = localOverride;
                 return true;
@@ -271,7 +271,7 @@ namespace BusinessLogic
             // If activeHub is null, nothing matches and the result is false. The zone argument is
             // not used, so the same global override applies to every zone.
             IOverride globalOverride = ItemStore.Items.FirstOrDefault(o => (activeHub != null) && o.Id == activeHub.ActiveOverrideId);
-            if (globalOverride != null && globalOverride.Mode != OverrideMode.None)
+            if (globalOverride != null && globalOverride.Mode != OverrideMode.Normal)
             {
                 overrideInstanceRef = globalOverride;
                 return true;
@@ -283,14 +283,14 @@ namespace BusinessLogic
         {
             // Picks the opposite of the global mode. Comfort gives Eco, and any other mode,
             // including Away, gives Comfort.
-            return currentGlobalOverride == OverrideMode.OverrideComfort ? OverrideMode.OverrideEco : OverrideMode.OverrideComfort;
+            return currentGlobalOverride == OverrideMode.Comfort ? OverrideMode.Eco : OverrideMode.Comfort;
         }
 
         public OverrideMode getLocalOverrideModeGivenWeekProfileForZone(IZone zone, WeekProfileLogic wpl)
         {
             // Picks the opposite of the week schedule's current status. Comfort gives Eco, and
             // anything else gives Comfort.
-            return wpl.GetCurrentActiveStatusForZone(zone) == Status.Comfort ? OverrideMode.OverrideEco : OverrideMode.OverrideComfort;
+            return wpl.GetCurrentActiveStatusForZone(zone) == Status.Comfort ? OverrideMode.Eco : OverrideMode.Comfort;
         }
 
         public int getNumberOfActiveLocalOverrides(ZoneLogic zl)
@@ -320,7 +320,7 @@ namespace BusinessLogic
                 {
                     // A None override is sent for each zone, including zones that have no
                     // override. Every zone therefore triggers its own hub command.
-                    INowOverride emptyZoneOverride = CommandFactory.Override.CreateNowOverride(OverrideMode.None, OverrideTarget.Zone, z.Id);
+                    INowOverride emptyZoneOverride = CommandFactory.Override.CreateNowOverride(OverrideMode.Normal, OverrideTarget.Zone, z.Id);
                     Delete(emptyZoneOverride);
                 }
                 catch (Exception ex)
@@ -344,7 +344,7 @@ namespace BusinessLogic
             {
                 try
                 {
-                    zoneOverride = CommandFactory.Override.CreateNowOverride(OverrideMode.None, OverrideTarget.Zone, zone.Id);
+                    zoneOverride = CommandFactory.Override.CreateNowOverride(OverrideMode.Normal, OverrideTarget.Zone, zone.Id);
                     Delete(zoneOverride);
                 }
                 catch (Exception ex)

@@ -153,13 +153,13 @@ namespace BusinessLogic
             }
         }
 
-        public SaveComponentResult TryAddComponentToZone(IZone zone, IComponent component, bool globalTempCheckBox, bool localTempCheckBox, bool useAsLocalSwitch)
+        public SaveComponentResult TryAddComponentToZone(IZone zone, IComponent component, bool isGlobalTempChkChecked, bool isLocalTempChkChecked, bool saveComponentAsLocal)
         {
             // Rules out mixing an NTB2R setpoint with ordinary components in one zone. The
             // SenseBox is allowed in any zone.
             SaveComponentResult crfz = CanAddComponentToZone(zone, component);
 
-            if (crfz != SaveComponentResult.Success)
+            if (crfz != SaveComponentResult.Ok)
             {
                 return crfz;
             }
@@ -172,17 +172,17 @@ namespace BusinessLogic
             // Special component NTC.
             if (component.ProductName == ComponentProductName.SellazaSenseBox)
             {
-                if (useAsLocalSwitch)
+                if (saveComponentAsLocal)
                 {
                     component.ZoneId = zone.Id;
-                    if (localTempCheckBox)
+                    if (isLocalTempChkChecked)
                     {
                         component.TemperatureSensorForZoneId = zone.Id;
                     }
                 }
                 else
                 {
-                    if (globalTempCheckBox)
+                    if (isGlobalTempChkChecked)
                     {
                         component.TemperatureSensorForZoneId = zone.Id;
                     }
@@ -204,30 +204,30 @@ namespace BusinessLogic
         /// </summary>
         public SaveComponentResult CanAddComponentToZone(IZone zone, IComponent component)
         {
-            if (component.ProductName == ComponentProductName.SetpointNTB2R)
+            if (component.ProductName == ComponentProductName.NTB2R)
             {
-                var count = componentStore.Items.Count(c => c.ZoneId == zone.Id && c.ProductName != ComponentProductName.SetpointNTB2R && c.ProductName != ComponentProductName.SellazaSenseBox);
+                var count = componentStore.Items.Count(c => c.ZoneId == zone.Id && c.ProductName != ComponentProductName.NTB2R && c.ProductName != ComponentProductName.SellazaSenseBox);
                 if (count > 0)
                 {
-                    return SaveComponentResult.CantAddFanCoil;
+                    return SaveComponentResult.ZoneAlreadyPopulatedByOtherComponents;
                 }
             }
             else
             {
                 if (component.ProductName != ComponentProductName.SellazaSenseBox && ZoneHasNTB2R(zone))
                 {
-                    return SaveComponentResult.CantAddOtherInZoneWithFanCoil;
+                    return SaveComponentResult.ZoneAlreadyHasAThermostat;
                 }
             }
 
-            return SaveComponentResult.Success;
+            return SaveComponentResult.Ok;
         }
 
         public bool CanSetEcoAndComfortTempIndependentlyForZone(IZone zone)
         {
             // True when the zone holds only NTB2R or SenseBox components, or none. An empty zone
             // also counts as independent.
-            var count = componentStore.Items.Count(c => c.ZoneId == zone.Id && c.ProductName != ComponentProductName.SetpointNTB2R && c.ProductName != ComponentProductName.SellazaSenseBox);
+            var count = componentStore.Items.Count(c => c.ZoneId == zone.Id && c.ProductName != ComponentProductName.NTB2R && c.ProductName != ComponentProductName.SellazaSenseBox);
             return count == 0;
         }
 
@@ -242,7 +242,7 @@ namespace BusinessLogic
         {
             foreach (IComponent c in componentStore.Items.Where(c => c.ZoneId == zone.Id).ToList())
             {
-                if (c.ProductName == ComponentProductName.SetpointNTB2R)
+                if (c.ProductName == ComponentProductName.NTB2R)
                 {
                     return true;
                 }
@@ -292,7 +292,7 @@ namespace BusinessLogic
         /// </summary>
         private void CheckAndSetDefaultSetPointForZone(IZone zone, IComponent component)
         {
-            if (component.ProductName != ComponentProductName.SetpointNTB2R)
+            if (component.ProductName != ComponentProductName.NTB2R)
             {
                 bool changed = false;
                 if (zone.ComfortTemperature > 30)
@@ -318,7 +318,7 @@ namespace BusinessLogic
 
         public ZoneIcon getZoneStatusIcon(IZone zone, WeekProfileLogic wpl)
         {
-            ZoneIcon icon = ZoneIcon.local_comfort;
+            ZoneIcon icon = ZoneIcon.WeekProgramComfort;
 
             IOverride overrideInstanceRef = null;
 
@@ -328,14 +328,14 @@ namespace BusinessLogic
             {
                 switch (overrideInstanceRef.Mode)
                 {
-                    case OverrideMode.OverrideComfort:
-                        icon = ZoneIcon.local_manual_comfort;
+                    case OverrideMode.Comfort:
+                        icon = ZoneIcon.OverrideComfort;
                         break;
-                    case OverrideMode.OverrideAway:
-                        icon = ZoneIcon.local_manual_away;
+                    case OverrideMode.Away:
+                        icon = ZoneIcon.OverrideAway;
                         break;
-                    case OverrideMode.OverrideEco:
-                        icon = ZoneIcon.local_manual_eco;
+                    case OverrideMode.Eco:
+                        icon = ZoneIcon.OverrideEco;
                         break;
                     default:
                         throw new SellazaUnexpectedException("Unexpected exception caught. Local override is not a valid one");
@@ -353,14 +353,14 @@ namespace BusinessLogic
                 {
                     switch (overrideInstanceRef.Mode)
                     {
-                        case OverrideMode.OverrideComfort:
-                            icon = ZoneIcon.local_manual_comfort;
+                        case OverrideMode.Comfort:
+                            icon = ZoneIcon.OverrideComfort;
                             break;
-                        case OverrideMode.OverrideAway:
-                            icon = ZoneIcon.local_manual_away;
+                        case OverrideMode.Away:
+                            icon = ZoneIcon.OverrideAway;
                             break;
-                        case OverrideMode.OverrideEco:
-                            icon = ZoneIcon.local_manual_eco;
+                        case OverrideMode.Eco:
+                            icon = ZoneIcon.OverrideEco;
                             break;
                         default:
                             throw new SellazaUnexpectedException("Unexpected exception caught. Global is not a valid one");
@@ -378,19 +378,19 @@ namespace BusinessLogic
                     switch (wpl.GetCurrentActiveStatusForZone(zone))
                     {
                         case Status.Comfort:
-                            icon = ZoneIcon.local_comfort;
+                            icon = ZoneIcon.WeekProgramComfort;
                             break;
                         case Status.Eco:
-                            icon = ZoneIcon.local_eco;
+                            icon = ZoneIcon.WeekProgramEco;
                             break;
                         case Status.Away:
-                            icon = ZoneIcon.local_away;
+                            icon = ZoneIcon.WeekProgramAway;
                             break;
                         case Status.Off:
-                            icon = ZoneIcon.local_off;
+                            icon = ZoneIcon.WeekProgramOff;
                             break;
                         default:
-                            icon = ZoneIcon.local_comfort;
+                            icon = ZoneIcon.WeekProgramComfort;
                             break;
 
                     }
@@ -402,23 +402,23 @@ namespace BusinessLogic
 
         private ZoneIcon getLockedWeekProgramIcon(IZone zone, WeekProfileLogic wpl)
         {
-            ZoneIcon icon = ZoneIcon.global_comfort;
+            ZoneIcon icon = ZoneIcon.WeekProgramComfortLock;
             switch (wpl.GetCurrentActiveStatusForZone(zone))
             {
                 case Status.Comfort:
-                    icon = ZoneIcon.global_comfort;
+                    icon = ZoneIcon.WeekProgramComfortLock;
                     break;
                 case Status.Eco:
-                    icon = ZoneIcon.global_eco;
+                    icon = ZoneIcon.WeekProgramEcoLock;
                     break;
                 case Status.Away:
-                    icon = ZoneIcon.global_away;
+                    icon = ZoneIcon.WeekProgramAwayLock;
                     break;
                 case Status.Off:
-                    icon = ZoneIcon.global_off;
+                    icon = ZoneIcon.WeekProgramOffLock;
                     break;
                 default:
-                    icon = ZoneIcon.global_comfort;
+                    icon = ZoneIcon.WeekProgramComfortLock;
                     break;
 
             }

@@ -18,6 +18,7 @@ namespace Common
         ThermostatWall3,
         TempCtrlUnit,
         Security,
-        Unknown
+        Unknown,
+        Nobox
     }
 }

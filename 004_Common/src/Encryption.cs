@@ -14,6 +14,13 @@ namespace Common {
             get; set;
         }
 
+        /// <summary>
+        /// A fresh random key of 16 bytes, the length the hub keeps.
+        /// </summary>
+        public static byte[] GenerateKey() {
+            return System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
+        }
+
         public ISellazaSerializable Copy() {
             return new Encryption() { AllowInternetAccess = AllowInternetAccess, EncryptionKey = EncryptionKey };
         }

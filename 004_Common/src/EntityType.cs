@@ -8,6 +8,8 @@ namespace Common
         Override,
         Zone,
         Hub,
-        WeekProgram
+        WeekProgram,
+        Component,
+        OverrideGroup
     }
 }

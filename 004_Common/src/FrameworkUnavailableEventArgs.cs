@@ -19,7 +19,7 @@ namespace Common
            {
                if (((HandshakeRejectionException) e).RejectionSource == HandshakeExceptionSource.Hub)
                {
-                   Reason = e.Message.Contains("serial") ? FrameworkUnavailableReason.HandshakeHubSerialNumberMismatch : FrameworkUnavailableReason.HandshakeInternalError;
+                   Reason = e.Message.Contains("serial") ? FrameworkUnavailableReason.HandshakeSerialNumberMismatch : FrameworkUnavailableReason.HandshakeRejectByHub;
                }
                else
                {

@@ -12,6 +12,12 @@ namespace Common
         HandshakeRejectByHub,
         HandshakeRejectByClient,
         ConnectionUnavailable,
-        Unknown
+        Unknown,
+        NotBluetoothLE,
+        BluetoothNotAvailable,
+        BluetoothNotPowered,
+        LocationPermissionNotGranted,
+        LocationNotPowered,
+        NoSellazaHubComponent
     }
 }

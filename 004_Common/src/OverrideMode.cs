@@ -8,6 +8,8 @@ namespace Common
         Normal,
         Comfort,
         Eco,
-        Away
+        Away,
+        Frost,
+        Timer
     }
 }

@@ -9,6 +9,8 @@ namespace Common
         Comfort,
         Frost,
         Stop,
-        Off
+        Off,
+        Away,
+        Normal
     }
 }

@@ -17,6 +17,18 @@ namespace Common
         OverrideEco,
         OverrideComfort,
         OverrideAway,
-        OverrideOff
+        OverrideOff,
+        SetPointsEnergySmallOrange,
+        SetPointsEnergyMediumOrange,
+        SetPointsEnergyLargeOrange,
+        SetPointsEnergySmallBlue,
+        SetPointsEnergyMediumBlue,
+        SetPointsEnergyLargeBlue,
+        SetPointsEnergySmallFlame,
+        SetPointsEnergyLargeFlame,
+        OverrideOrange,
+        OverrideBlue,
+        OverrideFlame,
+        BoostOrange
     }
 }

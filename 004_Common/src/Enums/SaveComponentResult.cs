@@ -9,6 +9,12 @@ namespace Common.Enums
         ZoneAlreadyPopulatedByOtherComponents,
         ZoneAlreadyHasAThermostat,
         NameInvalid,
-        SpinnerItemSelectedInvalid
+        SpinnerItemSelectedInvalid,
+        OutsideChangableRange,
+        TooLong,
+        DeviceReadOnly,
+        DeviceOffline,
+        TooManyComponentsInZone,
+        TooManyOnOffComponent
     }
 }
