@@ -7,7 +7,7 @@ namespace Communication
     /// takes thisLock and then delegates to the current AbstractState, so transitions never
     /// interleave.
     /// </summary>
-    public class AppCore : IStateMachine
+    public partial class AppCore : IStateMachine
     {
         private IHubManager hubManager;
         private readonly IHubManagerFactory hubManagerFactory;

@@ -6,28 +6,6 @@ using Common.Exceptions;
 namespace Communication
 {
     /// <summary>
-    /// Operations that the states call back on the core. States never touch timers or the manager
-    /// directly.
-    /// </summary>
-    public interface IStateMachine
-    {
-        AppCoreState State { get; }
-        void SetState(AbstractState state);
-        void ClearProperties();
-
-        void EnableSessionTimer();
-        void DisableSessionTimer();
-        void EnableSessionStartTimer();
-        void DisableSessionStartTimer();
-        void StartHubManager(EndPoint endPoint, byte[] clientKey);
-        void StopHubManager();
-        void RaiseSessionStartedEvent(EndPoint endPoint);
-        void RaiseSessionInitialStartFailedEvent(Exception lastException);
-        void RaiseSessionTimeOutEvent(Exception lastException);
-        void RaiseSessionStartingEvent(EndPoint endPoint, IHub hub, BusinessLogicObjects blObjects);
-    }
-
-    /// <summary>
     /// State pattern base class. Any event a state does not override throws IllegalStateException,
     /// so unexpected transitions fail loudly.
     /// </summary>

@@ -338,7 +338,7 @@ namespace Communication
 
             // Extract SNR from discovery result
             Match m = m_resultMatchRegex.Match(result);
-            IHub h = CommandFactory.Hub.Create();
+            Common.IHub h = CommandFactory.Hub.Create();
             h.Snr = m.Groups["snr"].Value;
 
             return new BonGiornoDiscoverResult(ip, h);

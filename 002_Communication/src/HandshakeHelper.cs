@@ -56,7 +56,7 @@ namespace Communication
                     match.Groups["status"].Value.Length == 1 &&
                     match.Groups["status"].Value == "0")
                 {
-                    throw new HandshakeRejectionException(HandshakeExceptionSource.GarbageData, "Client command set version too old");
+                    throw new HandshakeRejectionException(HandshakeExceptionSource.Client, "Client command set version too old");
                 }
                 if (!String.IsNullOrEmpty(match.Groups["status"].Value) &&
                     match.Groups["status"].Value.Length == 1 &&
@@ -66,7 +66,7 @@ namespace Communication
                 }
                 else
                 {
-                    throw new HandshakeGarbageReplyException(HandshakeExceptionSource.CommsFailure, "Hub is talking rubbish. Excepted proper REJECT, got rubbish.");
+                    throw new HandshakeGarbageReplyException(HandshakeExceptionSource.Hub, "Hub is talking rubbish. Excepted proper REJECT, got rubbish.");
                 }
             }
         }
@@ -86,7 +86,7 @@ namespace Communication
             else
             {
                 // must have got garbage.
-                throw new HandshakeRejectionException(HandshakeExceptionSource.CommsFailure, "Handshake rejected by hub.");
+                throw new HandshakeRejectionException(HandshakeExceptionSource.Hub, "Handshake rejected by hub.");
             }
         }
 
@@ -100,7 +100,7 @@ namespace Communication
 
             // See, the message was no good. Perhaps it was a bad stream start (encrypted or a failed handshake)
             if (!match.Success) 
-                throw new HandshakeGarbageReplyException(HandshakeExceptionSource.CommsFailure, "Hub is talking rubbish. Expected HELLO with CMDSETVER, got rubbish.");
+                throw new HandshakeGarbageReplyException(HandshakeExceptionSource.Hub, "Hub is talking rubbish. Expected HELLO with CMDSETVER, got rubbish.");
 
             // The hub's version is stored globally before it is validated, so it holds the
             // rejected value after a failure.
@@ -111,7 +111,7 @@ namespace Communication
                 // The hub is told REJECT before the exception, so it learns why the session ends.
                 byte[] reply = Encoding.UTF8.GetBytes("REJECT\r");
                 socket.Send(reply);
-                throw new HandshakeGarbageReplyException(HandshakeExceptionSource.CommsFailure, "Hub command set version too old");
+                throw new HandshakeGarbageReplyException(HandshakeExceptionSource.Hub, "Hub command set version too old");
             }
         }
     }

@@ -651,6 +651,12 @@ namespace Communication
             else
             {
                 response = parser.Parse(e.Message);
+                // A line that no parser takes comes back as null (the parser logs it) and is
+                // dropped here.
+                if (response == null)
+                {
+                    return;
+                }
             }
 
             // Every reply, even an unmatched one, restarts the keepalive and unavailability timers

@@ -42,7 +42,7 @@ namespace Communication
                 bool encrypt = ((encKey != null) && (encKey.Length == 16));
                 connector = new HubConnector(
                     endPointFactory: () => new Common.EndPoint(ip, 27779, snr),
-                    internetConnFactory: () => new Client(Guid.NewGuid(), encKey ?? new byte[16]));
+                    connectionFactory: () => new Client(Guid.NewGuid(), encKey ?? new byte[16]));
 
                 this.LastKnownException = null;
                 this.EndPoint = null;
@@ -50,7 +50,7 @@ namespace Communication
                 connector.ConnectFinished += this.storeReasonForBeingDisconnected;
 
                 // Initate validation by connecting and disconnecting
-                await connector.Connect(PortalCredentials: true, encrypt: encrypt);
+                await connector.Connect(discover: true, internet: encrypt);
 
                 connector.ConnectFinished -= this.storeReasonForBeingDisconnected;
 

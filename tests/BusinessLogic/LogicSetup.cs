@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using BusinessLogic;
 using Common;
 using Communication;
+using IHub = Common.IHub;
+using Globals = BusinessLogic.Globals;
 using Xunit;
 
 namespace Sellaza.Tests.BusinessLogic

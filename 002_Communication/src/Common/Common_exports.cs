@@ -18,6 +18,12 @@ ConnectionAcceptedFromHub = 8,
 MessageFromHubToClient = 9,
 MessageFromClientToHub = 10,
 HubLocatedOnOtherNode = 11,
+/// <summary>
+/// Thresholds Gdn compares with: from a client's connection on, a frame carries the client id;
+/// from the relayed messages on, also the length and the payload.
+/// </summary>
+Confirmation = ClientConnect,
+GetAll = MessageFromHubToClient,
 Error = 99,
 }
 }
@@ -28,6 +34,7 @@ using Common;
 using Communication.Events;
 using System.Net;
 using System.Threading.Tasks;
+using EndPoint = Common.EndPoint;
 
 /// <summary>
 /// Paused states separate keeping the connection open from having dropped it; restarting states
@@ -182,6 +189,7 @@ public enum NotificationTypeEnum {
 None = 0,
 OverrideNotSaved = 1,
 ChangesNotSaved = 2,
+SevereError = 3,
 }
 public delegate void Schedulable();
 }

@@ -50,7 +50,7 @@ namespace Communication.Parsing
             IWeekProfile weekProfile = CommandFactory.WeekProfile.Create(name);
 
             var id = int.Parse(match.Groups["id"].Value, CultureInfo.InvariantCulture);
-            weekProfile.Id = id < 0 ? Guid.Empty : idMapper.GetOrAddMapping(id, EntityType.WeekProfile);
+            weekProfile.Id = id < 0 ? Guid.Empty : idMapper.GetOrAddMapping(id, EntityType.WeekProgram);
             // Ids 0 to 19 are read-only; id 0 is also the default profile.
             weekProfile.IsReadOnly = (0 <= id && id < 20);
             weekProfile.IsDefault = id == 0;

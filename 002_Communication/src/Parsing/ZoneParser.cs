@@ -52,8 +52,8 @@ namespace Communication.Parsing
             // A negative week profile id falls back to the current default profile rather than
             // Guid.Empty. The zone is created from this id, so it must be resolved first.
             var weekProfileIdentifier = activeWeekProfileId < 0
-                ? Globals.CurrentWeekProfileLogic.DefaultWeekProfileId
-                : idMapper.GetOrAddMapping(activeWeekProfileId, EntityType.WeekProfile);
+                ? BusinessLogic.Globals.CurrentWeekProfileLogic.DefaultWeekProfileId
+                : idMapper.GetOrAddMapping(activeWeekProfileId, EntityType.WeekProgram);
             var zone = CommandFactory.Zone.Create(weekProfileIdentifier);
 
             int id = int.Parse(match.Groups["id"].Value, CultureInfo.InvariantCulture);
