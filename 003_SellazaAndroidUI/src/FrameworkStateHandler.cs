@@ -54,7 +54,7 @@ namespace Sellaza.AndroidUI
                 return false;
             }
 
-			if (App.Instance.Core.State == Communication.AppCoreState.ConnectionError)
+			if (App.Instance.Core.State == Communication.AppCoreState.SessionRestartingAfterTimeout)
 			{
 				// A connection error asks the loading screen to show its error dialog straight
 				// away.
@@ -62,7 +62,7 @@ namespace Sellaza.AndroidUI
 				return false;
 			}
 
-			if (App.Instance.Core.State == Communication.AppCoreState.NotConnected)
+			if (App.Instance.Core.State == Communication.AppCoreState.SessionStopped)
 			{
 				StartLoadingActivity();
 				return false;
@@ -89,7 +89,7 @@ namespace Sellaza.AndroidUI
                 // Cleared here so the session check runs once per return from the background.
                 App.Instance.AppHasBeenInBackground = false;
 
-                if (App.Instance.Core.State == Communication.AppCoreState.NotConnected || App.Instance.Core.State == Communication.AppCoreState.NoAccess || !App.Instance.Core.Hub.IsSessionProbablyValid)
+                if (App.Instance.Core.State == Communication.AppCoreState.SessionStopped || App.Instance.Core.State == Communication.AppCoreState.SessionPausedDisconnected || !App.Instance.Core.Hub.IsSessionProbablyValid)
                 {
                     return true;
                 }

@@ -99,7 +99,7 @@ namespace Sellaza.AndroidUI
                 }
             }
             // A core parked waiting for the network is resumed once an activity is visible again.
-            if (App.Instance.Core.State == AppCoreState.WaitingForNetwork)
+            if (App.Instance.Core.State == AppCoreState.SessionPausedConnected)
             {
                 App.Instance.Core.Resume();
             }

@@ -24,7 +24,7 @@ namespace Sellaza.AndroidUI
 
 		private const int overrideTimeUpdateInterval = 6000;			// 6 sek.
 
-		private CircleOverrideButton homePageButtons;
+		private CircularHomePageButtons homePageButtons;
 		private System.Timers.Timer overrideTimer;
 		private TextView overrideTxt;
 		private TextView localOverrideInfoTxt;
@@ -62,7 +62,7 @@ namespace Sellaza.AndroidUI
 			{
 				View view = inflater.Inflate(Resource.Layout.home_page_frag, parent, false);
 
-				homePageButtons = view.FindViewById<CircleOverrideButton>(Resource.Id.homePageButtons);
+				homePageButtons = view.FindViewById<CircularHomePageButtons>(Resource.Id.homePageButtons);
 				homePageButtons.GlobalStatusClicked += homePageButtons_GlobalStatusClicked;
 				homePageButtons.GlobalStatusLongClicked += homePageButtons_GlobalStatusLongClicked;
 
@@ -232,7 +232,7 @@ namespace Sellaza.AndroidUI
 		{
 			Intent intent = new Intent (Activity, typeof(Sellaza.AndroidUI.Activities.AdvancedOverrideActivity));
 			intent.PutExtra ("mode", (int)overrideMode);
-			intent.PutExtra ("target", (int)OverrideTarget.AllComponents);
+			intent.PutExtra ("target", (int)OverrideTarget.Hub);
 			// Empty target id with AllComponents means the override applies to the whole house.
 			intent.PutExtra ("targetId", System.Guid.Empty);
 			StartActivity (intent);
@@ -327,7 +327,7 @@ namespace Sellaza.AndroidUI
 			System.Console.WriteLine("Updating override status GUI with: " + newMode);
 
 			overrideTxt.Visibility = overrideTextVisibility;
-			homePageButtons.Mode = newMode;
+			homePageButtons.SetMode(newMode);
 			overrideTxt.Text = overrideInfoString;
 			homePageButtons.Dimmed = false;
 		}
@@ -363,13 +363,13 @@ namespace Sellaza.AndroidUI
 			{
 			case OverrideMode.Normal:
 				{
-					newOverride = Common.CommandFactory.Override.CreateNowOverride(OverrideMode.Normal, OverrideTarget.AllComponents, Guid.Empty);
+					newOverride = Common.CommandFactory.Override.CreateNowOverride(OverrideMode.Normal, OverrideTarget.Hub, Guid.Empty);
 					break;
 				}
 			case OverrideMode.Frost:
 			case OverrideMode.Away:
 				{
-					newOverride = Common.CommandFactory.Override.CreateNowOverride(e.OverrideMode, OverrideTarget.AllComponents, Guid.Empty);
+					newOverride = Common.CommandFactory.Override.CreateNowOverride(e.OverrideMode, OverrideTarget.Hub, Guid.Empty);
 					break;
 				}
 			case OverrideMode.Timer:
@@ -379,7 +379,7 @@ namespace Sellaza.AndroidUI
 					// 14:00 gives 16:00.
 					DateTime dateTime = DateTime.Now.AddMinutes(Globals.ActiveHub.DefaultAwayOverrideLength);
 
-					newOverride = Common.CommandFactory.Override.CreateTimerOverride(e.OverrideMode, OverrideTarget.AllComponents, Guid.Empty, dateTime);
+					newOverride = Common.CommandFactory.Override.CreateTimerOverride(e.OverrideMode, OverrideTarget.Hub, Guid.Empty, dateTime);
 					break;
 				}
 			}
@@ -404,7 +404,7 @@ namespace Sellaza.AndroidUI
 			// Long press on Normal applies it directly; other modes open the chooser to set times.
 			if (e.OverrideMode == OverrideMode.Normal)
 			{				
-				var normalOverride = Common.CommandFactory.Override.CreateNowOverride(OverrideMode.Normal, OverrideTarget.AllComponents, System.Guid.Empty);
+				var normalOverride = Common.CommandFactory.Override.CreateNowOverride(OverrideMode.Normal, OverrideTarget.Hub, System.Guid.Empty);
 				Globals.CurrentOverrideLogic.Create(normalOverride);
 			}
 			else

@@ -9,7 +9,6 @@ using Communication;
 using Sellaza.AndroidUI.Classes;
 using Sellaza.AndroidUI.Fragments;
 using Sellaza.AndroidUI.Interfaces;
-using StaggeredGridView;
 
 namespace Sellaza.AndroidUI {
 	/// <summary>

@@ -144,7 +144,7 @@ namespace Sellaza.AndroidUI {
 			}
 
 			// In demo mode the drawer stays as it is, because no hub connection is awaited.
-			if (Sellaza.AndroidUI.Classes.App.Instance.Core.State == AppCoreState.Running || Sellaza.AndroidUI.Classes.App.Instance.DemoMode) {
+			if (Sellaza.AndroidUI.Classes.App.Instance.Core.State == AppCoreState.SessionStarted || Sellaza.AndroidUI.Classes.App.Instance.DemoMode) {
 				return;
 			}
 
@@ -412,13 +412,13 @@ namespace Sellaza.AndroidUI {
 					intent = new Intent(this, typeof(RemoveItemFragmentActivity));
 					switch (e.ChildPosition) {
 						case 0:
-							intent.PutExtra("EntityType", (int)EntityType.Component);
+							intent.PutExtra("EntityType", (int)RemoveItemFragmentActivity.EntityType.Component);
 							break;
 						case 1:
-							intent.PutExtra("EntityType", (int)EntityType.Zone);
+							intent.PutExtra("EntityType", (int)RemoveItemFragmentActivity.EntityType.Zone);
 							break;
 						case 2:
-							intent.PutExtra("EntityType", (int)EntityType.WeekProfile);
+							intent.PutExtra("EntityType", (int)RemoveItemFragmentActivity.EntityType.WeekProfile);
 							break;
 						case 3:
 							intent.PutExtra("EntityType", (int)EntityType.OverrideGroup);

@@ -1,7 +1,7 @@
 using System;
 using Android.OS;
 using Android.Support.V4.App;
-using Sellaza.Common;
+using Common;
 
 namespace Sellaza.AndroidUI
 {

@@ -28,6 +28,22 @@ namespace Sellaza.AndroidUI
             _preferencesActivity = preferencesActivity;
         }
 
+        /// <summary>
+        /// Loads the preferences XML, keeps the preferences the activity and the handlers use,
+        /// and shows the hub's internet access on its switch.
+        /// </summary>
+        public override void OnCreatePreferences(Android.OS.Bundle savedInstanceState, string rootKey)
+        {
+            SetPreferencesFromResource(Resource.Xml.preferences, rootKey);
+            m_awayOverridePreference = (TimeSpanChooserDialogPreference)FindPreference(SettingsManager.PREF_KEY_AWAY_OVERRIDE);
+            m_licensesPreference = FindPreference("pref_licenses");
+            m_InternetPreference = FindPreference("pref_internet");
+            ((TwoStatePreference)m_InternetPreference).Checked = BusinessLogic.Globals.CurrentHubLogic.AllowInternetAccess;
+
+            m_licensesPreference.PreferenceClick += m_licensesPreference_PreferenceClick;
+            m_InternetPreference.PreferenceClick += m_InternetPreference_PreferenceClick;
+        }
+
         private void m_InternetPreference_PreferenceClick(object sender, Preference.PreferenceClickEventArgs e)
         {
             var pref = (TwoStatePreference)sender;

@@ -9,6 +9,7 @@ using Android.Views;
 using Android.Widget;
 using BusinessLogic;
 using Communication;
+using Globals = BusinessLogic.Globals;
 using Sellaza.AndroidUI.Classes.UI.Util;
 using SharedUtils;
 using Android.Support.V7.App;

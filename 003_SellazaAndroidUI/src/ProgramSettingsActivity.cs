@@ -209,7 +209,7 @@ namespace Sellaza.AndroidUI
         {
             if (m_programEditorFragment.IsSelecting)
             {
-                m_programEditorFragment.EndSelecting(isBackPressed: true);
+                m_programEditorFragment.EndSelecting(cancelled: true);
             }
             else
             {
@@ -278,7 +278,7 @@ namespace Sellaza.AndroidUI
 
             selectionActionMode = new ActionModeCallback
             (
-                onCreate: (actionMode, menu) =>
+                create: (actionMode, menu) =>
                 {
                     View multiSelectionView = LayoutInflater.Inflate(Resource.Layout.program_multiselction_title_layout, null);
                     titleView = multiSelectionView.FindViewById<TextView>(Resource.Id.title);
@@ -288,8 +288,8 @@ namespace Sellaza.AndroidUI
                     this.MenuInflater.Inflate(Resource.Menu.menu_month_action_mode, menu);
                     return true;
                 },
-                onPrepare: (a, c) => false,
-                onActionItemClicked: (actionMode, menuItem) =>
+                prepare: (a, c) => false,
+                clicked: (actionMode, menuItem) =>
                 {
                     if (menuItem.ItemId == Resource.Id.menu_delete_selects)
                     {
@@ -299,7 +299,7 @@ namespace Sellaza.AndroidUI
                     }
                     return false;
                 },
-                onDestroyActionMode: a =>
+                destroy: a =>
                 {
                     m_programEditorFragment.EndSelecting(actionModeCancelled);
                     currentActionMode = null;

@@ -114,8 +114,8 @@ namespace Sellaza.AndroidUI
                     SellazaAlertDialogFragment removeWarningFragment = SellazaAlertDialogFragment.NewInstance(Resource.String.confirmDelecteReceiverHeader,
                                                                                                         Resource.String.confirmDelectReceiver,
                                                                                                         Resource.String.DeleteReceiverButton,
-                                                                                                        negativeTextResId: 0,
-                                                                                                        neutralTextResId: Resource.String.DontDeleteReceiverButton);
+                                                                                                        negativeButtonTextRes: 0,
+                                                                                                        neutralButtonTextRes: Resource.String.DontDeleteReceiverButton);
 
                     removeWarningFragment.Show(ft, FragTagRemove);
                     return true;

@@ -33,7 +33,7 @@ namespace Sellaza.AndroidUI
 		private readonly int nextContainerItemIndex;
 		private readonly LayoutInflater mInflater;
 
-		public SellazaAlertDialogBuilder(Context context, int id)
+		public SellazaAlertDialogBuilder(Context context, int id = 0)
 		{
 			// Every button click reports this id in DialogClickEventArgs, so one handler can tell
 			// several dialogs apart.

@@ -39,7 +39,7 @@ namespace Sellaza.AndroidUI
             return root;
         }
 
-        public static View ChangeFonts(View v)
+        public static View ChangeFonts(this View v)
         {
             var group = v as ViewGroup;
             if (group != null)

@@ -1,5 +1,5 @@
 using System;
-using Sellaza.Common;
+using Common;
 
 namespace Sellaza.AndroidUI
 {

@@ -361,6 +361,12 @@ namespace Android.Content.PM
 
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
+            // The version the app's manifest gives (Properties/ beside the resources folder), else the assembly's.
+            var manifest = ResourceStore.Folder == null ? null : Path.Combine(ResourceStore.Folder, "..", "Properties", "AndroidManifest.xml");
+            XNamespace a = "http://schemas.android.com/apk/res/android";
+            var m = File.Exists(manifest) ? XDocument.Load(manifest).Root : null;
+            if (m?.Attribute(a + "versionName") != null)
+                return new PackageInfo { VersionName = (string)m.Attribute(a + "versionName"), VersionCode = (int?)m.Attribute(a + "versionCode") ?? 0 };
             var v = Device.AppAssembly?.GetName().Version ?? new Version(1, 0);
             return new PackageInfo { VersionName = $"{v.Major}.{v.Minor}", VersionCode = v.Major };
         }

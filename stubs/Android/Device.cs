@@ -92,6 +92,10 @@ namespace Android.StandIn
             activity.Intent = intent;
             activity.Caller = requestCode >= 0 ? caller : null;
             activity.RequestCode = requestCode;
+            // A finishing activity still in front pauses before the new one resumes, as on a device.
+            List<Activity> finishing;
+            lock (stack) finishing = stack.Where(a => a.IsFinishing).ToList();
+            foreach (var a in finishing) a.PerformPause();
             top?.PerformPause();
             lock (stack) stack.Add(activity);
             activity.PerformCreate(null);

@@ -203,6 +203,7 @@ namespace Android.Support.V4.App
         internal readonly List<Fragment> Added = new List<Fragment>();
         internal readonly List<FragmentTransaction> BackStack = new List<FragmentTransaction>();
         internal int HostState;
+        internal readonly List<Action> Pending = new List<Action>();
 
         internal FragmentManager(FragmentActivity host, Fragment parent) { Host = host; Parent = parent; HostState = parent?.State ?? 0; }
 
@@ -214,7 +215,13 @@ namespace Android.Support.V4.App
         public IBackStackEntry GetBackStackEntryAt(int index) => BackStack[index];
         public void PopBackStack() => UiLoop.Post(() => PopBackStackImmediate(), 0);
         public void PopBackStack(string name, int flags) => UiLoop.Post(() => { while (BackStack.Count > 0 && PopBackStackImmediate() && BackStack.LastOrDefault()?.Name != name && name != null) { } }, 0);
-        public bool ExecutePendingTransactions() => false;
+        /// <summary>Runs the committed transactions that have not run yet; the host does so as it starts.</summary>
+        public bool ExecutePendingTransactions()
+        {
+            var any = Pending.Count > 0;
+            while (Pending.Count > 0) { var run = Pending[0]; Pending.RemoveAt(0); run(); }
+            return any;
+        }
 
         public bool PopBackStackImmediate()
         {
@@ -341,7 +348,9 @@ namespace Android.Support.V4.App
         {
             if (committed) throw new InvalidOperationException("commit already called");
             committed = true;
-            UiLoop.Post(Run, 0);
+            Action run = Run;
+            manager.Pending.Add(run);
+            UiLoop.Post(() => { if (manager.Pending.Remove(run)) run(); }, 0);
             return toBackStack ? manager.BackStack.Count : -1;
         }
 
@@ -436,7 +445,7 @@ namespace Android.Support.V4.App
         }
 
         internal override void DispatchCreate() => SupportFragmentManager.Dispatch(2);
-        internal override void DispatchStart() => SupportFragmentManager.Dispatch(3);
+        internal override void DispatchStart() { SupportFragmentManager.ExecutePendingTransactions(); SupportFragmentManager.Dispatch(3); }
         internal override void DispatchResume() => SupportFragmentManager.Dispatch(4);
         internal override void DispatchPause() => SupportFragmentManager.Dispatch(3);
         internal override void DispatchStop() => SupportFragmentManager.Dispatch(2);

@@ -259,6 +259,9 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
             case TabHost th:
                 parts.Add($"tab {th.CurrentTab}");
                 break;
+            case Android.Webkit.WebView w:
+                parts.Add($"url \"{w.Url}\"");
+                break;
             case DrawerLayout dl:
                 parts.Add(dl.IsOpen ? "(drawer open)" : "(drawer closed)");
                 break;

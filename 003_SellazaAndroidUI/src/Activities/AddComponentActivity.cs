@@ -89,9 +89,9 @@ namespace Sellaza.AndroidUI.Activities
             m_fragments = new List<Android.Support.V4.App.Fragment>(4)
             {
                 AddComponentStartFragment.NewInstance(),
-                m_manualAddFragment = AddComponentManualAddFragment.NewInstance(),
-                m_autosearchFragment = AddComponentSearchingForReceiversFragment.NewInstance(),
-                m_loadingFragment = new LoadingFragment()
+                (m_manualAddFragment = AddComponentManualAddFragment.NewInstance()),
+                (m_autosearchFragment = AddComponentSearchingForReceiversFragment.NewInstance()),
+                (m_loadingFragment = new LoadingFragment())
             };
 
             m_tags = new List<string>(4)

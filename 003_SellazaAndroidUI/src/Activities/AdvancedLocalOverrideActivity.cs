@@ -26,6 +26,7 @@ using Android.Views.Animations;
 using Common;
 using BusinessLogic;
 using Communication;
+using Globals = BusinessLogic.Globals;
 
 using Sellaza.AndroidUI.Fragments.AdvancedOverride;
 
@@ -177,14 +178,14 @@ namespace Sellaza.AndroidUI.Activities
         {
             // Constant and now overrides need no further input, so the dialog closes right after
             // creating them.
-            var o = CommandFactory.Override.CreateConstantOverride(m_mode, OverrideTarget.ZONE, m_zoneId);
+            var o = CommandFactory.Override.CreateConstantOverride(m_mode, OverrideTarget.Zone, m_zoneId);
             Globals.CurrentOverrideLogic.Create(o);
             Finish();
         }
 
         public void OnNowChosen()
         {
-            var o = CommandFactory.Override.CreateNowOverride(m_mode, OverrideTarget.ZONE, m_zoneId);
+            var o = CommandFactory.Override.CreateNowOverride(m_mode, OverrideTarget.Zone, m_zoneId);
             Globals.CurrentOverrideLogic.Create(o);
             Finish();
         }
@@ -192,7 +193,7 @@ namespace Sellaza.AndroidUI.Activities
         public void OnFromToChosen()
         {
             var ft = SupportFragmentManager.BeginTransaction();
-            var fragment = AdvancedOverrideFromToFragment.NewInstance(m_mode, OverrideTarget.ZONE, m_zoneId);
+            var fragment = AdvancedOverrideFromToFragment.NewInstance(m_mode, OverrideTarget.Zone, m_zoneId);
             ft.Replace(Resource.Id.content, fragment, tag_fromTo);
             ft.AddToBackStack(tag_fromTo);
             ft.Commit();
@@ -201,7 +202,7 @@ namespace Sellaza.AndroidUI.Activities
         public void OnTimerChosen()
         {
             var ft = SupportFragmentManager.BeginTransaction();
-            var fragment = AdvancedOverrideTimerFragment.NewInstance(m_mode, OverrideTarget.ZONE, m_zoneId);
+            var fragment = AdvancedOverrideTimerFragment.NewInstance(m_mode, OverrideTarget.Zone, m_zoneId);
             ft.SetTransition(support.FragmentTransaction.TransitFragmentOpen);
             ft.Replace(Resource.Id.content, fragment, tag_timer);
             ft.AddToBackStack(tag_timer);

@@ -26,6 +26,7 @@ using Android.Views.Animations;
 using Common;
 using BusinessLogic;
 using Communication;
+using Globals = BusinessLogic.Globals;
 
 using Sellaza.AndroidUI.Fragments.AdvancedOverride;
 

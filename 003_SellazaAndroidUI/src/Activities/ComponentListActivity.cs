@@ -22,6 +22,7 @@ using deviceData = global::Android.Provider;
 
 using BusinessLogic;
 using Communication;
+using Globals = BusinessLogic.Globals;
 using Common;
 
 using Sellaza.AndroidUI.Adapters;

@@ -112,7 +112,7 @@ namespace Sellaza.AndroidUI.Activities
 
         void m_cancelButton_Click(object sender, System.EventArgs e)
         {
-            var intent = new Intent(this, typeof(Login.SetupWizardActivity));
+            var intent = new Intent(this, typeof(SetupWizardActivity));
             StartActivity(intent);
             Finish();
 

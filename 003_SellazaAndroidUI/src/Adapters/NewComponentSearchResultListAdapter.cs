@@ -2,7 +2,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Common;
-using sharedUtils;
+using SharedUtils;
 using Object = Java.Lang.Object;
 using System.Collections.Generic;
 using Android.Util;

@@ -9,7 +9,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Android.Util;
-using sharedUtils;
+using SharedUtils;
 using System.Collections;
 
 namespace Sellaza.AndroidUI.Adapters
@@ -40,6 +40,18 @@ namespace Sellaza.AndroidUI.Adapters
 			otherUnitsZone = CommandFactory.Zone.Create (Globals.CurrentWeekProfileLogic.DefaultWeekProfileId);
 			otherUnitsZone.Id = ZoneIdOtherUnits;
 			otherUnitsZone.Name = Context.Resources.GetString (Resource.String.otherUnitsZoneName);
+		}
+
+		/// <summary>
+		/// Refills the rows with the hub's zones; the pseudo-zone of units without a zone comes last,
+		/// and only while there are such units.
+		/// </summary>
+		public void UpdateData ()
+		{
+			var zones = Globals.CurrentZoneLogic.ItemStore.Items.ToList ();
+			if (Globals.CurrentComponentLogic.ItemStore.Items.Any (c => c.ZoneId == Guid.Empty))
+				zones.Add (otherUnitsZone);
+			SetData (zones);
 		}
 
 		public override View GetView (int position, View convertView, ViewGroup parent)

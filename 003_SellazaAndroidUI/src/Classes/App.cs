@@ -8,6 +8,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Communication;
+using Globals = BusinessLogic.Globals;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
@@ -19,6 +20,7 @@ using Plugin.CurrentActivity;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
+using IHub = Communication.IHub;
 
 namespace Sellaza.AndroidUI.Classes
 {
@@ -50,6 +52,7 @@ namespace Sellaza.AndroidUI.Classes
             }
             set
             {
+                m_activityIsInForeground = value;
                 if (HubConnectionServiceReference != null)
                 {
 					HubConnectionServiceReference.IsActivityInForeground = value;

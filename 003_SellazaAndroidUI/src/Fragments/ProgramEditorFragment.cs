@@ -8,7 +8,6 @@ using Android.Widget;
 using Sellaza.AndroidUI.Interfaces;
 using Plugin.CurrentActivity;
 using Android.Support.V4.App;
-using Sellaza.AndroidUI.Adapters.Listeners;
 using BusinessLogic;
 using Android.Util;
 using Sellaza.AndroidUI.Widgets;

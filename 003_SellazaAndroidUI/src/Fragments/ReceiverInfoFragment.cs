@@ -10,7 +10,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Sellaza.AndroidUI.Adapters;
-using Sellaza.AndroidUI.Dialogs;
 using AlertDialogBuilder = Android.App.AlertDialog.Builder;
 using BusinessLogic;
 using Common;
@@ -227,7 +226,7 @@ namespace Sellaza.AndroidUI.Fragments
                 case SaveComponentResult.TooManyOnOffComponent:
                     resid = Resource.String.zone_tooManyOnOff;
                     break;
-                case SaveComponentResult.Success:
+                case SaveComponentResult.Ok:
                     break;
                 default:
                     resid = Resource.String.failureUncaught;
@@ -337,7 +336,7 @@ namespace Sellaza.AndroidUI.Fragments
                     var result = Globals.CurrentZoneLogic.TryAddComponentToZone(m_adapter[m_zoneSpinner.SelectedItemPosition], m_component, m_globalTempChkBox.Checked, m_localTempChkBox.Checked, m_isSwitchLocal);
                     // Any result other than Success becomes an exception, which skips the
                     // component save below.
-                    if (result != SaveComponentResult.Success)
+                    if (result != SaveComponentResult.Ok)
                         throw new SellazaUnexpectedException("Failed to add component to zone");
 
                     Globals.CurrentComponentLogic.Save(m_component);
@@ -445,7 +444,7 @@ namespace Sellaza.AndroidUI.Fragments
                         });
                     break;
 
-                case DataStoreEventArgsType.Change:
+                case DataStoreEventArgsType.Update:
                     Activity.RunOnUiThread(() =>
                         {
                             Toast.MakeText(Activity, "Component updated", ToastLength.Short).Show();

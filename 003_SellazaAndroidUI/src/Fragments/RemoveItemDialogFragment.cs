@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using Sellaza.AndroidUI.Dialogs;
 using AlertDialogBuilder = Android.App.AlertDialog.Builder;
 
 namespace Sellaza.AndroidUI.Fragments

@@ -24,7 +24,7 @@ namespace Sellaza.AndroidUI.Fragments
 		/// Resource-id variant. An id of 0 means "not set", and that part of the dialog is then
 		/// left out.
 		/// </summary>
-		public static SellazaAlertDialogFragment NewInstance(int titleRes, int messageRes, int positiveButtonTextRes, int neutralButtonTextRes, int negativeButtonTextRes)
+		public static SellazaAlertDialogFragment NewInstance(int titleRes, int messageRes, int positiveButtonTextRes, int neutralButtonTextRes = 0, int negativeButtonTextRes = 0)
 		{
 			SellazaAlertDialogFragment f = new SellazaAlertDialogFragment();
 

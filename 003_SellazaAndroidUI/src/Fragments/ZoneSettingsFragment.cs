@@ -233,16 +233,16 @@ namespace Sellaza.AndroidUI.Fragments
             m_ecoPicker.Value = m_zone.EcoTemperature;
             switch (comfortTempSetting)
             {
-                case TemperatureSettingCapabilities.None:
+                case TemperatureSettingCapabilities.CanSetForAllComponents:
                     m_comfortPicker.Visibility = ViewStates.Visible;
                     m_comfortExtraText.Visibility = ViewStates.Gone;
                     break;
-                case TemperatureSettingCapabilities.NotAvailable:
+                case TemperatureSettingCapabilities.CanSetForNoComponents:
                     m_comfortPicker.Visibility = ViewStates.Gone;
                     m_comfortExtraText.Visibility = ViewStates.Visible;
                     m_comfortExtraText.SetText(Resource.String.zonesettings_comfort_none_available);
                     break;
-                case TemperatureSettingCapabilities.Some:
+                case TemperatureSettingCapabilities.CanSetForSomeComponents:
                     m_comfortPicker.Visibility = ViewStates.Visible;
                     m_comfortExtraText.Visibility = ViewStates.Visible;
                     var componentsThatCannotSetComfort = m_components.GetComponentsThatCannotSetComfort();
@@ -258,16 +258,16 @@ namespace Sellaza.AndroidUI.Fragments
 
             switch (ecoTempSetting)
             {
-                case TemperatureSettingCapabilities.None:
+                case TemperatureSettingCapabilities.CanSetForAllComponents:
                     m_ecoPicker.Visibility = ViewStates.Visible;
                     m_ecoExtraText.Visibility = ViewStates.Gone;
                     break;
-                case TemperatureSettingCapabilities.NotAvailable:
+                case TemperatureSettingCapabilities.CanSetForNoComponents:
                     m_ecoPicker.Visibility = ViewStates.Gone;
                     m_ecoExtraText.Visibility = ViewStates.Visible;
                     m_ecoExtraText.SetText(Resource.String.zonesettings_eco_none_available);
                     break;
-                case TemperatureSettingCapabilities.Some:
+                case TemperatureSettingCapabilities.CanSetForSomeComponents:
                     m_ecoPicker.Visibility = ViewStates.Visible;
                     m_ecoExtraText.Visibility = ViewStates.Visible;
                     var componentsThatCannotSetEco = m_components.GetComponentsThatCannotSetEco();

@@ -40,6 +40,15 @@ namespace Sellaza.AndroidUI.Widgets
 
         public Common.OverrideMode Mode { get; private set; }
 
+        /// <summary>
+        /// A dimmed button is drawn half transparent.
+        /// </summary>
+        public bool Dimmed
+        {
+            get { return Alpha < 1f; }
+            set { Alpha = value ? 0.5f : 1f; }
+        }
+
         private event EventHandler<HomePageButtonClickedEventArgs> _globalStatusClicked;
         private event EventHandler<HomePageButtonClickedEventArgs> _globalStatusLongClicked;
 

@@ -112,7 +112,7 @@ namespace Sellaza.AndroidUI.Widgets
         void Initialize(IAttributeSet attrs)
         {
             //Inflate layout
-            this.Orientation = Orientation.Horizontal;
+            this.Orientation = Android.Widget.Orientation.Horizontal;
 
             var inflater = (LayoutInflater)Context.GetSystemService( Context.LayoutInflaterService );
             inflater.Inflate(Resource.Layout.horizontalnumberpicker, this, true);

@@ -13,7 +13,6 @@ using Common;
 using Common.Enums;
 
 using BusinessLogic;
-using BusinessLogic.HelperClasses;
 
 using Android.Support.V4.App;
 
@@ -134,7 +133,7 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 
 			// Only energy meters get the extra global/local switch-zone spinners and radio group.
 			// For them the plain zone spinner is hidden, although TrySave still reads it.
-			if (m_component.ProductName == ComponentProductName.EnergyMeter)
+			if (m_component.ProductName == ComponentProductName.SellazaSenseBox)
 			{
 				var titleZoneLabel = v.FindViewById<TextView>(Resource.Id.configure_unit_zone_label);
 
@@ -248,10 +247,10 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
         public SaveComponentResult TrySave()
 	    {
 	        // validate name
-            if (!ValidateName()) return SaveComponentResult.InvalidName;
+            if (!ValidateName()) return SaveComponentResult.NameInvalid;
 
             // validate zone...
-            if (!ValidateZoneSpinner()) return SaveComponentResult.InvalidZone;
+            if (!ValidateZoneSpinner()) return SaveComponentResult.SpinnerItemSelectedInvalid;
 
             // set name
             m_component.Name = m_nameInput.Text;

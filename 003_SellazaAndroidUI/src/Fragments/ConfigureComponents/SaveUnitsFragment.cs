@@ -3,7 +3,6 @@ using System.Linq;
 using Android.App;
 using Android.OS;
 using Sellaza.AndroidUI.Classes;
-using Sellaza.AndroidUI.Fragments.AlertDialogs;
 using Sellaza.AndroidUI.Interfaces;
 using Android.Widget;
 using Android.Views;
@@ -349,7 +348,7 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 				{
 					Dismiss();
 				});
-			AlertDialog d = builder.Create();
+			Dialog d = builder.Create();
 			return d;
 		}
 	}
