@@ -121,7 +121,7 @@ namespace BusinessLogic
         /// <param name="item">IOverride object</param>
         public override void Delete(IOverride item)
         {
-            // The caller's object is changed in place. With Mode set to None, Create stores it as
+            // The caller's object is changed in place. With Mode set to Normal, Create stores it as
             // the replacement override, which isLocal/isGlobalOverrideSet then treat as no
             // override at all.
             item.Mode = OverrideMode.Normal;
@@ -252,7 +252,7 @@ namespace BusinessLogic
 
         /// <summary>
         /// Only the first override whose TargetId equals the zone id is checked. An override with
-        /// Mode None counts as not set. The ref argument is changed only when the method returns
+        /// Mode Normal counts as not set. The ref argument is changed only when the method returns
         /// true.
         /// </summary>
         public bool isLocalOverrideSet(IZone zone, ref IOverride overrideInstanceRef)
@@ -318,7 +318,7 @@ namespace BusinessLogic
             {
                 try
                 {
-                    // A None override is sent for each zone, including zones that have no
+                    // A Normal override is sent for each zone, including zones that have no
                     // override. Every zone therefore triggers its own hub command.
                     INowOverride emptyZoneOverride = CommandFactory.Override.CreateNowOverride(OverrideMode.Normal, OverrideTarget.Zone, z.Id);
                     Delete(emptyZoneOverride);

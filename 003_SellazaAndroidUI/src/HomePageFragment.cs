@@ -233,7 +233,7 @@ namespace Sellaza.AndroidUI
 			Intent intent = new Intent (Activity, typeof(Sellaza.AndroidUI.Activities.AdvancedOverrideActivity));
 			intent.PutExtra ("mode", (int)overrideMode);
 			intent.PutExtra ("target", (int)OverrideTarget.Hub);
-			// Empty target id with AllComponents means the override applies to the whole house.
+			// Empty target id with Hub means the override applies to the whole house.
 			intent.PutExtra ("targetId", System.Guid.Empty);
 			StartActivity (intent);
 		}

@@ -9,7 +9,6 @@ namespace Common
         Zone,
         Hub,
         WeekProgram,
-        Component,
         OverrideGroup
     }
 }

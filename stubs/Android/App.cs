@@ -85,12 +85,10 @@ namespace Android.App
         public virtual void OnCreate() { }
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual IBinder OnBind(Intent intent) => null;
-        public virtual bool OnUnbind(Intent intent) => false;
         public virtual void OnDestroy() { }
         public virtual void OnLowMemory() { }
         public void StartForeground(int id, Notification notification) { }
         public void StopForeground(bool removeNotification) { }
-        public void StopSelf() => Device.StopService(GetType());
     }
 
     /// <summary>An activity: created from an Intent, taken through its lifecycle by the Device, drawn nowhere.</summary>
@@ -241,12 +239,10 @@ namespace Android.App
         public void Hide() => Dismiss();
     }
 
-    /// <summary>A dialog with a title, a message or items, and up to three buttons.</summary>
+    /// <summary>A dialog with a title, a message, and up to three buttons.</summary>
     public class AlertDialog : Dialog
     {
         internal readonly Dictionary<DialogButtonType, (string Text, EventHandler<DialogClickEventArgs> Handler)> Buttons = new Dictionary<DialogButtonType, (string, EventHandler<DialogClickEventArgs>)>();
-        internal string[] Items;
-        internal EventHandler<DialogClickEventArgs> ItemHandler;
         readonly LinearLayout body;
         readonly TextView message;
 
@@ -260,8 +256,6 @@ namespace Android.App
 
         public void SetMessage(string text) { message.Text = text; message.Visibility = text == null ? ViewStates.Gone : ViewStates.Visible; }
         public void SetView(View view) => body.AddView(view);
-        public void SetButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler) => Buttons[which] = (text, handler);
-        public Button GetButton(int whichButton) => null;
 
         /// <summary>Presses one of the dialog's buttons: the handler runs and the dialog closes.</summary>
         public void Press(DialogButtonType which)
@@ -271,20 +265,12 @@ namespace Android.App
             Dismiss();
         }
 
-        public void PressItem(int index)
-        {
-            ItemHandler?.Invoke(this, new DialogClickEventArgs(index));
-            Dismiss();
-        }
-
         public class Builder : Java.Lang.Object
         {
             readonly Context context;
             string title, message;
             View view;
             bool cancelable = true;
-            string[] items;
-            EventHandler<DialogClickEventArgs> itemHandler;
             readonly Dictionary<DialogButtonType, (string, EventHandler<DialogClickEventArgs>)> buttons = new Dictionary<DialogButtonType, (string, EventHandler<DialogClickEventArgs>)>();
 
             public Builder(Context context) { this.context = context; }
@@ -297,8 +283,6 @@ namespace Android.App
             public Builder SetView(View v) { view = v; return this; }
             public Builder SetView(int layoutResId) { view = Inflater.Inflate(context, layoutResId, null, false); return this; }
             public Builder SetCancelable(bool c) { cancelable = c; return this; }
-            public Builder SetItems(string[] list, EventHandler<DialogClickEventArgs> handler) { items = list; itemHandler = handler; return this; }
-            public Builder SetItems(int arrayId, EventHandler<DialogClickEventArgs> handler) => SetItems(context.Resources.GetStringArray(arrayId), handler);
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { buttons[DialogButtonType.Positive] = (text, handler); return this; }
             public Builder SetPositiveButton(int id, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(context.GetString(id), handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { buttons[DialogButtonType.Negative] = (text, handler); return this; }
@@ -313,8 +297,6 @@ namespace Android.App
                 d.SetMessage(message);
                 if (view != null) d.SetView(view);
                 d.SetCancelable(cancelable);
-                d.Items = items;
-                d.ItemHandler = itemHandler;
                 foreach (var b in buttons) d.Buttons[b.Key] = b.Value;
                 return d;
             }

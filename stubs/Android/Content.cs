@@ -15,8 +15,6 @@ using Android.Views;
 
 namespace Android.Content
 {
-    public enum FileCreationMode { Private = 0 }
-
     [Flags]
     public enum Bind { AutoCreate = 1, AboveClient = 8 }
 
@@ -66,8 +64,6 @@ namespace Android.Content
         public virtual bool StopService(Intent name) => Device.StopService(name.Target);
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => Device.BindService(service, conn);
         public virtual void UnbindService(IServiceConnection conn) => Device.UnbindService(conn);
-
-        public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Open(name);
 
         public TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs) => new TypedArray(set as AttributeSet, ResourceStore.StyleableNames(attrs));
     }
@@ -125,7 +121,6 @@ namespace Android.Content
         public Android.Net.Uri Data { get; set; }
         public string Type { get; set; }
         public ActivityFlags Flags { get; set; }
-        public Bundle Extras => ExtrasBundle;
 
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
@@ -136,13 +131,10 @@ namespace Android.Content
         public Intent PutExtra(string name, long value) { ExtrasBundle.PutLong(name, value); return this; }
         public Intent PutExtra(string name, bool value) { ExtrasBundle.PutBoolean(name, value); return this; }
         public Intent PutExtra(string name, byte[] value) { ExtrasBundle.PutByteArray(name, value); return this; }
-        public Intent PutExtras(Bundle extras) { ExtrasBundle.PutAll(extras); return this; }
         public Intent PutStringArrayListExtra(string name, IList<string> value) { ExtrasBundle.PutStringArrayList(name, value); return this; }
 
-        public bool HasExtra(string name) => ExtrasBundle.ContainsKey(name);
         public string GetStringExtra(string name) => ExtrasBundle.GetString(name);
         public int GetIntExtra(string name, int defaultValue) => ExtrasBundle.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => ExtrasBundle.GetLong(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => ExtrasBundle.GetBoolean(name, defaultValue);
         public byte[] GetByteArrayExtra(string name) => ExtrasBundle.GetByteArray(name);
         public IList<string> GetStringArrayListExtra(string name) => ExtrasBundle.GetStringArrayList(name);
@@ -307,13 +299,11 @@ namespace Android.Content.Res
 
         public string GetString(int id) => ResourceStore.String(id);
         public string GetString(int id, params Java.Lang.Object[] formatArgs) => ResourceStore.JavaFormat(ResourceStore.String(id), formatArgs);
-        public string[] GetStringArray(int id) => ResourceStore.Array(id);
         public bool GetBoolean(int id) => ResourceStore.Bool(id);
         public int GetInteger(int id) => ResourceStore.Integer(id);
         public int GetColor(int id) => ResourceStore.Color(id);
         public int GetColor(int id, Theme theme) => ResourceStore.Color(id);
         public float GetDimension(int id) => ResourceStore.Dimension(id) * DisplayMetrics.Density;
-        public int GetDimensionPixelSize(int id) => (int)(GetDimension(id) + 0.5f);
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.ResourceDrawable(id);
         public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
     }
@@ -332,7 +322,6 @@ namespace Android.Content.Res
         public int GetInteger(int index, int defValue) => Raw(index) is string s && s.StartsWith("@integer/") ? ResourceStore.Integer(ResourceStore.Resolve(s)) : GetInt(index, defValue);
         public string GetString(int index) => ResourceStore.Text(Raw(index));
         public bool GetBoolean(int index, bool defValue) => bool.TryParse(Raw(index), out var v) ? v : defValue;
-        public void Recycle() { }
     }
 }
 

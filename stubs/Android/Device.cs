@@ -37,7 +37,6 @@ namespace Android.StandIn
         public static IReadOnlyList<Activity> Activities { get { lock (stack) return stack.ToList(); } }
         public static Activity Current { get { lock (stack) return stack.LastOrDefault(a => !a.IsFinishing); } }
         public static IReadOnlyList<Dialog> Dialogs { get { lock (dialogs) return dialogs.ToList(); } }
-        public static IEnumerable<Service> Services => services.Values;
 
         /// <summary>Starts the app as the launcher does: the [Application] class, then the main activity. Call on the UI thread.</summary>
         public static void Launch(Assembly app)

@@ -66,8 +66,6 @@ namespace Android.Support.V7.Preferences
         bool CanPersist => Persistent && Key != null;
         protected bool PersistInt(int value) { if (CanPersist) SharedPreferences.Edit().PutInt(Key, value).Commit(); return CanPersist; }
         protected int GetPersistedInt(int defaultReturnValue) => CanPersist ? SharedPreferences.GetInt(Key, defaultReturnValue) : defaultReturnValue;
-        protected bool PersistString(string value) { if (CanPersist) SharedPreferences.Edit().PutString(Key, value).Commit(); return CanPersist; }
-        protected string GetPersistedString(string defaultReturnValue) => CanPersist ? SharedPreferences.GetString(Key, defaultReturnValue) : defaultReturnValue;
         protected bool PersistBoolean(bool value) { if (CanPersist) SharedPreferences.Edit().PutBoolean(Key, value).Commit(); return CanPersist; }
         protected bool GetPersistedBoolean(bool defaultReturnValue) => CanPersist ? SharedPreferences.GetBoolean(Key, defaultReturnValue) : defaultReturnValue;
 
@@ -133,8 +131,6 @@ namespace Android.Support.V7.Preferences
     {
         internal readonly List<Preference> Items = new List<Preference>();
         public PreferenceGroup(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
-        public int PreferenceCount => Items.Count;
-        public Preference GetPreference(int index) => Items[index];
         public bool AddPreference(Preference preference) { Items.Add(preference); return true; }
         public bool RemovePreference(Preference preference) => Items.Remove(preference) || Items.OfType<PreferenceGroup>().Any(g => g.RemovePreference(preference));
         public Preference FindPreference(string key) => Items.FirstOrDefault(p => p.Key == key) ?? Items.OfType<PreferenceGroup>().Select(g => g.FindPreference(key)).FirstOrDefault(p => p != null);
@@ -233,10 +229,4 @@ namespace Android.Support.V7.Preferences
             }
         }
     }
-}
-
-namespace Android.Preferences
-{
-    /// <summary>The framework preference namespace: the app imports it; what it calls lives in the support library.</summary>
-    internal static class FrameworkPreferences { }
 }

@@ -114,11 +114,6 @@ namespace Android.StandIn
                 var type = e.Name.LocalName == "item" ? (string)e.Attribute("type") ?? "string" : e.Name.LocalName;
                 switch (type)
                 {
-                    case "string-array":
-                    case "integer-array":
-                    case "array":
-                        values[("array", name)] = e.Elements("item").Select(i => Unescape(i.Value)).ToArray();
-                        break;
                     case "string":
                     case "plurals":
                         values[("string", name)] = Unescape(e.Value);
@@ -174,7 +169,6 @@ namespace Android.StandIn
         }
 
         public static string String(int id) => (string)Value(id, "string");
-        public static string[] Array(int id) => (string[])Value(id, "array");
         public static bool Bool(int id) => bool.Parse((string)Value(id, "bool"));
         public static int Integer(int id) => int.Parse((string)Value(id, "integer"), CultureInfo.InvariantCulture);
 

@@ -169,7 +169,6 @@ namespace Android.OS
         public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key, null);
         public void PutStringArrayList(string key, IList<string> value) => Map[key] = value == null ? null : new List<string>(value);
         public IList<string> GetStringArrayList(string key) => Get<IList<string>>(key, null);
-        public void PutAll(Bundle other) { foreach (var kv in other.Map) Map[kv.Key] = kv.Value; }
     }
 
     /// <summary>Posts work to the UI thread's message loop.</summary>
@@ -200,14 +199,11 @@ namespace Android.Util
         public static int Debug(string tag, string format, params object[] args) => Write("D", tag, string.Format(format, args));
         public static int Error(string tag, string msg) => Write("E", tag, msg);
         public static int Error(string tag, string format, params object[] args) => Write("E", tag, string.Format(format, args));
-        public static int Warn(string tag, string msg) => Write("W", tag, msg);
     }
 
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 1f;
-        public int WidthPixels { get; set; } = 480;
-        public int HeightPixels { get; set; } = 800;
     }
 
     public enum DataType { Null = 0, String = 3, Float = 4, Dimension = 5, IntDec = 16 }
@@ -235,3 +231,5 @@ namespace Android.Media { internal static class Imported { } }
 namespace Android.Animation { internal static class Imported { } }
 namespace Android.Graphics.Drawables.Shapes { internal static class Imported { } }
 namespace Android.Support.V7.Widget { internal static class Imported { } }
+namespace Android.Support.V4.Content { internal static class Imported { } }
+namespace Android.Preferences { internal static class Imported { } }

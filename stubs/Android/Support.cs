@@ -37,15 +37,12 @@ namespace Android.Support.V4.App
         public bool IsRemoving => Removing;
         public bool IsDetached { get; internal set; }
         public bool IsHidden { get; internal set; }
-        public bool IsResumed => State >= 4;
         public virtual bool IsVisible => IsAdded && !IsHidden && View != null && View.Visibility == ViewStates.Visible && State >= 3;
         public bool HasOptionsMenu { get; set; }
         public bool RetainInstance { get; set; }
-        public bool UserVisibleHint { get; set; } = true;
         public Fragment TargetFragment { get; private set; }
         public int TargetRequestCode { get; private set; }
         public FragmentManager FragmentManager => Manager;
-        public Fragment ParentFragment => Manager?.Parent;
         public FragmentManager ChildFragmentManager => Child ?? (Child = new FragmentManager(Activity, this));
         public Android.Content.Res.Resources Resources => (Activity ?? (Context)Device.Application).Resources;
         public LayoutInflater LayoutInflater => new LayoutInflater(Activity);
@@ -120,8 +117,6 @@ namespace Android.Support.V4.App
         }
     }
 
-    public enum DialogFragmentStyle { Normal = 0, NoTitle = 1, NoFrame = 2 }
-
     public class DialogFragment : Fragment
     {
         bool cancelable = true;
@@ -138,7 +133,6 @@ namespace Android.Support.V4.App
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
         public virtual void OnDismiss(IDialogInterface dialog) { if (!dismissed) Dismiss(); }
         public virtual void OnCancel(IDialogInterface dialog) { }
-        public void SetStyle(DialogFragmentStyle style, int theme) { }
 
         public void Show(FragmentManager manager, string tag)
         {
@@ -159,8 +153,6 @@ namespace Android.Support.V4.App
             Dialog?.Dismiss();
             if (Manager != null) Manager.BeginTransaction().Remove(this).Commit();
         }
-
-        public void DismissAllowingStateLoss() => Dismiss();
 
         internal override void CreateView(ViewGroup container)
         {
@@ -209,7 +201,6 @@ namespace Android.Support.V4.App
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public Fragment FindFragmentByTag(string tag) => Added.LastOrDefault(f => f.Tag == tag && !f.Removing);
-        public Fragment FindFragmentById(int id) => Added.LastOrDefault(f => f.ContainerId == id && !f.Removing);
         public IList<Fragment> Fragments => Added.ToList();
         public int BackStackEntryCount => BackStack.Count;
         public IBackStackEntry GetBackStackEntryAt(int index) => BackStack[index];
@@ -316,7 +307,6 @@ namespace Android.Support.V4.App
     public class FragmentTransaction : Java.Lang.Object, IBackStackEntry
     {
         public const int TransitFragmentOpen = 4097;
-        public const int TransitFragmentClose = 8194;
 
         readonly FragmentManager manager;
         readonly List<(string Op, Fragment Fragment, int Container, string Tag)> ops = new List<(string, Fragment, int, string)>();
@@ -341,8 +331,6 @@ namespace Android.Support.V4.App
         public FragmentTransaction Attach(Fragment fragment) => Op("attach", fragment, 0, null);
         public FragmentTransaction AddToBackStack(string name) { toBackStack = true; Name = name; return this; }
         public FragmentTransaction SetTransition(int transit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
 
         public int Commit()
         {
@@ -353,10 +341,6 @@ namespace Android.Support.V4.App
             UiLoop.Post(() => { if (manager.Pending.Remove(run)) run(); }, 0);
             return toBackStack ? manager.BackStack.Count : -1;
         }
-
-        public int CommitAllowingStateLoss() => Commit();
-        public void CommitNow() { committed = true; UiLoop.Invoke(Run); }
-        public void CommitNowAllowingStateLoss() => CommitNow();
 
         void Run()
         {
@@ -496,8 +480,6 @@ namespace Android.Support.V4.App
     public static class ActivityCompat
     {
         public static void InvalidateOptionsMenu(Android.App.Activity activity) => activity.InvalidateOptionsMenu();
-        public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
-            => UiLoop.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Android.Content.PM.Permission.Granted).ToArray()), 0);
     }
 
     public static class NotificationCompat
@@ -511,8 +493,6 @@ namespace Android.Support.V4.App
             public Builder SetContentText(string text) { n.Text = text; return this; }
             public Builder SetTicker(string text) => this;
             public Builder SetSmallIcon(int icon) => this;
-            public Builder SetAutoCancel(bool autoCancel) => this;
-            public Builder SetOngoing(bool ongoing) => this;
             public Builder SetDefaults(int defaults) => this;
             public Builder SetContentIntent(PendingIntent intent) => this;
             public Notification Build() => n;
@@ -548,7 +528,6 @@ namespace Android.Support.V4.View
         public virtual bool IsViewFromObject(View view, Java.Lang.Object obj) => view == obj;
         public virtual void StartUpdate(ViewGroup container) { }
         public virtual void FinishUpdate(ViewGroup container) { }
-        public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
         public virtual void NotifyDataSetChanged() => Pager?.Populate(true);
     }
 
@@ -671,13 +650,10 @@ namespace Android.Support.V4.Widget
         View Drawer => GetChildAt(1);
 
         public void SetDrawerListener(IDrawerListener l) => listener = l;
-        public void AddDrawerListener(IDrawerListener l) => listener = l;
         public void SetDrawerLockMode(int lockMode) { LockMode = lockMode; if (lockMode == LockModeLockedClosed && IsOpen) CloseDrawer(0); }
         public bool IsDrawerVisible(int gravity) => IsOpen;
-        public bool IsDrawerOpen(int gravity) => IsOpen;
         public void OpenDrawer(int gravity) { if (IsOpen) return; IsOpen = true; listener?.OnDrawerOpened(Drawer); }
         public void CloseDrawer(int gravity) { if (!IsOpen) return; IsOpen = false; listener?.OnDrawerClosed(Drawer); }
-        public void CloseDrawers() => CloseDrawer(0);
 
         public interface IDrawerListener
         {
@@ -686,16 +662,6 @@ namespace Android.Support.V4.Widget
             void OnDrawerSlide(View drawerView, float slideOffset);
             void OnDrawerStateChanged(int newState);
         }
-    }
-}
-
-namespace Android.Support.V4.Content
-{
-    using View = Android.Views.View;
-    public static class ContextCompat
-    {
-        public static void StartForegroundService(Context context, Intent intent) => context.StartForegroundService(intent);
-        public static int GetColor(Context context, int id) => context.Resources.GetColor(id);
     }
 }
 
@@ -722,7 +688,6 @@ namespace Android.Support.V7.App
             return CurrentActionMode = mode;
         }
 
-        public virtual bool OnSupportNavigateUp() => false;
     }
 
     public class AppCompatDialogFragment : DialogFragment
@@ -734,7 +699,6 @@ namespace Android.Support.V7.App
     /// <summary>The action bar's state: title, custom view, home button, list navigation.</summary>
     public class ActionBar : Java.Lang.Object
     {
-        public const int NavigationModeStandard = 0;
         public const int NavigationModeList = 1;
         IOnNavigationListener navigationListener;
 
@@ -750,7 +714,6 @@ namespace Android.Support.V7.App
         public void SetDisplayShowCustomEnabled(bool enabled) => ShowsCustomView = enabled;
         public void SetDisplayHomeAsUpEnabled(bool enabled) => HomeAsUp = enabled;
         public void SetHomeButtonEnabled(bool enabled) { }
-        public void SetDisplayShowTitleEnabled(bool enabled) { }
         public void Show() => IsShowing = true;
         public void Hide() => IsShowing = false;
 
@@ -794,7 +757,6 @@ namespace Android.Support.V7.View
         public string Title { get; set; }
         public Android.Views.View CustomView { get; set; }
         public Java.Lang.Object Tag { get; set; }
-        public void Invalidate() => callback.OnPrepareActionMode(this, Menu);
 
         public void Finish()
         {

@@ -51,9 +51,12 @@ namespace Android.StandIn
             if (error != null) throw new AggregateException(error);
         }
 
-        /// <summary>Starts the UI thread; the action is its first message.</summary>
+        /// <summary>Starts the UI thread; the action is its first message. A loop that was quit ends
+        /// first, and what it left in the queue is dropped.</summary>
         public static void Start(Action first)
         {
+            Thread?.Join();
+            lock (gate) { quit = false; queue.Clear(); }
             Post(first, 0);
             Thread = new Thread(Loop) { Name = "main", IsBackground = true };
             Thread.Start();

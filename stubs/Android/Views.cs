@@ -51,7 +51,6 @@ namespace Android.Views
         public WindowManagerFlags Flags { get; private set; }
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
         public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetSoftInputMode(SoftInput mode) { }
     }
 
     public class MotionEvent : Java.Lang.Object
@@ -62,7 +61,6 @@ namespace Android.Views
         public float X { get; }
         public float Y { get; }
         public float RawX => X;
-        public float RawY => Y;
         public float GetX() => X;
         public float GetY() => Y;
     }
@@ -125,14 +123,8 @@ namespace Android.Views
         public virtual ViewStates Visibility { get => visibility; set => visibility = value; }
         public virtual bool Enabled { get => enabled; set => enabled = value; }
         public bool Clickable { get; set; } = true;
-        public bool LongClickable { get; set; } = true;
-        public bool Focusable { get; set; } = true;
-        public bool FocusableInTouchMode { get; set; }
         public bool Selected { get; set; }
-        public bool Activated { get; set; }
         public float Alpha { get; set; } = 1f;
-        public float TranslationX { get; set; }
-        public float TranslationY { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public Drawable Background { get; set; }
         public IBinder WindowToken { get; } = new Binder();
@@ -159,7 +151,6 @@ namespace Android.Views
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
         public bool HasFocus => Focus.Focused == this;
-        public bool IsFocused => HasFocus;
 
         public bool RequestFocus()
         {
@@ -228,7 +219,6 @@ namespace Android.Views
         public View FindViewById(int id) => Find(id);
         public T FindViewById<T>(int id) where T : View => (T)Find(id);
         internal virtual View Find(int id) => Id == id ? this : null;
-        public View FindViewWithTag(Java.Lang.Object tag) => Walk().FirstOrDefault(v => Equals(v.Tag, tag));
 
         internal virtual IEnumerable<View> Walk() { yield return this; }
 
@@ -236,18 +226,15 @@ namespace Android.Views
         public bool PostDelayed(Action action, long delayMillis) { UiLoop.Post(action, delayMillis); return true; }
 
         public void SetBackgroundResource(int resid) => Background = new ResourceDrawable(resid);
-        public void SetBackgroundColor(Android.Graphics.Color color) => Background = new ColorDrawable(color);
         public void SetBackgroundDrawable(Drawable d) => Background = d;
         public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
         public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
         public void BringToFront() { }
-        public void Invalidate() { }
         public void RequestLayout() { }
         public void RefreshDrawableState() { }
         public void CancelLongPress() { }
         public void StartAnimation(Android.Views.Animations.Animation animation) { }
         public void ClearAnimation() { }
-        public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
 
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) => SetMeasuredDimension(MeasureSpec.GetSize(widthMeasureSpec), MeasureSpec.GetSize(heightMeasureSpec));
         protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { MeasuredWidth = measuredWidth; MeasuredHeight = measuredHeight; }
@@ -311,7 +298,6 @@ namespace Android.Views
         }
 
         public virtual void RemoveView(View view) { if (Children.Remove(view)) view.Parent = null; }
-        public void RemoveViewAt(int index) => RemoveView(Children[index]);
         public void RemoveViews(int start, int count) { foreach (var v in Children.Skip(start).Take(count).ToList()) RemoveView(v); }
         public virtual void RemoveAllViews() { foreach (var v in Children.ToList()) RemoveView(v); }
         public void RemoveAllViewsInLayout() => RemoveAllViews();
@@ -329,7 +315,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
@@ -344,8 +329,6 @@ namespace Android.Views
             public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
-            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
         }
     }
 

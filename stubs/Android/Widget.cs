@@ -74,12 +74,10 @@ namespace Android.Widget
         public int CurrentTextColor { get; private set; }
         public int SelectionStart { get; private set; }
         public int SelectionEnd { get; private set; }
-        public int MaxLines { get; set; }
 
         public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<EditorActionEventArgs> EditorAction;
 
         public void SetText(int resid) => Text = Context.GetString(resid);
         public void SetText(string s) => Text = s;
@@ -87,14 +85,11 @@ namespace Android.Widget
         public void SetError(string error, Drawable icon) => Error = error;
         public void SetError(string error) => Error = error;
         public void SetFilters(IInputFilter[] filters) => this.filters = filters ?? new IInputFilter[0];
-        public IInputFilter[] GetFilters() => filters;
         public void SetTextColor(Color color) => CurrentTextColor = color.ToArgb();
         public void SetTextColor(int color) => CurrentTextColor = color;
-        public void SetTextSize(Android.Util.ComplexUnitType unit, float size) => TextSize = size;
         public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf == null ? null : new Typeface(tf.Name, style);
         public void SetTypeface(Typeface tf) => Typeface = tf;
         public void SetMaxEms(int maxems) { }
-        public void SetSingleLine(bool singleLine) { }
         public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
         public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
         public void SetCompoundDrawables(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
@@ -108,7 +103,6 @@ namespace Android.Widget
         public EditText(Context context) : base(context) { }
         public EditText(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
         public EditText(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
-        public InputTypes InputType { get; set; }
     }
 
     public class Button : TextView
@@ -192,15 +186,12 @@ namespace Android.Widget
         public Drawable Drawable { get; private set; }
         public void SetImageResource(int resId) { ImageResource = resId; Drawable = new ResourceDrawable(resId); }
         public void SetImageDrawable(Drawable drawable) { Drawable = drawable; ImageResource = (drawable as ResourceDrawable)?.Id ?? 0; }
-        public void SetImageBitmap(Bitmap bm) { }
         public void SetScaleType(ScaleType scaleType) { }
 
         public sealed class ScaleType : Java.Lang.Object
         {
             ScaleType() { }
             public static ScaleType CenterInside { get; } = new ScaleType();
-            public static ScaleType FitCenter { get; } = new ScaleType();
-            public static ScaleType CenterCrop { get; } = new ScaleType();
         }
     }
 
@@ -284,7 +275,6 @@ namespace Android.Widget
         public Orientation Orientation { get; set; } = Orientation.Horizontal;
         public void SetGravity(GravityFlags gravity) { }
         public void SetVerticalGravity(GravityFlags gravity) { }
-        public void SetHorizontalGravity(GravityFlags gravity) { }
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -348,7 +338,6 @@ namespace Android.Widget
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
         public void Check(int id) => (FindViewById(id) as RadioButton)?.Toggle();
-        public void ClearCheck() { foreach (var r in Children.OfType<RadioButton>()) r.Checked = false; CheckedRadioButtonId = -1; }
 
         public override void AddView(View child, int index)
         {
@@ -401,11 +390,9 @@ namespace Android.Widget
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
         public virtual bool HasStableIds => false;
-        public virtual bool IsEmpty => Count == 0;
         public virtual void RegisterDataSetObserver(DataSetObserver observer) { lock (observers) observers.Add(observer); }
         public virtual void UnregisterDataSetObserver(DataSetObserver observer) { lock (observers) observers.Remove(observer); }
         public virtual void NotifyDataSetChanged() { foreach (var o in Observers()) o.OnChanged(); }
-        public virtual void NotifyDataSetInvalidated() { foreach (var o in Observers()) o.OnInvalidated(); }
         DataSetObserver[] Observers() { lock (observers) return observers.ToArray(); }
     }
 
@@ -452,14 +439,12 @@ namespace Android.Widget
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
         public IOnItemClickListener OnItemClickListener { get; set; }
         public IOnItemSelectedListener OnItemSelectedListener { get; set; }
         public View EmptyView { get; set; }
         public int Count => RawAdapter?.Count ?? 0;
         public virtual int SelectedItemPosition { get; protected set; } = -1;
         public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItem(SelectedItemPosition) : null;
-        public Java.Lang.Object GetItemAtPosition(int position) => RawAdapter?.GetItem(position);
         public long GetItemIdAtPosition(int position) => RawAdapter?.GetItemId(position) ?? position;
 
         protected void SetRawAdapter(IAdapter adapter)
@@ -559,7 +544,6 @@ namespace Android.Widget
             public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { }
         }
 
-        public class NothingSelectedEventArgs : EventArgs { }
     }
 
     public class AbsListView : AdapterView
@@ -570,9 +554,7 @@ namespace Android.Widget
         public AbsListView(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
 
         public ChoiceMode ChoiceMode { get; set; }
-        public int CheckedItemPosition => ChoiceMode == ChoiceMode.Single && checkedItems.Count > 0 ? checkedItems.First() : -1;
         public SparseBooleanArray CheckedItemPositions => ChoiceMode == ChoiceMode.None ? null : new SparseBooleanArray(checkedItems);
-        public int CheckedItemCount => checkedItems.Count;
         public bool IsItemChecked(int position) => checkedItems.Contains(position);
 
         public void SetItemChecked(int position, bool value)
@@ -582,8 +564,6 @@ namespace Android.Widget
             if (value) checkedItems.Add(position); else checkedItems.Remove(position);
             for (int i = 0; i < ChildCount; i++) if (GetChildAt(i) is CheckedTextView c) c.Checked = checkedItems.Contains(i);
         }
-
-        public void ClearChoices() => checkedItems.Clear();
 
         public override bool PerformItemClick(View view, int position, long id)
         {
@@ -628,7 +608,6 @@ namespace Android.Widget
         }
 
         public void SetSelection(int position, bool animate) => SetSelection(position);
-        public string Prompt { get; set; }
     }
 
     public class ExpandableListView : ListView
@@ -643,7 +622,6 @@ namespace Android.Widget
         public event EventHandler<ChildClickEventArgs> ChildClick;
 
         public void SetAdapter(IExpandableListAdapter adapter) { this.adapter = adapter; Refresh(); }
-        public IExpandableListAdapter ExpandableListAdapter => adapter;
         public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);
         public bool ExpandGroup(int groupPosition) { var r = expanded.Add(groupPosition); Refresh(); return r; }
         public bool CollapseGroup(int groupPosition) { var r = expanded.Remove(groupPosition); Refresh(); return r; }
@@ -792,7 +770,6 @@ namespace Android.Widget
         public View ContentView { get; set; }
         public bool IsShowing { get; private set; }
         public bool OutsideTouchable { get; set; }
-        public bool Focusable { get; set; }
         public void SetBackgroundDrawable(Drawable background) { }
         public void SetWindowLayoutMode(int widthSpec, int heightSpec) { }
         public void ShowAsDropDown(View anchor) { IsShowing = true; Device.ShowPopup(this); }
@@ -803,9 +780,6 @@ namespace Android.Widget
 
 namespace Android.Text
 {
-    [Flags]
-    public enum InputTypes { ClassText = 1, ClassNumber = 2, TextVariationPassword = 0x80 }
-
     public interface IEditable : Java.Lang.ICharSequence { int Length(); }
 
     public class Editable : Java.Lang.Object, IEditable
@@ -865,13 +839,5 @@ namespace Android.Text.Method
     public class LinkMovementMethod : Java.Lang.Object, IMovementMethod
     {
         public static IMovementMethod Instance { get; } = new LinkMovementMethod();
-    }
-}
-
-namespace Android.Widget
-{
-    public class EditorActionEventArgs : EventArgs
-    {
-        public bool Handled { get; set; }
     }
 }

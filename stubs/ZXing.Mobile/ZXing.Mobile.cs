@@ -31,7 +31,6 @@ namespace ZXing.Mobile
         static bool hasGiven;
 
         /// <summary>Whether a scan is waiting for a code.</summary>
-        public static bool IsScanning { get { lock (gate) return waiting != null; } }
 
         /// <summary>The host hands the camera a code (null cancels the scan); it waits for the next Scan if none is open.</summary>
         public static void Deliver(string text)

@@ -216,7 +216,7 @@ namespace Sellaza.AndroidUI.Fragments
             var targetZoneId = m_adapter[position].Id;
             var targetZone = Globals.CurrentZoneLogic.ItemStore.Items.First(z => z.Id == targetZoneId);
             var result = Globals.CurrentZoneLogic.CanAddComponentToZone(targetZone, m_component);
-            // -1 means no message is needed, and only a Success result leaves it at -1.
+            // -1 means no message is needed, and only an Ok result leaves it at -1.
             int resid = -1;
             switch (result)
             {
@@ -334,7 +334,7 @@ namespace Sellaza.AndroidUI.Fragments
                     // The zone logic receives both checkbox states and the local flag, so it can
                     // decide which of ZoneId or TemperatureSensorForZoneId to set.
                     var result = Globals.CurrentZoneLogic.TryAddComponentToZone(m_adapter[m_zoneSpinner.SelectedItemPosition], m_component, m_globalTempChkBox.Checked, m_localTempChkBox.Checked, m_isSwitchLocal);
-                    // Any result other than Success becomes an exception, which skips the
+                    // Any result other than Ok becomes an exception, which skips the
                     // component save below.
                     if (result != SaveComponentResult.Ok)
                         throw new SellazaUnexpectedException("Failed to add component to zone");
