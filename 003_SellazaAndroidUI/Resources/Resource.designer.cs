@@ -654,6 +654,20 @@ namespace Sellaza.AndroidUI
 			public const int zonesettings_comfort_space_not_set = 0x7f0700cd;
 			public const int zonesettings_eco_none_available = 0x7f0700ce;
 			public const int zonesettings_eco_space_not_set = 0x7f0700cf;
+			public const int continue_button = 0x7f0700d0;
+			public const int setup_wizard_start_button = 0x7f0700d1;
+			public const int setup_wizard_demo_button = 0x7f0700d2;
+			public const int setup_wizard_manual_add_button = 0x7f0700d3;
+			public const int override_constant_button = 0x7f0700d4;
+			public const int override_now_button = 0x7f0700d5;
+			public const int override_fromto_button = 0x7f0700d6;
+			public const int override_timer_button = 0x7f0700d7;
+			public const int add_units_search_button = 0x7f0700d8;
+			public const int add_units_manual_button = 0x7f0700d9;
+			public const int exit_demo_mode_button = 0x7f0700da;
+			public const int zone_settings_lock = 0x7f0700db;
+			public const int program_editor_copy_hint = 0x7f0700dc;
+			public const int nfc_connect_text = 0x7f0700dd;
 		}
 
 		public partial class Style
