@@ -106,7 +106,9 @@ namespace Sellaza.AndroidUI {
 				if (nfc == null) {
 					Log.Info(TAG, "Nfc unavailable");
 				} else {
-					nfc.SetNdefPushMessageCallback(new SellazaNfcManager(), this);
+					var nfcManager = new SellazaNfcManager();
+					nfc.SetNdefPushMessageCallback(nfcManager, this);
+					nfc.SetOnNdefPushCompleteCallback(nfcManager, this);
 					Log.Info(TAG, "Got nfc adapter");
 				}
 			}

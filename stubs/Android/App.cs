@@ -36,7 +36,7 @@ namespace Android.App
         public bool NoHistory { get; set; }
         public bool ExcludeFromRecents { get; set; }
         public LaunchMode LaunchMode { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; } = ScreenOrientation.Unspecified;
         public ConfigChanges ConfigurationChanges { get; set; }
         public SoftInput WindowSoftInputMode { get; set; }
     }
@@ -57,7 +57,8 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class IntentFilterAttribute : Attribute
     {
-        public IntentFilterAttribute(string[] actions) { }
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+        public string[] Actions { get; }
         public string[] Categories { get; set; }
         public string DataMimeType { get; set; }
     }

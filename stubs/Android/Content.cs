@@ -226,10 +226,17 @@ namespace Android.Content
 
         void Write(Dictionary<string, object> changes, bool clear)
         {
+            var changed = new List<string>();
             lock (map)
             {
                 if (clear) map.Clear();
-                foreach (var kv in changes) { if (kv.Value == null) map.Remove(kv.Key); else map[kv.Key] = kv.Value; }
+                foreach (var kv in changes)
+                {
+                    // Listeners hear of a key only when its value changes.
+                    if (kv.Value == null ? !map.ContainsKey(kv.Key) : map.TryGetValue(kv.Key, out var old) && Equals(old, kv.Value)) continue;
+                    changed.Add(kv.Key);
+                    if (kv.Value == null) map.Remove(kv.Key); else map[kv.Key] = kv.Value;
+                }
                 var root = new XElement("map", map.Select(kv => kv.Value is string s
                     ? new XElement("string", new XAttribute("name", kv.Key), s)
                     : new XElement(kv.Value is bool ? "boolean" : kv.Value.GetType().Name == "Int32" ? "int" : kv.Value is long ? "long" : "float",
@@ -239,7 +246,7 @@ namespace Android.Content
             }
             ISharedPreferencesOnSharedPreferenceChangeListener[] ls;
             lock (listeners) ls = listeners.ToArray();
-            foreach (var key in changes.Keys) foreach (var l in ls) UiLoop.Run(() => l.OnSharedPreferenceChanged(this, key));
+            foreach (var key in changed) foreach (var l in ls) UiLoop.Run(() => l.OnSharedPreferenceChanged(this, key));
         }
 
         class Editor : Java.Lang.Object, ISharedPreferencesEditor

@@ -1,6 +1,6 @@
 // Stand-in for the Android system around the app: the activity stack, started and bound services,
-// shown dialogs and toasts, the Wi-Fi and NFC hardware, and the app's data folder. The host runner
-// starts the app through this class and reads the screen from it.
+// shown dialogs and toasts, one phone-sized screen, the Wi-Fi and NFC hardware, and the app's data
+// folder. The host runner starts the app through this class and reads the screen from it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +10,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Android.Views;
 
 namespace Android.StandIn
 {
@@ -29,6 +30,36 @@ namespace Android.StandIn
         /// <summary>Whether the device has NFC; ANDROID_NFC=1 says it has.</summary>
         public static bool HasNfc { get; set; } = Environment.GetEnvironmentVariable("ANDROID_NFC") == "1";
         public static Android.Net.Wifi.WifiManager Wifi { get; } = new Android.Net.Wifi.WifiManager();
+        public static Android.Nfc.NfcAdapter Nfc { get; } = new Android.Nfc.NfcAdapter();
+        const string NdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
+
+        /// <summary>
+        /// Another phone's NDEF message comes near: one MIME record of the type the app's NDEF_DISCOVERED
+        /// filter names, with the payload, goes to the activity that filter belongs to.
+        /// </summary>
+        public static void NfcDiscovered(string payload)
+        {
+            if (!HasNfc) throw new InvalidOperationException("the device has no NFC (ANDROID_NFC=1 gives it)");
+            var type = AppAssembly.GetTypes().SelectMany(t => t.GetCustomAttributes<IntentFilterAttribute>()).FirstOrDefault(f => f.Actions.Contains(NdefDiscovered))?.DataMimeType
+                ?? throw new InvalidOperationException("the app takes no NDEF_DISCOVERED intent");
+            var record = new Android.Nfc.NdefRecord(Android.Nfc.NdefRecord.TnfMimeMedia, System.Text.Encoding.ASCII.GetBytes(type), new byte[0], System.Text.Encoding.UTF8.GetBytes(payload));
+            var intent = new Intent(NdefDiscovered) { Type = type };
+            intent.ExtrasBundle.Map[Android.Nfc.NfcAdapter.ExtraNdefMessages] = new IParcelable[] { new Android.Nfc.NdefMessage(new[] { record }) };
+            StartActivity(intent, null, -1);
+        }
+
+        /// <summary>
+        /// This phone is held to another: the registered push callback is asked for the message to
+        /// share (on a thread of its own, as a binder thread asks it), then the push-complete
+        /// callback hears that it was sent. Null where there is nothing to share.
+        /// </summary>
+        public static Android.Nfc.NdefMessage Beam()
+        {
+            if (!HasNfc) throw new InvalidOperationException("the device has no NFC (ANDROID_NFC=1 gives it)");
+            var message = Nfc.PushCallback?.CreateNdefMessage(new Android.Nfc.NfcEvent());
+            if (message != null) Nfc.PushCompleteCallback?.OnNdefPushComplete(new Android.Nfc.NfcEvent());
+            return message;
+        }
         public static NotificationManager Notifications { get; } = new NotificationManager();
         public static List<string> Toasts { get; } = new List<string>();
         /// <summary>Where the device's messages (toasts, notifications, outside intents) go.</summary>
@@ -37,6 +68,36 @@ namespace Android.StandIn
         public static IReadOnlyList<Activity> Activities { get { lock (stack) return stack.ToList(); } }
         public static Activity Current { get { lock (stack) return stack.LastOrDefault(a => !a.IsFinishing); } }
         public static IReadOnlyList<Dialog> Dialogs { get { lock (dialogs) return dialogs.ToList(); } }
+        /// <summary>The dialogs shown over the current activity (the others' wait behind it).</summary>
+        public static IReadOnlyList<Dialog> ShownDialogs { get { var a = Current; return Dialogs.Where(d => d.Context == a || !(d.Context is Activity)).ToList(); } }
+
+        // The screen, in px (1 dp is 1 px): a dialog is as wide as DialogWidth.
+        public const int ScreenWidth = 360, ScreenHeight = 640, DialogWidth = 320;
+        /// <summary>Set when a view asks for layout; the UI thread lays the screen out after the message that set it.</summary>
+        public static volatile bool LayoutRequested = true;
+
+        /// <summary>Measures and places every activity's views on the screen, and the shown dialogs and popups, until no view asks again.</summary>
+        internal static void LayoutScreen()
+        {
+            for (int pass = 0; pass < 8 && LayoutRequested; pass++)
+            {
+                LayoutRequested = false;
+                foreach (var a in Activities)
+                {
+                    // An activity locked to landscape sees the screen turned.
+                    bool turned = Info(a.GetType()).ScreenOrientation == ScreenOrientation.Landscape;
+                    if (a.Decor != null) Lay(a.Decor, turned ? ScreenHeight : ScreenWidth, MeasureSpecMode.Exactly, turned ? ScreenWidth : ScreenHeight, MeasureSpecMode.Exactly);
+                }
+                foreach (var d in Dialogs) Lay(d.Frame, DialogWidth, MeasureSpecMode.Exactly, ScreenHeight, MeasureSpecMode.AtMost);
+                foreach (var p in Popups) if (p.ContentView != null) Lay(p.ContentView, ScreenWidth, MeasureSpecMode.AtMost, ScreenHeight, MeasureSpecMode.AtMost);
+            }
+        }
+
+        static void Lay(Android.Views.View root, int w, MeasureSpecMode wm, int h, MeasureSpecMode hm)
+        {
+            root.Measure(MeasureSpec.MakeMeasureSpec(w, wm), MeasureSpec.MakeMeasureSpec(h, hm));
+            root.Layout(0, 0);
+        }
 
         /// <summary>Starts the app as the launcher does: the [Application] class, then the main activity. Call on the UI thread.</summary>
         public static void Launch(Assembly app)
@@ -56,6 +117,9 @@ namespace Android.StandIn
 
         public static void StartActivity(Intent intent, Activity caller, int requestCode)
         {
+            // An intent without a class goes to the app's activity whose [IntentFilter] takes its action and type.
+            intent.Target = intent.Target ?? AppAssembly?.GetTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>()
+                .Any(f => f.Actions.Contains(intent.Action) && (f.DataMimeType == null || f.DataMimeType == intent.Type)));
             if (intent.Target == null)
             {
                 // Nothing on this device handles outside intents (browser, viewer): say so.
@@ -158,10 +222,10 @@ namespace Android.StandIn
             lock (stack) stack.Remove(activity);
         }
 
-        /// <summary>The back key: closes the open dialog, else goes to the current activity.</summary>
+        /// <summary>The back key: closes the dialog open over the current activity, else goes to the activity.</summary>
         public static void Back()
         {
-            var dialog = Dialogs.LastOrDefault();
+            var dialog = ShownDialogs.LastOrDefault();
             if (dialog != null) { if (dialog.Cancelable) dialog.Cancel(); return; }
             Current?.OnBackPressed();
         }
@@ -175,6 +239,39 @@ namespace Android.StandIn
 
         /// <summary>A finger on the view at (x, y): touch down and up, then the click.</summary>
         public static bool Tap(Android.Views.View v, float x, float y) => v.Tap(x, y);
+
+        /// <summary>
+        /// A finger put down at (x1, y1) of the view, moved in steps to (x2, y2) and lifted, each
+        /// event a message of its own. The touch goes to the deepest view under the finger, then up
+        /// through its parents until one takes it; that one gets the moves and the lift.
+        /// </summary>
+        public static bool Drag(Android.Views.View v, float x1, float y1, float x2, float y2, int steps = 4)
+        {
+            Android.Views.View taker = null;
+            var at = new int[2];
+            UiLoop.Invoke(() =>
+            {
+                v.GetLocationOnScreen(at);
+                var (hit, _, _) = v.HitTest(x1, y1);
+                for (var t = hit; t != null && taker == null; t = t.Parent as Android.Views.View)
+                    if (t.DispatchTouch(Event(t, MotionEventActions.Down, at[0] + x1, at[1] + y1))) taker = t;
+            });
+            if (taker == null) return false;
+            for (int i = 1; i <= steps; i++)
+            {
+                float x = x1 + (x2 - x1) * i / steps, y = y1 + (y2 - y1) * i / steps;
+                UiLoop.Invoke(() => taker.DispatchTouch(Event(taker, MotionEventActions.Move, at[0] + x, at[1] + y)));
+            }
+            UiLoop.Invoke(() => taker.DispatchTouch(Event(taker, MotionEventActions.Up, at[0] + x2, at[1] + y2)));
+            return true;
+        }
+
+        static MotionEvent Event(Android.Views.View v, MotionEventActions action, float rawX, float rawY)
+        {
+            var at = new int[2];
+            v.GetLocationOnScreen(at);
+            return new MotionEvent(action, rawX - at[0], rawY - at[1], rawX, rawY);
+        }
 
         /// <summary>The menu shown: the action mode's if one is open, else the options menu.</summary>
         public static Android.Views.IMenu Menu(Activity a) => (a as Android.Support.V7.App.AppCompatActivity)?.CurrentActionMode?.Menu ?? a.CurrentMenu;

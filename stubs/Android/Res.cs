@@ -315,9 +315,20 @@ namespace Android.StandIn
             var view = ctor != null ? (View)ctor.Invoke(new object[] { context, attrs })
                 : (View)Activator.CreateInstance(type, context);
             if (ctor == null) view.Apply(attrs);
+            if (attrs["layout_width"] != null) view.LayoutParameters = Params(attrs, parent);
             if (view is ViewGroup group) AddChildren(context, e, group);
             view.FinishInflate();
             return view;
+        }
+
+        /// <summary>The layout size an element asks of its parent: match_parent, wrap_content, dp (1 dp is 1 px), a weight in a linear layout.</summary>
+        static ViewGroup.LayoutParams Params(AttributeSet a, ViewGroup parent)
+        {
+            int Size(string v) => v == "match_parent" || v == "fill_parent" ? ViewGroup.LayoutParams.MatchParent : v == null || v == "wrap_content" ? ViewGroup.LayoutParams.WrapContent
+                : v.StartsWith("@") ? (int)ResourceStore.Dimension(ResourceStore.Resolve(v)) : (int)float.Parse(Regex.Match(v, @"^-?[\d.]+").Value, CultureInfo.InvariantCulture);
+            int w = Size(a["layout_width"]), h = Size(a["layout_height"]);
+            if (parent is LinearLayout) return new LinearLayout.LayoutParams(w, h, float.Parse(a["layout_weight"] ?? "0", CultureInfo.InvariantCulture));
+            return parent is RelativeLayout ? new RelativeLayout.LayoutParams(w, h) : new FrameLayout.LayoutParams(w, h);
         }
 
         static void AddChildren(Context context, XElement e, ViewGroup group)

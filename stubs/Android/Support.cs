@@ -38,7 +38,13 @@ namespace Android.Support.V4.App
         public bool IsDetached { get; internal set; }
         public bool IsHidden { get; internal set; }
         public virtual bool IsVisible => IsAdded && !IsHidden && View != null && View.Visibility == ViewStates.Visible && State >= 3;
-        public bool HasOptionsMenu { get; set; }
+        /// <summary>Setting it on an added fragment builds the activity's menu again.</summary>
+        public bool HasOptionsMenu { get => hasMenu; set { if (hasMenu == value) return; hasMenu = value; InvalidateMenu(); } }
+        bool hasMenu;
+        /// <summary>Whether the fragment's items go into the menu: a pager's pages that are not shown add none (setMenuVisibility).</summary>
+        internal bool MenuVisible = true;
+        internal void SetMenuVisible(bool visible) { if (MenuVisible == visible) return; MenuVisible = visible; InvalidateMenu(); }
+        void InvalidateMenu() { if (hasMenu && IsAdded && !IsHidden) Activity?.InvalidateOptionsMenu(); }
         public bool RetainInstance { get; set; }
         public Fragment TargetFragment { get; private set; }
         public int TargetRequestCode { get; private set; }
@@ -437,7 +443,7 @@ namespace Android.Support.V4.App
 
         internal override void AddFragmentMenus(Menu menu)
         {
-            foreach (var f in SupportFragmentManager.All().Where(f => f.HasOptionsMenu && f.State >= 3 && !f.IsHidden))
+            foreach (var f in SupportFragmentManager.All().Where(f => f.HasOptionsMenu && f.MenuVisible && f.State >= 3 && !f.IsHidden))
             {
                 f.OnCreateOptionsMenu(menu, MenuInflater);
                 f.OnPrepareOptionsMenu(menu);
@@ -445,7 +451,7 @@ namespace Android.Support.V4.App
         }
 
         internal override bool SelectMenuItem(IMenuItem item)
-            => base.SelectMenuItem(item) || SupportFragmentManager.All().Where(f => f.HasOptionsMenu && f.State >= 3).Any(f => f.OnOptionsItemSelected(item));
+            => base.SelectMenuItem(item) || SupportFragmentManager.All().Where(f => f.HasOptionsMenu && f.MenuVisible && f.State >= 3).Any(f => f.OnOptionsItemSelected(item));
     }
 
     /// <summary>Pages are fragments, added to the pager's fragment manager as the pager needs them.</summary>
@@ -462,6 +468,7 @@ namespace Android.Support.V4.App
             var f = manager.FindFragmentByTag(tag);
             if (f != null) { f.IsDetached = false; manager.MoveTo(f, manager.HostState); return f; }
             f = GetItem(position);
+            if (f != primary) f.MenuVisible = false;
             f.InlineContainer = container;
             manager.Attach(f, tag, container.Id);
             return f;
@@ -475,6 +482,17 @@ namespace Android.Support.V4.App
         }
 
         public override bool IsViewFromObject(View view, Java.Lang.Object obj) => ((Fragment)obj).View == view;
+
+        Fragment primary;
+
+        /// <summary>The page shown: only its menu items are in the menu.</summary>
+        public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object obj)
+        {
+            if (obj == primary) return;
+            primary?.SetMenuVisible(false);
+            primary = (Fragment)obj;
+            primary?.SetMenuVisible(true);
+        }
     }
 
     public static class ActivityCompat
@@ -527,6 +545,7 @@ namespace Android.Support.V4.View
         public virtual void DestroyItem(ViewGroup container, int position, Java.Lang.Object obj) { }
         public virtual bool IsViewFromObject(View view, Java.Lang.Object obj) => view == obj;
         public virtual void StartUpdate(ViewGroup container) { }
+        public virtual void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object obj) { }
         public virtual void FinishUpdate(ViewGroup container) { }
         public virtual void NotifyDataSetChanged() => Pager?.Populate(true);
     }
@@ -591,6 +610,7 @@ namespace Android.Support.V4.View
                 if (kv.Key >= n || Math.Abs(kv.Key - current) > OffscreenPageLimit) { adapter.DestroyItem(this, kv.Key, kv.Value); items.Remove(kv.Key); }
             for (int i = Math.Max(0, current - OffscreenPageLimit); i <= Math.Min(n - 1, current + OffscreenPageLimit); i++)
                 if (!items.ContainsKey(i)) items[i] = adapter.InstantiateItem(this, i);
+            if (items.TryGetValue(current, out var shown)) adapter.SetPrimaryItem(this, current, shown);
             adapter.FinishUpdate(this);
         }
 

@@ -89,11 +89,18 @@ namespace Android.StandIn
                     }
                     if (quit) return;
                 }
-                try { next.Action(); }
-                catch (Exception e)
-                {
-                    if (!Android.Runtime.AndroidEnvironment.Raise(e)) OnError(e);
-                }
+                Guarded(next.Action);
+                // Then the frame: the screen is laid out again where a view asked for it.
+                if (Device.LayoutRequested) Guarded(Device.LayoutScreen);
+            }
+        }
+
+        static void Guarded(Action action)
+        {
+            try { action(); }
+            catch (Exception e)
+            {
+                if (!Android.Runtime.AndroidEnvironment.Raise(e)) OnError(e);
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Android.Views: views that keep their state (id, tag, visibility, enabled, focus,
 // layout values) and raise their events; view groups, the layout inflater, options menus read
-// from Resources/menu, and the input events the app handles. Nothing is measured or drawn.
+// from Resources/menu, and the input events the app handles. Views are measured and laid out on
+// one phone-sized screen (see Device.LayoutScreen) in a plain way; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +38,20 @@ namespace Android.Views
     {
         public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3fffffff) | (int)mode;
         public static int GetSize(int measureSpec) => measureSpec & 0x3fffffff;
+        public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & unchecked((int)0xc0000000));
+
+        /// <summary>A size that fits the spec: exactly its size, at most its size, or the content's.</summary>
+        internal static int Resolve(int spec, int content)
+            => GetMode(spec) == MeasureSpecMode.Exactly ? GetSize(spec) : GetMode(spec) == MeasureSpecMode.AtMost ? Math.Min(content, GetSize(spec)) : content;
+
+        /// <summary>The spec a child gets for its layout size, from its parent's spec less what is used.</summary>
+        internal static int ForChild(int spec, int used, int childSize)
+        {
+            int size = Math.Max(0, GetSize(spec) - used);
+            if (childSize >= 0) return MakeMeasureSpec(childSize, MeasureSpecMode.Exactly);
+            if (GetMode(spec) == MeasureSpecMode.Unspecified) return MakeMeasureSpec(size, MeasureSpecMode.Unspecified);
+            return MakeMeasureSpec(size, childSize == ViewGroup.LayoutParams.MatchParent ? GetMode(spec) : MeasureSpecMode.AtMost);
+        }
     }
 
     public class ContextThemeWrapper : ContextWrapper
@@ -55,12 +70,15 @@ namespace Android.Views
 
     public class MotionEvent : Java.Lang.Object
     {
-        public MotionEvent(MotionEventActions action, float x = 0, float y = 0) { Action = action; X = x; Y = y; }
+        public MotionEvent(MotionEventActions action, float x = 0, float y = 0) : this(action, x, y, x, y) { }
+        /// <summary>An event at (x, y) in the view's own coordinates, (rawX, rawY) on the screen.</summary>
+        public MotionEvent(MotionEventActions action, float x, float y, float rawX, float rawY) { Action = action; X = x; Y = y; RawX = rawX; RawY = rawY; }
         public MotionEventActions Action { get; }
         public MotionEventActions ActionMasked => Action;
         public float X { get; }
         public float Y { get; }
-        public float RawX => X;
+        public float RawX { get; }
+        public float RawY { get; }
         public float GetX() => X;
         public float GetY() => Y;
     }
@@ -120,12 +138,13 @@ namespace Android.Views
         public View RootView { get { var v = this; while (v.Parent is View p) v = p; return v; } }
         public Resources Resources => Context?.Resources ?? Resources.Instance;
         public string ContentDescription { get; set; }
-        public virtual ViewStates Visibility { get => visibility; set => visibility = value; }
+        public virtual ViewStates Visibility { get => visibility; set { if (visibility != value) StandIn.Device.LayoutRequested = true; visibility = value; } }
         public virtual bool Enabled { get => enabled; set => enabled = value; }
         public bool Clickable { get; set; } = true;
         public bool Selected { get; set; }
         public float Alpha { get; set; } = 1f;
-        public ViewGroup.LayoutParams LayoutParameters { get; set; }
+        public ViewGroup.LayoutParams LayoutParameters { get => layoutParameters; set { layoutParameters = value; RequestLayout(); } }
+        ViewGroup.LayoutParams layoutParameters;
         public Drawable Background { get; set; }
         public IBinder WindowToken { get; } = new Binder();
         public bool IsShown { get { for (View v = this; v != null; v = v.Parent as View) if (v.Visibility != ViewStates.Visible) return false; return true; } }
@@ -142,9 +161,12 @@ namespace Android.Views
         public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
-        public bool IsLayoutRequested => false;
+        public bool IsLayoutRequested => StandIn.Device.LayoutRequested;
 
-        public event EventHandler Click;
+        EventHandler click;
+        /// <summary>The framework's own click listener (a tab's, say): the app's first Click handler replaces it, as setOnClickListener does.</summary>
+        internal EventHandler OwnClick;
+        public event EventHandler Click { add { OwnClick = null; click += value; } remove { click -= value; } }
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<KeyEventArgs> KeyPress;
@@ -177,7 +199,7 @@ namespace Android.Views
             if (!Enabled) return false;
             if (DispatchTouch(new MotionEvent(MotionEventActions.Down, x, y)) | DispatchTouch(new MotionEvent(MotionEventActions.Up, x, y))) return true;
             OnClickPerformed();
-            Click?.Invoke(this, EventArgs.Empty);
+            (click ?? OwnClick)?.Invoke(this, EventArgs.Empty);
             return true;
         }
 
@@ -213,8 +235,9 @@ namespace Android.Views
         }
 
         public virtual bool OnTouchEvent(MotionEvent e) => false;
-        public bool HasClickHandler => Click != null;
+        public bool HasClickHandler => click != null || OwnClick != null;
         public bool HasLongClickHandler => LongClick != null;
+        public bool HasTouchHandler => Touch != null;
 
         public View FindViewById(int id) => Find(id);
         public T FindViewById<T>(int id) where T : View => (T)Find(id);
@@ -227,22 +250,59 @@ namespace Android.Views
 
         public void SetBackgroundResource(int resid) => Background = new ResourceDrawable(resid);
         public void SetBackgroundDrawable(Drawable d) => Background = d;
-        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
-        public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
+        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; RequestLayout(); }
+
+        public void GetLocationOnScreen(int[] location)
+        {
+            location[0] = location[1] = 0;
+            for (var v = this; v != null; v = v.Parent as View) { location[0] += v.Left; location[1] += v.Top; }
+        }
+
         public void BringToFront() { }
-        public void RequestLayout() { }
-        public void RefreshDrawableState() { }
+        public void RequestLayout() => StandIn.Device.LayoutRequested = true;
+        /// <summary>The states the view's drawables are drawn for (attribute ids, 0 for a free slot).</summary>
+        public int[] DrawableState { get; private set; } = new int[0];
+        public void RefreshDrawableState() => DrawableState = OnCreateDrawableState(0);
         public void CancelLongPress() { }
         public void StartAnimation(Android.Views.Animations.Animation animation) { }
         public void ClearAnimation() { }
 
-        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) => SetMeasuredDimension(MeasureSpec.GetSize(widthMeasureSpec), MeasureSpec.GetSize(heightMeasureSpec));
+        // Measuring and layout: a leaf's content has a plain size; groups size and place their children.
+        internal virtual int ContentWidth => 48;
+        internal virtual int ContentHeight => 48;
+
+        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+            => SetMeasuredDimension(MeasureSpec.Resolve(widthMeasureSpec, ContentWidth + PaddingLeft + PaddingRight), MeasureSpec.Resolve(heightMeasureSpec, ContentHeight + PaddingTop + PaddingBottom));
         protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { MeasuredWidth = measuredWidth; MeasuredHeight = measuredHeight; }
+        internal void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
+
+        /// <summary>Places the view in its parent at its measured size; a new size is told to OnSizeChanged before the children are placed.</summary>
+        internal void Layout(int left, int top)
+        {
+            Left = left;
+            Top = top;
+            int oldw = Width, oldh = Height;
+            Width = MeasuredWidth;
+            Height = MeasuredHeight;
+            if (Width != oldw || Height != oldh) OnSizeChanged(Width, Height, oldw, oldh);
+            LayoutChildren();
+        }
+
+        internal virtual void LayoutChildren() { }
+
+        /// <summary>The deepest shown view under a point given in this view's coordinates, and the point in its own.</summary>
+        internal virtual (View, float, float) HitTest(float x, float y) => (this, x, y);
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
         protected virtual IParcelable OnSaveInstanceState() => null;
         protected virtual void OnRestoreInstanceState(IParcelable state) { }
         public virtual int[] OnCreateDrawableState(int extraSpace) => new int[extraSpace];
-        protected static int[] MergeDrawableStates(int[] baseState, int[] additionalState) => baseState.Concat(additionalState).ToArray();
+        /// <summary>Copies the states into the first free slots of baseState, in place, and returns it.</summary>
+        protected static int[] MergeDrawableStates(int[] baseState, int[] additionalState)
+        {
+            int at = Array.IndexOf(baseState, 0);
+            additionalState.CopyTo(baseState, at);
+            return baseState;
+        }
 
         public class LongClickEventArgs : EventArgs
         {
@@ -295,9 +355,10 @@ namespace Android.Views
             if (child.Parent != null) throw new InvalidOperationException("The specified child already has a parent.");
             child.Parent = this;
             if (index < 0 || index > Children.Count) Children.Add(child); else Children.Insert(index, child);
+            RequestLayout();
         }
 
-        public virtual void RemoveView(View view) { if (Children.Remove(view)) view.Parent = null; }
+        public virtual void RemoveView(View view) { if (Children.Remove(view)) { view.Parent = null; RequestLayout(); } }
         public void RemoveViews(int start, int count) { foreach (var v in Children.Skip(start).Take(count).ToList()) RemoveView(v); }
         public virtual void RemoveAllViews() { foreach (var v in Children.ToList()) RemoveView(v); }
         public void RemoveAllViewsInLayout() => RemoveAllViews();
@@ -311,6 +372,127 @@ namespace Android.Views
         }
 
         internal override IEnumerable<View> Walk() => new[] { (View)this }.Concat(Children.ToList().SelectMany(c => c.Walk()));
+
+        // Layout: by default children lie on top of each other at the padding (plus margins and a
+        // relative layout's alignment rules), as in a frame; a group's content is its largest child.
+        internal virtual LayoutParams DefaultParams => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+        internal IEnumerable<View> Laid => Children.Where(c => c.Visibility != ViewStates.Gone).ToList();
+        internal LayoutParams ParamsOf(View c) => c.LayoutParameters ?? DefaultParams;
+        internal static (int L, int T, int R, int B) Margins(LayoutParams lp) => lp is MarginLayoutParams m ? (m.LeftMargin, m.TopMargin, m.RightMargin, m.BottomMargin) : (0, 0, 0, 0);
+
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            var (w, h) = MeasureChildren(widthMeasureSpec, heightMeasureSpec);
+            SetMeasuredDimension(MeasureSpec.Resolve(widthMeasureSpec, w + PaddingLeft + PaddingRight), MeasureSpec.Resolve(heightMeasureSpec, h + PaddingTop + PaddingBottom));
+        }
+
+        /// <summary>Measures the children; gives the size of the content they make.</summary>
+        internal virtual (int, int) MeasureChildren(int widthSpec, int heightSpec)
+        {
+            int w = 0, h = 0;
+            foreach (var c in Laid)
+            {
+                var lp = ParamsOf(c);
+                var m = Margins(lp);
+                c.Measure(MeasureSpec.ForChild(widthSpec, PaddingLeft + PaddingRight + m.L + m.R, lp.Width), MeasureSpec.ForChild(heightSpec, PaddingTop + PaddingBottom + m.T + m.B, lp.Height));
+                w = Math.Max(w, c.MeasuredWidth + m.L + m.R);
+                h = Math.Max(h, c.MeasuredHeight + m.T + m.B);
+            }
+            return (w, h);
+        }
+
+        internal override void LayoutChildren()
+        {
+            foreach (var c in Laid)
+            {
+                var lp = ParamsOf(c);
+                var m = Margins(lp);
+                int left = PaddingLeft + m.L, top = PaddingTop + m.T;
+                if (lp is Android.Widget.RelativeLayout.LayoutParams r)
+                {
+                    if (r.Has(Android.Widget.LayoutRules.AlignParentRight)) left = Width - PaddingRight - m.R - c.MeasuredWidth;
+                    if (r.Has(Android.Widget.LayoutRules.AlignParentBottom)) top = Height - PaddingBottom - m.B - c.MeasuredHeight;
+                    if (r.Has(Android.Widget.LayoutRules.CenterHorizontal) || r.Has(Android.Widget.LayoutRules.CenterInParent)) left = (Width - c.MeasuredWidth) / 2;
+                    if (r.Has(Android.Widget.LayoutRules.CenterVertical) || r.Has(Android.Widget.LayoutRules.CenterInParent)) top = (Height - c.MeasuredHeight) / 2;
+                }
+                c.Layout(left, top);
+            }
+        }
+
+        /// <summary>Children in a row or a column: weights share out what is left of a group of exact size (elsewhere a weighted child of size 0 wraps its content).</summary>
+        internal (int, int) MeasureStack(int widthSpec, int heightSpec, bool vertical)
+        {
+            int mainSpec = vertical ? heightSpec : widthSpec, crossSpec = vertical ? widthSpec : heightSpec;
+            int mainPad = vertical ? PaddingTop + PaddingBottom : PaddingLeft + PaddingRight, crossPad = vertical ? PaddingLeft + PaddingRight : PaddingTop + PaddingBottom;
+            int used = 0, cross = 0;
+            float weights = 0;
+            var kids = Laid.ToList();
+            int Main(View c) => vertical ? c.MeasuredHeight : c.MeasuredWidth;
+            void Measure(View c, int mainSize, bool exact)
+            {
+                var lp = ParamsOf(c);
+                var m = Margins(lp);
+                int crossChild = MeasureSpec.ForChild(crossSpec, crossPad + (vertical ? m.L + m.R : m.T + m.B), vertical ? lp.Width : lp.Height);
+                int mainChild = exact ? MeasureSpec.MakeMeasureSpec(Math.Max(0, mainSize), MeasureSpecMode.Exactly) : MeasureSpec.ForChild(mainSpec, mainPad + used + (vertical ? m.T + m.B : m.L + m.R), mainSize);
+                if (vertical) c.Measure(crossChild, mainChild); else c.Measure(mainChild, crossChild);
+            }
+            bool exact = MeasureSpec.GetMode(mainSpec) == MeasureSpecMode.Exactly;
+            foreach (var c in kids)
+            {
+                var lp = ParamsOf(c);
+                var m = Margins(lp);
+                weights += Weight(lp);
+                int size = vertical ? lp.Height : lp.Width;
+                Measure(c, size == 0 && Weight(lp) > 0 && !exact ? LayoutParams.WrapContent : size, false);
+                used += Main(c) + (vertical ? m.T + m.B : m.L + m.R);
+            }
+            if (weights > 0 && exact)
+            {
+                int left = MeasureSpec.GetSize(mainSpec) - mainPad - used;
+                foreach (var c in kids.Where(c => Weight(ParamsOf(c)) > 0))
+                {
+                    float w = Weight(ParamsOf(c));
+                    int share = (int)(left * w / weights);
+                    left -= share;
+                    weights -= w;
+                    used += share;
+                    Measure(c, Main(c) + share, true);
+                }
+            }
+            foreach (var c in kids)
+            {
+                var m = Margins(ParamsOf(c));
+                cross = Math.Max(cross, (vertical ? c.MeasuredWidth + m.L + m.R : c.MeasuredHeight + m.T + m.B));
+            }
+            return vertical ? (cross, used) : (used, cross);
+        }
+
+        static float Weight(LayoutParams lp) => lp is Android.Widget.LinearLayout.LayoutParams l ? l.Weight : 0;
+
+        internal void LayoutStack(bool vertical)
+        {
+            int at = vertical ? PaddingTop : PaddingLeft;
+            foreach (var c in Laid)
+            {
+                var m = Margins(ParamsOf(c));
+                at += vertical ? m.T : m.L;
+                if (vertical) c.Layout(PaddingLeft + m.L, at); else c.Layout(at, PaddingTop + m.T);
+                at += (vertical ? c.MeasuredHeight + m.B : c.MeasuredWidth + m.R);
+            }
+        }
+
+        /// <summary>Children are asked from the one drawn on top down, as touches are dispatched.</summary>
+        internal override (View, float, float) HitTest(float x, float y)
+        {
+            int n = Children.Count;
+            for (int i = n - 1; i >= 0; i--)
+            {
+                var c = GetChildAt(ChildrenDrawingOrderEnabled ? GetChildDrawingOrder(n, i) : i);
+                if (c == null || c.Visibility != ViewStates.Visible || x < c.Left || x >= c.Right || y < c.Top || y >= c.Bottom) continue;
+                return c.HitTest(x - c.Left, y - c.Top);
+            }
+            return (this, x, y);
+        }
 
         public class LayoutParams : Java.Lang.Object
         {
@@ -329,6 +511,7 @@ namespace Android.Views
             public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }
+            public int BottomMargin { get; set; }
         }
     }
 

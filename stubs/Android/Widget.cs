@@ -58,6 +58,7 @@ namespace Android.Widget
                 foreach (var f in filters) if (f is InputFilterLengthFilter l && s.Length > l.Max) s = s.Substring(0, l.Max);
                 BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(old, 0, old.Length, s.Length));
                 text = s;
+                if (s != old) RequestLayout();
                 TextChanged?.Invoke(this, new TextChangedEventArgs(s, 0, old.Length, s.Length));
                 AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new Editable(this)));
             }
@@ -96,6 +97,10 @@ namespace Android.Widget
         public void SetSelection(int index) { SelectionStart = SelectionEnd = Math.Min(index, text.Length); }
         public void SetSelection(int start, int stop) { SelectionStart = start; SelectionEnd = stop; }
         public override string ToString() => text;
+
+        // Plain text metrics: 8 px a character, 20 px a line.
+        internal override int ContentWidth => text.Split('\n').Max(l => l.Length) * 8;
+        internal override int ContentHeight => (text.Count(c => c == '\n') + 1) * 20;
     }
 
     public class EditText : TextView
@@ -249,6 +254,7 @@ namespace Android.Widget
         public FrameLayout(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
         public FrameLayout(Context context, Android.Util.IAttributeSet attrs, int defStyle) : base(context, attrs) { }
         public FrameLayout(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+        internal override ViewGroup.LayoutParams DefaultParams => new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -273,6 +279,9 @@ namespace Android.Widget
         }
 
         public Orientation Orientation { get; set; } = Orientation.Horizontal;
+        internal override ViewGroup.LayoutParams DefaultParams => new LayoutParams(Orientation == Orientation.Vertical ? LayoutParams.MatchParent : LayoutParams.WrapContent, LayoutParams.WrapContent);
+        internal override (int, int) MeasureChildren(int widthSpec, int heightSpec) => MeasureStack(widthSpec, heightSpec, Orientation == Orientation.Vertical);
+        internal override void LayoutChildren() => LayoutStack(Orientation == Orientation.Vertical);
         public void SetGravity(GravityFlags gravity) { }
         public void SetVerticalGravity(GravityFlags gravity) { }
 
@@ -299,8 +308,10 @@ namespace Android.Widget
         {
             public LayoutParams(int width, int height) : base(width, height) { }
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
-            public void AddRule(LayoutRules verb) { }
-            public void AddRule(LayoutRules verb, int anchor) { }
+            readonly HashSet<LayoutRules> rules = new HashSet<LayoutRules>();
+            public void AddRule(LayoutRules verb) => rules.Add(verb);
+            public void AddRule(LayoutRules verb, int anchor) => rules.Add(verb);
+            internal bool Has(LayoutRules verb) => rules.Contains(verb);
         }
     }
 
@@ -401,7 +412,13 @@ namespace Android.Widget
         public BaseAdapter() { }
         public BaseAdapter(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
         public abstract T this[int position] { get; }
-        public override Java.Lang.Object GetItem(int position) => this[position] as Java.Lang.Object;
+        /// <summary>The item as Java sees it: a value type or a string comes wrapped in a Java object.</summary>
+        public override Java.Lang.Object GetItem(int position)
+        {
+            object item = this[position];
+            return item == null || item is Java.Lang.Object ? (Java.Lang.Object)item : item is string s ? new Java.Lang.JavaString(s)
+                : (Java.Lang.Object)Activator.CreateInstance(typeof(Java.Lang.JavaValue<>).MakeGenericType(item.GetType()), item);
+        }
     }
 
     public interface IExpandableListAdapter
@@ -553,6 +570,11 @@ namespace Android.Widget
         public AbsListView(Context context) : base(context) { }
         public AbsListView(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
 
+        // Rows lie one below the other, as wide as the list.
+        internal override ViewGroup.LayoutParams DefaultParams => new ViewGroup.LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
+        internal override (int, int) MeasureChildren(int widthSpec, int heightSpec) => MeasureStack(widthSpec, heightSpec, true);
+        internal override void LayoutChildren() => LayoutStack(true);
+
         public ChoiceMode ChoiceMode { get; set; }
         public SparseBooleanArray CheckedItemPositions => ChoiceMode == ChoiceMode.None ? null : new SparseBooleanArray(checkedItems);
         public bool IsItemChecked(int position) => checkedItems.Contains(position);
@@ -608,6 +630,13 @@ namespace Android.Widget
         }
 
         public void SetSelection(int position, bool animate) => SetSelection(position);
+
+        /// <summary>A spinner that gets items while nothing is selected selects the first, as on a device.</summary>
+        internal override void Refresh()
+        {
+            base.Refresh();
+            if (SelectedItemPosition < 0 && Count > 0) SetSelection(0);
+        }
     }
 
     public class ExpandableListView : ListView
@@ -715,7 +744,7 @@ namespace Android.Widget
             tabs.Add(spec);
             var indicator = spec.Indicator ?? new TextView(Context) { Text = spec.Label };
             TabWidget?.AddView(indicator);
-            indicator.Click += (s, e) => CurrentTab = tabs.IndexOf(spec);
+            indicator.OwnClick = (s, e) => CurrentTab = tabs.IndexOf(spec);
             if (spec.Content == null && spec.ContentId != 0) spec.Content = FindViewById(spec.ContentId);
             if (current < 0) CurrentTab = 0; else if (spec.Content != null) spec.Content.Visibility = ViewStates.Gone;
         }

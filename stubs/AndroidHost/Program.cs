@@ -1,7 +1,7 @@
 // The host's part of the Android stand-in: loads the app assembly, starts its [Application] and
 // main activity on the stand-in's UI thread, and plays typed commands (from a file or the
-// keyboard) as a finger would: show the screen, tap, type, pick, open a menu item, press a dialog
-// button, back, wait, quit.
+// keyboard) as a finger would: show the screen, tap, drag, type, pick, open a menu item, press a
+// dialog button, back, wait, quit; and what the phone's NFC meets (another phone's message, a share).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,9 +23,11 @@ static class Program
 {
     const string Usage = @"usage: AndroidHost <app.dll> [command file]
 Commands (one a line; # starts a comment):
-  show                      the screen: views with [n], ids, texts and states; dialog; menu; toasts
-  tap <view> [x y]          tap a view (a list row taps its item)
-  longtap <view>            long-tap a view
+  show                      the screen: views with [n], ids, texts and states (WxH: the size of a view
+                            that takes touches at a point); dialog; menu; toasts
+  tap <view> [x y]          tap a view (a list row taps its item); x y in px from its top left
+  longtap <view> [x y]      long-tap a view
+  drag <view> x1 y1 x2 y2   put a finger down at x1 y1 of the view, move it to x2 y2 and lift it
   type <view> <text>        put text into a field (empty text clears it)
   key <name> [view]         a key (del, enter, menu, back) to a view or the activity
   pick <view> <n>           choose item n of a list, spinner, pager, tab host or seek bar
@@ -33,6 +35,8 @@ Commands (one a line; # starts a comment):
   menu <item>               open a menu item (id name or title; 'home' is the up button)
   button <which>            press the dialog's positive, negative or neutral button
   scan [text]               the camera reads text (no text: the scan is cancelled)
+  nfc <payload>             another phone's NFC message reaches this one (a record of the app's MIME type)
+  beam                      this phone shares by NFC: prints the message the app gives
   back                      the back key
   wait [ms]                 let time pass (default 1000 ms)
   quit
@@ -86,6 +90,25 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
                 break;
             case "back": UiLoop.Invoke(Device.Back); break;
             case "scan": ZXing.Mobile.MobileBarcodeScanner.Deliver(rest.Length > 0 ? rest : null); break;
+            case "nfc": UiLoop.Invoke(() => Device.NfcDiscovered(rest)); break;
+            case "beam":
+            {
+                var message = Device.Beam();
+                if (message == null) { Console.WriteLine("(nothing to share)"); break; }
+                foreach (var r in message.GetRecords())
+                    Console.WriteLine($"record tnf {r.Tnf} type \"{Encoding.ASCII.GetString(r.Type)}\" payload \"{Encoding.UTF8.GetString(r.Payload)}\"");
+                break;
+            }
+            case "drag":
+            {
+                var (target, xy) = SplitTarget(rest);
+                View v = null;
+                UiLoop.Invoke(() => v = Find(target));
+                var p = xy.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                if (p.Length != 4) throw new InvalidOperationException("drag takes x1 y1 x2 y2");
+                if (!Device.Drag(v, p[0], p[1], p[2], p[3])) Console.WriteLine("(nothing takes a touch there)");
+                break;
+            }
             case "tap":
             case "longtap":
             {
@@ -120,7 +143,7 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
             case "nav":
                 UiLoop.Invoke(() => ((Device.Current as AppCompatActivity)?.SupportActionBar ?? throw new InvalidOperationException("no action bar")).SetSelectedNavigationItem(int.Parse(rest)));
                 break;
-            case "menu": UiLoop.Invoke(() => Menu(rest)); break;
+            case "menu": UiLoop.Invoke(() => Menu(rest.Trim('"'))); break;
             case "button": UiLoop.Invoke(() => Button(rest)); break;
             default: Console.WriteLine(Usage); break;
         }
@@ -143,7 +166,7 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
     static IEnumerable<View> Roots()
     {
         var a = Device.Current;
-        var dialogs = Device.Dialogs.Where(d => d.Context == a || !(d.Context is Activity)).ToList();
+        var dialogs = Device.ShownDialogs;
         if (dialogs.Count > 0) return new View[] { Frame(dialogs.Last()) };
         var popups = Device.Popups.Where(p => p.ContentView != null).Select(p => p.ContentView).ToList();
         return a == null ? new View[0] : new[] { Content(a) }.Concat(popups);
@@ -165,7 +188,7 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
             sb.AppendLine($"   nav: {bar.SelectedNavigationIndex} of {bar.NavigationAdapter.Count}: \"{ItemText(bar.NavigationAdapter, bar.SelectedNavigationIndex)}\"");
         Tree(Content(a), 1, sb);
         foreach (var p in Device.Popups.Where(p => p.ContentView != null)) { sb.AppendLine("-- popup"); Tree(p.ContentView, 1, sb); }
-        foreach (var d in Device.Dialogs.Where(d => d.Context == a || !(d.Context is Activity)))
+        foreach (var d in Device.ShownDialogs)
         {
             sb.AppendLine("-- dialog" + (d.TitleText != null ? $" \"{d.TitleText}\"" : ""));
             Tree(Frame(d), 1, sb);
@@ -261,14 +284,17 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
                 break;
             case Android.Webkit.WebView w:
                 parts.Add($"url \"{w.Url}\"");
+                if (w.Url?.StartsWith(Android.Webkit.WebView.AssetPrefix) == true) parts.Add(w.Page != null ? $"(asset found, {w.Page.Length} chars)" : "(no such asset)");
                 break;
             case DrawerLayout dl:
                 parts.Add(dl.IsOpen ? "(drawer open)" : "(drawer closed)");
                 break;
             default:
-                if (name == null && v is ViewGroup && !v.HasClickHandler) return null;
+                if (name == null && v is ViewGroup && !v.HasClickHandler && !v.HasTouchHandler) return null;
                 break;
         }
+        if (v.HasTouchHandler || v.GetType().Assembly != typeof(View).Assembly) parts.Add($"{v.Width}x{v.Height}");
+        foreach (var state in v.DrawableState.Where(s => s != 0)) parts.Add("state " + ResourceStore.NameOf(state));
         if (!v.Enabled) parts.Add("(disabled)");
         if (v.Selected) parts.Add("(selected)");
         return string.Join(" ", parts);
@@ -303,7 +329,9 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
     static void Tap(View v, bool longTap, string at)
     {
         if (!v.IsShown) throw new InvalidOperationException("the view is not shown");
-        // A tap on a row of a list goes to the list, unless a view on the way handles it.
+        // A tap on a row of a list goes to the list, unless a view on the way handles it; a view
+        // that takes no taps passes it to the first parent that does.
+        var taker = v;
         for (var cur = v; cur != null; cur = cur.Parent as View)
         {
             if (cur.Parent is AdapterView list && !(list is Spinner))
@@ -313,16 +341,24 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
                 else list.PerformItemClick(cur, pos, list.GetItemIdAtPosition(pos));
                 return;
             }
-            if (cur.HasClickHandler || cur is CompoundButton || (longTap && cur.HasLongClickHandler) || cur.GetType().Assembly != typeof(View).Assembly) break;
+            if (cur.HasClickHandler || cur is CompoundButton || (longTap && cur.HasLongClickHandler) || cur.GetType().Assembly != typeof(View).Assembly) { taker = cur; break; }
         }
         var xy = at.Length > 0 ? at.Split(' ').Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray() : null;
+        if (xy != null && taker != v)
+        {
+            int[] from = new int[2], to = new int[2];
+            v.GetLocationOnScreen(from);
+            taker.GetLocationOnScreen(to);
+            xy[0] += from[0] - to[0];
+            xy[1] += from[1] - to[1];
+        }
         if (longTap)
         {
-            if (xy != null) v.DispatchTouch(new MotionEvent(MotionEventActions.Down, xy[0], xy[1]));
-            if (!v.PerformLongClick()) Console.WriteLine("(nothing handles a long tap there)");
+            if (xy != null) taker.DispatchTouch(new MotionEvent(MotionEventActions.Down, xy[0], xy[1]));
+            if (!taker.PerformLongClick()) Console.WriteLine("(nothing handles a long tap there)");
         }
-        else if (xy != null) Device.Tap(v, xy[0], xy[1]);
-        else v.PerformClick();
+        else if (xy != null) Device.Tap(taker, xy[0], xy[1]);
+        else taker.PerformClick();
     }
 
     static void Key(string name, string target)
@@ -384,7 +420,7 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
 
     static void Button(string which)
     {
-        var d = Device.Dialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is open");
+        var d = Device.ShownDialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is open");
         if (!(d is AlertDialog ad)) throw new InvalidOperationException("the dialog has its own buttons: tap them");
         ad.Press(Enum.Parse<DialogButtonType>(which, true));
     }
