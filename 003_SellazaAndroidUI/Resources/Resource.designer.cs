@@ -668,6 +668,10 @@ namespace Sellaza.AndroidUI
 			public const int zone_settings_lock = 0x7f0700db;
 			public const int program_editor_copy_hint = 0x7f0700dc;
 			public const int nfc_connect_text = 0x7f0700dd;
+			public const int settings_delete_overrides = 0x7f0700de;
+			public const int settings_delete_overrides_message = 0x7f0700df;
+			public const int settings_delete_overrides_toast = 0x7f0700e0;
+			public const int settings_no_overrides = 0x7f0700e1;
 		}
 
 		public partial class Style

@@ -366,6 +366,8 @@ namespace Sellaza.AndroidUI
 					newOverride = Common.CommandFactory.Override.CreateNowOverride(OverrideMode.Normal, OverrideTarget.Hub, Guid.Empty);
 					break;
 				}
+			case OverrideMode.Comfort:
+			case OverrideMode.Eco:
 			case OverrideMode.Frost:
 			case OverrideMode.Away:
 				{

@@ -423,7 +423,7 @@ namespace Sellaza.AndroidUI {
 							intent.PutExtra("EntityType", (int)RemoveItemFragmentActivity.EntityType.WeekProfile);
 							break;
 						case 3:
-							intent.PutExtra("EntityType", (int)EntityType.OverrideGroup);
+							intent.PutExtra("EntityType", (int)RemoveItemFragmentActivity.EntityType.OverrideGroup);
 							break;
 
 						default:

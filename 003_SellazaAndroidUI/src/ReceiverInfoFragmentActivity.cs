@@ -28,6 +28,9 @@ namespace Sellaza.AndroidUI
 
         private Guid zoneId;
 
+        // Set once the receiver is deleted, so leaving the screen saves nothing for it.
+        private bool deleted;
+
         /// <summary>
         /// Without a serial number ("snr") nothing can be shown, and the user is sent back to the
         /// main screen.
@@ -59,12 +62,13 @@ namespace Sellaza.AndroidUI
         }
 
         /// <summary>
-        /// Receiver changes are saved on every pause, on a thread-pool thread, so leaving the
-        /// screen does not wait for the save to finish.
+        /// Receiver changes are saved on every pause but the one after a delete, on a thread-pool
+        /// thread, so leaving the screen does not wait for the save to finish.
         /// </summary>
         protected override void OnPause()
         {
-            save();
+            if (!deleted)
+                save();
 
             base.OnPause();
         }
@@ -192,6 +196,7 @@ namespace Sellaza.AndroidUI
                 try
                 {
                     CurrentComponentLogic.Delete(component);
+                    deleted = true;
                 }
                 catch (Exception)
                 {

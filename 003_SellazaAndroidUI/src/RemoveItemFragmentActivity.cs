@@ -17,8 +17,9 @@ using Sellaza.AndroidUI.Classes;
 namespace Sellaza.AndroidUI
 {
 	/// <summary>
-	/// Screen where the user ticks heaters, zones, hubs or week programs and deletes them after a
-	/// confirmation dialog; the "EntityType" int extra picks which list is shown.
+	/// Screen where the user ticks heaters, zones, hubs, week programs or zones with an override and
+	/// deletes them (or the overrides) after a confirmation dialog; the "EntityType" int extra picks
+	/// which list is shown.
 	/// </summary>
 	[Activity]
 	public class RemoveItemFragmentActivity : SellazaFragmentActivity, AdapterView.IOnItemClickListener
@@ -39,7 +40,8 @@ namespace Sellaza.AndroidUI
 			Component = 0,
 			Zone = 1,
 			Hub = 2,
-			WeekProfile = 3
+			WeekProfile = 3,
+			OverrideGroup = 4
 		};
 
 		protected override void ConditionalOnCreate(Bundle savedInstanceState)
@@ -90,6 +92,16 @@ namespace Sellaza.AndroidUI
 									.OrderBy(wp => wp.Name)
 									.ToList());
 						noBuddy = Resource.String.settings_no_week_programs;
+						break;
+					case EntityType.OverrideGroup:
+						SetActionBarTitle(Resource.String.settings_delete_overrides);
+						// The zones whose own override is set; ticking one clears its override.
+						adapter = new MultiChoiceListAdapter<IZone>(this, Globals.CurrentZoneLogic.ItemStore.Items.Where(z =>
+						{
+							IOverride zoneOverride = null;
+							return Globals.CurrentOverrideLogic.isLocalOverrideSet(z, ref zoneOverride);
+						}).ToList());
+						noBuddy = Resource.String.settings_no_overrides;
 						break;
 					default:
 						StartMainActivity(false);
@@ -192,6 +204,14 @@ namespace Sellaza.AndroidUI
 							       "",
 							       Resources.GetString(Resource.String.no));
 					break;
+				case EntityType.OverrideGroup:
+					newFragment = SellazaAlertDialogFragment.NewInstance(
+						Resource.String.settings_delete_overrides,
+						Resource.String.settings_delete_overrides_message,
+						Resource.String.yes,
+						0,
+						Resource.String.no);
+					break;
 				default:
 					throw new ArgumentException("Invalid entity type");
 			}
@@ -292,6 +312,18 @@ namespace Sellaza.AndroidUI
 			}
 		}
 
+		private void removeOverrides()
+		{
+			var listFragment = (Android.Support.V4.App.ListFragment)SupportFragmentManager.FindFragmentByTag(listFragmentTag);
+			var candidates = listFragment.ListView.CheckedItemPositions;
+			var adapter = (MultiChoiceListAdapter<IZone>)listFragment.ListAdapter;
+
+			// As the home page's clear-all: a Normal override for the zone takes its override away.
+			for (var i = 0; i < candidates.Size(); i++)
+				if (candidates.ValueAt(i))
+					Globals.CurrentOverrideLogic.Delete(CommandFactory.Override.CreateNowOverride(OverrideMode.Normal, OverrideTarget.Zone, adapter.GetItem(candidates.KeyAt(i)).Id));
+		}
+
 		private void removeComponents()
 		{
 			var listFragment = (Android.Support.V4.App.ListFragment)SupportFragmentManager.FindFragmentByTag(listFragmentTag);
@@ -333,6 +365,9 @@ namespace Sellaza.AndroidUI
 					case EntityType.WeekProfile:
 						removeWeekProfiles();
 						break;
+					case EntityType.OverrideGroup:
+						removeOverrides();
+						break;
 				}
 			}
 			catch (Exception e)
@@ -354,6 +389,9 @@ namespace Sellaza.AndroidUI
 					break;
 				case EntityType.WeekProfile:
 					confirmationTextFragment = SimpleTextFragment.newInstance(Resource.String.settings_delete_wp_toast);
+					break;
+				case EntityType.OverrideGroup:
+					confirmationTextFragment = SimpleTextFragment.newInstance(Resource.String.settings_delete_overrides_toast);
 					break;
 				// Hub falls here, as does any other type.
 				default:

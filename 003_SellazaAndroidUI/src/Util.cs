@@ -193,6 +193,15 @@ namespace Sellaza.AndroidUI
         {
             switch (reason)
             {
+                // The app's own reasons: the hub could not be reached, or the handshake failed.
+                case FrameworkUnavailableReason.HandshakeCommandSetMismatch:
+                case FrameworkUnavailableReason.HandshakeSerialNumberMismatch:
+                case FrameworkUnavailableReason.HandshakeGarbageReply:
+                case FrameworkUnavailableReason.HandshakeRejectByHub:
+                case FrameworkUnavailableReason.HandshakeRejectByClient:
+                case FrameworkUnavailableReason.ConnectionUnavailable:
+                case FrameworkUnavailableReason.Unknown:
+                    return Resource.String.could_not_connect;
                 case FrameworkUnavailableReason.NotBluetoothLE:
                     return Resource.String.missing_ble;
                 case FrameworkUnavailableReason.BluetoothNotAvailable:

@@ -33,6 +33,9 @@ namespace Sellaza.AndroidUI
 
 		private Guid zoneId;
 
+		// Set once the zone is deleted, so leaving the screen saves nothing for it.
+		private bool deleted;
+
 		protected override void ConditionalOnCreate(Bundle bundle)
 		{
 			base.ConditionalOnCreate(bundle);
@@ -60,7 +63,8 @@ namespace Sellaza.AndroidUI
 		{
 			// This won't fix everything since the app can easily be killed before this event is processed
 			//  but in most cases this will do so it's better than nothing.
-			save();
+			if (!deleted)
+				save();
 
 			base.OnPause();
 		}
@@ -221,6 +225,7 @@ namespace Sellaza.AndroidUI
 			}
 
 			Globals.CurrentZoneLogic.Delete(thisZone);
+			deleted = true;
 
 			// The zone screen is gone, so return to the main screen.
 			var intent = new Intent(this, typeof(MainActivity));

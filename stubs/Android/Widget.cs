@@ -315,16 +315,17 @@ namespace Android.Widget
         }
     }
 
+    /// <summary>Rows one below the other, each as wide as the table.</summary>
     public class TableLayout : LinearLayout
     {
-        public TableLayout(Context context) : base(context) { }
-        public TableLayout(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
-        public TableLayout(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+        public TableLayout(Context context) : base(context) { Orientation = Orientation.Vertical; }
+        public TableLayout(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
+        public TableLayout(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { Orientation = Orientation.Vertical; }
 
         public new class LayoutParams : LinearLayout.LayoutParams
         {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height, weight) { }
+            public LayoutParams(int width, int height) : base(MatchParent, height) { }
+            public LayoutParams(int width, int height, float weight) : base(MatchParent, height, weight) { }
         }
     }
 
