@@ -32,6 +32,8 @@ namespace HubStandIn
             int discoveryPort = 10000;
             string serial = "102000000042";
             var receivers = new List<string>();
+            // Numbers go on the wire in the invariant culture, whatever the machine's locale.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             try
             {
                 for (int i = 0; i < args.Length; i += 2)
@@ -210,7 +212,8 @@ namespace HubStandIn
         private static readonly Regex HubRx = new Regex(@"^(?<snr>\d{12}) (?<name>[^ ]+) (?<away>\d+) (?<o>-?\d+) (?<sw>[\w.]*) (?<hw>[^ ]+) (?<date>\d{8})$");
         private static readonly Regex ZoneRx = new Regex(@"^(?<id>-?\d+) (?<name>[^ ]+) (?<wp>-?\d+) (?<comfort>\d+) (?<eco>\d+) (?<allow>[01]) (?<o>-?\d+)$");
         private static readonly Regex ComponentRx = new Regex("^(?<snr>" + SerialPattern + @") (?<status>\d) (?<name>[^ ]+) (?<reverse>[01]) (?<zone>-?\d+) (?<o>-?\d+) (?<sensor>-?\d+)$");
-        private static readonly Regex WeekRx = new Regex(@"^(?<id>-?\d+) (?<name>[^ ]+) (?<profile>([01]\d|2[0-3])[0-5]\d[01](,([01]\d|2[0-3])[0-5]\d[01])*)$");
+        // The status digit is read as the app's WeekProfileParser reads it: any digit.
+        private static readonly Regex WeekRx = new Regex(@"^(?<id>-?\d+) (?<name>[^ ]+) (?<profile>([01]\d|2[0-3])[0-5]\d\d(,([01]\d|2[0-3])[0-5]\d\d)*)$");
         private static readonly Regex OverrideRx = new Regex(@"^(?<id>-?\d+) (?<mode>\d+) (?<type>[0-3]) (?<stop>-1|\d{12}) (?<start>-1|\d{12}) (?<target>[0-3]) (?<tid>-?\d+)$");
         private static readonly Regex KeyRx = new Regex(@"^[01]( \d{1,3}){16} 0 0$");
 
@@ -251,7 +254,9 @@ namespace HubStandIn
 
         private string HubLine
         {
-            get { return string.Join(" ", m_serial, m_name, m_awayLength, m_override, "1.0.0", "2188-00-00", "20130604"); }
+            // The app reads the software version as a whole number and offers internet access
+            // and the client key from 66 on.
+            get { return string.Join(" ", m_serial, m_name, m_awayLength, m_override, "66", "2188-00-00", "20130604"); }
         }
 
         public void Serve(Client client)
@@ -391,6 +396,7 @@ namespace HubStandIn
                     // No sensor is read here: the components that are a zone's sensor report N/A.
                     m_components.Where(c => c.SensorFor >= 0).ToList().ForEach(c => from.Send("Y02 " + c.Snr + " N/A"));
                     m_overrides.ForEach(o => from.Send("H04 " + o.Line));
+                    from.Send("V06 " + m_internet);
                     return Reply(from, "H05 " + HubLine);
 
                 case "U03":

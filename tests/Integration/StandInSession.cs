@@ -17,7 +17,8 @@ namespace Sellaza.Tests.Integration
 {
     /// <summary>
     /// The hub stand-in (stubs/Hub) run as its own process on 127.0.0.1:27779; what it prints is
-    /// kept so a test can see what reached it.
+    /// kept so a test can see what reached it. It runs under a locale whose minus sign is not
+    /// ASCII, as a user's machine may.
     /// </summary>
     public sealed class StandIn : IDisposable
     {
@@ -32,6 +33,7 @@ namespace Sellaza.Tests.Integration
                 RedirectStandardOutput = true,
                 UseShellExecute = false
             };
+            info.Environment["LANG"] = "sv_SE.UTF-8";
             foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "HubStandIn.dll"), "--serial", Serial })
             {
                 info.ArgumentList.Add(arg);

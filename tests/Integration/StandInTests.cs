@@ -29,6 +29,8 @@ namespace Sellaza.Tests.Integration
                 var logic = s.App.Core.BusinessLogicObjects;
                 Assert.Equal(AppCoreState.SessionStarted, s.App.Core.State);
                 Assert.True(StandInSession.Until(() => logic.CurrentHubLogic.ItemStore.Items.Any(h => h.Snr == StandIn.Serial)));
+                // The session's start tells the app that the hub has internet access off.
+                Assert.True(StandInSession.Until(() => !logic.CurrentHubLogic.AllowInternetAccess));
                 Assert.True(StandInSession.Until(() => logic.CurrentWeekProfileLogic.DefaultWeekProfileId != Guid.Empty));
                 var program = logic.CurrentWeekProfileLogic.ItemStore.Items.Single();
                 Assert.Equal("Default", program.Name);
@@ -63,6 +65,22 @@ namespace Sellaza.Tests.Integration
                 logic.CurrentZoneLogic.Delete(zone);
                 Assert.NotNull(s.StandIn.WaitFor("-> S00 " + id + " "));
                 Assert.True(StandInSession.Until(() => s.App.Core.Hub.IsMessageQueueEmpty));
+            }
+        }
+
+        [Fact]
+        public void WeekProgramWithAnAwayBarIsKeptByTheStandIn()
+        {
+            using (var s = new StandInSession())
+            {
+                var program = CommandFactory.WeekProfile.Create("Holiday");
+                for (int k = 32; k < 96; k++)
+                {
+                    program.Profile[WeekDay.Monday][k] = (int)Status.Away;
+                }
+                s.App.Core.BusinessLogicObjects.CurrentWeekProfileLogic.Create(program);
+                Assert.NotNull(s.StandIn.WaitFor("-> B02 \\d+ Holiday 00001,08005,00001,"));
+                Assert.True(StandInSession.Until(() => s.App.Ids.GuidToInt(program.Id, EntityType.WeekProgram) >= 20));
             }
         }
 
