@@ -5,9 +5,12 @@
 // keeps zones, components, week programs and overrides in memory, pushes each change to its other
 // clients, finds and pairs the receivers it is told about, and announces itself every second on
 // the app's discovery port at 127.0.0.1, with the prefix read from the app's discovery regex.
+// Relay.cs stands in for the relay server of the internet route (127.0.0.1:27778).
 //
 // Usage: HubStandIn [--port 27779] [--serial 102000000042] [--receivers S1,S2]
-//                   [--discovery-port 10000]
+//                   [--discovery-port 10000] [--relay-port 27778] [--internet KEY]
+// --internet starts with internet access on and the client key KEY: 16 bytes in Base64, as the
+// app's data folder keeps it (shared_prefs, pref_clientkey).
 
 using System;
 using System.Collections.Generic;
@@ -30,8 +33,10 @@ namespace HubStandIn
         {
             int port = 27779;
             int discoveryPort = 10000;
+            int relayPort = 27778;
             string serial = "102000000042";
             var receivers = new List<string>();
+            byte[] key = null;
             // Numbers go on the wire in the invariant culture, whatever the machine's locale.
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             try
@@ -45,13 +50,15 @@ namespace HubStandIn
                         case "--serial": serial = value; break;
                         case "--receivers": receivers.AddRange(value.Split(',', StringSplitOptions.RemoveEmptyEntries)); break;
                         case "--discovery-port": discoveryPort = int.Parse(value, CultureInfo.InvariantCulture); break;
+                        case "--relay-port": relayPort = int.Parse(value, CultureInfo.InvariantCulture); break;
+                        case "--internet": key = Convert.FromBase64String(value); break;
                         default: throw new ArgumentException(args[i]);
                     }
                 }
             }
             catch (Exception)
             {
-                Console.WriteLine("Usage: HubStandIn [--port 27779] [--serial 102000000042] [--receivers S1,S2] [--discovery-port 10000]");
+                Console.WriteLine("Usage: HubStandIn [--port 27779] [--serial 102000000042] [--receivers S1,S2] [--discovery-port 10000] [--relay-port 27778] [--internet KEY]");
                 return 2;
             }
             if (!HubState.IsSerial(serial) || !receivers.All(HubState.IsSerial))
@@ -59,14 +66,20 @@ namespace HubStandIn
                 Console.WriteLine("A serial is 12 digits, four groups of 000-255, e.g. 102000000042.");
                 return 2;
             }
+            if (key != null && key.Length != 16)
+            {
+                Console.WriteLine("The client key is 16 bytes in Base64.");
+                return 2;
+            }
 
-            var hub = new HubState(serial, receivers);
+            var hub = new HubState(serial, receivers, key);
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Console.WriteLine("Hub stand-in {0} listening on 127.0.0.1:{1}; receivers in range: {2}", serial, port,
                 receivers.Count == 0 ? "none" : string.Join(",", receivers));
 
             new Thread(() => Announce(serial, discoveryPort)) { IsBackground = true }.Start();
+            new Thread(() => Relay.Listen(hub, relayPort)) { IsBackground = true }.Start();
 
             while (true)
             {
@@ -117,7 +130,7 @@ namespace HubStandIn
     {
         private static int s_count;
         private readonly TcpClient m_tcp;
-        private readonly NetworkStream m_stream;
+        protected readonly NetworkStream m_stream;
         public readonly int Number;
 
         public Client(TcpClient tcp)
@@ -131,12 +144,11 @@ namespace HubStandIn
         public void Send(string line)
         {
             Console.WriteLine("#{0} -> {1}", Number, line);
-            byte[] bytes = Encoding.UTF8.GetBytes(line + "\r");
             try
             {
                 lock (m_stream)
                 {
-                    m_stream.Write(bytes, 0, bytes.Length);
+                    Write(Encoding.UTF8.GetBytes(line + "\r"));
                 }
             }
             catch (Exception ex)
@@ -145,14 +157,30 @@ namespace HubStandIn
             }
         }
 
-        public IEnumerable<string> Lines()
+        protected virtual void Write(byte[] bytes)
         {
-            var line = new List<byte>();
+            m_stream.Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>
+        /// The bytes as they come in; the relay's clients give them out of their frames.
+        /// </summary>
+        protected virtual IEnumerable<byte[]> Chunks()
+        {
             var chunk = new byte[4096];
             int n;
             while ((n = m_stream.Read(chunk, 0, chunk.Length)) > 0)
             {
-                for (int i = 0; i < n; i++)
+                yield return chunk.Take(n).ToArray();
+            }
+        }
+
+        public IEnumerable<string> Lines()
+        {
+            var line = new List<byte>();
+            foreach (byte[] chunk in Chunks())
+            {
+                for (int i = 0; i < chunk.Length; i++)
                 {
                     if (chunk[i] != '\r')
                     {
@@ -224,7 +252,8 @@ namespace HubStandIn
         private string m_name = "Hub";
         private int m_awayLength = 300;
         private int m_override = -1;
-        private string m_internet = "0" + string.Concat(Enumerable.Repeat(" 0", 16)) + " 0 0";
+        // Internet access as U06 and V06 carry it: allow flag, the 16 key bytes, 0 0.
+        private string m_internet;
         private bool m_searching;
         private int m_nextZoneId = 1, m_nextProgramId = 20, m_nextOverrideId = 1;
         private readonly List<Zone> m_zones = new List<Zone>();
@@ -241,10 +270,24 @@ namespace HubStandIn
             }
         };
 
-        public HubState(string serial, List<string> receivers)
+        public HubState(string serial, List<string> receivers, byte[] key)
         {
             m_serial = serial;
             m_receivers = receivers;
+            m_internet = (key == null ? "0" : "1") + string.Concat((key ?? new byte[16]).Select(b => " " + b)) + " 0 0";
+        }
+
+        /// <summary>
+        /// The client key the relay opens this hub's messages with; null when internet access is
+        /// off or the serial is another hub's.
+        /// </summary>
+        public byte[] RelayKey(string serial)
+        {
+            lock (m_lock)
+            {
+                string[] fields = m_internet.Split(' ');
+                return serial == m_serial && fields[0] == "1" ? fields.Skip(1).Take(16).Select(byte.Parse).ToArray() : null;
+            }
         }
 
         public static bool IsSerial(string snr)

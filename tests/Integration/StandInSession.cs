@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -16,9 +17,9 @@ using IHub = Communication.IHub;
 namespace Sellaza.Tests.Integration
 {
     /// <summary>
-    /// The hub stand-in (stubs/Hub) run as its own process on 127.0.0.1:27779; what it prints is
-    /// kept so a test can see what reached it. It runs under a locale whose minus sign is not
-    /// ASCII, as a user's machine may.
+    /// The hub stand-in (stubs/Hub) run as its own process on 127.0.0.1:27779, with its relay on
+    /// 27778; what it prints is kept so a test can see what reached it. It runs under a locale
+    /// whose minus sign is not ASCII, as a user's machine may.
     /// </summary>
     public sealed class StandIn : IDisposable
     {
@@ -26,7 +27,7 @@ namespace Sellaza.Tests.Integration
         private readonly Process m_process;
         private readonly BlockingCollection<string> m_output = new BlockingCollection<string>();
 
-        public StandIn()
+        public StandIn(params string[] args)
         {
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -34,14 +35,14 @@ namespace Sellaza.Tests.Integration
                 UseShellExecute = false
             };
             info.Environment["LANG"] = "sv_SE.UTF-8";
-            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "HubStandIn.dll"), "--serial", Serial })
+            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "HubStandIn.dll"), "--serial", Serial }.Concat(args))
             {
                 info.ArgumentList.Add(arg);
             }
             m_process = Process.Start(info);
             m_process.OutputDataReceived += (s, e) => { if (e.Data != null) m_output.Add(e.Data); };
             m_process.BeginOutputReadLine();
-            Assert.NotNull(WaitFor("listening on 127.0.0.1:27779"));
+            Assert.NotNull(WaitFor("Relay stand-in listening"));
         }
 
         /// <summary>The first printed line that matches the pattern, or null after the wait.</summary>
@@ -90,18 +91,26 @@ namespace Sellaza.Tests.Integration
         }
     }
 
-    /// <summary>A stand-in and an app session started against it on the local route.</summary>
+    /// <summary>
+    /// A stand-in started with the given options and an app session started against it, from the
+    /// hub saved on the local route, with the given client key (default: none).
+    /// </summary>
     public sealed class StandInSession : IDisposable
     {
-        public StandIn StandIn = new StandIn();
+        public StandIn StandIn;
         public readonly TestApp App = new TestApp();
         public readonly SemaphoreSlim Started = new SemaphoreSlim(0);
 
-        public StandInSession()
+        public StandInSession(byte[] clientKey = null, params string[] standInArgs)
         {
+            StandIn = new StandIn(standInArgs);
             App.Core.SessionStarted += (s, e) => Started.Release();
-            App.Core.Start(new EndPoint(IPAddress.Loopback, 27779, StandIn.Serial), new byte[16]);
-            Assert.True(Started.Wait(10000), "session not started");
+            App.Core.Start(new EndPoint(IPAddress.Loopback, 27779, StandIn.Serial), clientKey ?? new byte[16]);
+            if (!Started.Wait(10000))
+            {
+                Dispose();
+                Assert.Fail("session not started");
+            }
         }
 
         public static bool Until(Func<bool> condition, int waitMs = 5000)

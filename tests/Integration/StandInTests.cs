@@ -21,6 +21,8 @@ namespace Sellaza.Tests.Integration
     [Collection("Globals")]
     public class StandInTests
     {
+        private static readonly byte[] Key = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+
         [Fact]
         public void SessionStartsAndTheStoresHoldTheStandInsHubAndDefaultWeekProgram()
         {
@@ -93,6 +95,34 @@ namespace Sellaza.Tests.Integration
                 Assert.False(verifier.VerifyConnection(IPAddress.Loopback, "102000000043").Result);
                 Assert.IsType<HandshakeSerialNumberMismatchException>(verifier.LastKnownException);
                 Assert.Null(verifier.EndPoint);
+            }
+        }
+
+        [Fact]
+        public void SessionStartsThroughTheRelayWhenTheHubIsOutOfTheAppsReach()
+        {
+            using (var s = new StandInSession(Key, "--port", "27780", "--discovery-port", "10009", "--internet", Convert.ToBase64String(Key)))
+            {
+                Assert.True(s.App.Core.EndPoint.Global);
+                Assert.NotNull(s.StandIn.WaitFor("relay: ClientConnect for " + StandIn.Serial + " .*: relayed"));
+                Assert.NotNull(s.StandIn.WaitFor("-> H05 " + StandIn.Serial + " "));
+                Assert.True(s.App.Core.BusinessLogicObjects.CurrentHubLogic.AllowInternetAccess);
+            }
+        }
+
+        [Fact]
+        public void RelayRefusesAHubWithInternetAccessOffAndAWrongKey()
+        {
+            var verifier = new HubVerifier();
+            using (new StandIn("--port", "27780", "--discovery-port", "10009"))
+            {
+                Assert.False(verifier.VerifyConnection(IPAddress.Loopback, StandIn.Serial, Key).Result);
+                Assert.IsType<HubNotFoundException>(verifier.LastKnownException);
+            }
+            using (new StandIn("--port", "27780", "--discovery-port", "10009", "--internet", Convert.ToBase64String(new byte[16])))
+            {
+                Assert.False(verifier.VerifyConnection(IPAddress.Loopback, StandIn.Serial, Key).Result);
+                Assert.IsType<InternetHandshakeAnswerException>(verifier.LastKnownException);
             }
         }
 

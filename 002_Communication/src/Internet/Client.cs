@@ -4,14 +4,15 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Common;
+using Common.Exceptions;
 using Communication.Events;
 
 namespace Communication.Internet
 {
     /// <summary>
-    /// The app's link to one hub: connects, runs the handshake, then hands on each complete message
-    /// and reports the link closing once, with the exception that closed it. HubConnector tries
-    /// its routes one after another on the same client.
+    /// The app's link to one hub: connects (through the relay for a global endpoint), runs the
+    /// handshake, then hands on each complete message and reports the link closing once, with the
+    /// exception that closed it. HubConnector tries its routes one after another on the same client.
     /// </summary>
     public class Client : ClientBase, IConnection
     {
@@ -48,8 +49,15 @@ namespace Communication.Internet
                 try
                 {
                     Console.WriteLine("{0} - Client connecting to {1}", DateTime.Now, endPoint);
-                    Socket = m_socketHelper.ConnectToServer(endPoint);
-                    m_messageHandling = m_messageHandlerHelper.Init(endPoint, m_clientId, m_clientKey);
+                    if (endPoint.Global)
+                    {
+                        connectThroughRelay(endPoint);
+                    }
+                    else
+                    {
+                        Socket = m_socketHelper.ConnectToServer(endPoint);
+                        m_messageHandling = m_messageHandlerHelper.Init(endPoint, m_clientId, m_clientKey);
+                    }
 
                     Send(m_messageHandling.CreateMessage(Globals.HelloMessage(endPoint.HubSn)));
                     string reply = receiveHandshakeLine();
@@ -71,23 +79,59 @@ namespace Communication.Internet
         }
 
         /// <summary>
+        /// The internet route opens with a ClientConnect for the hub's serial and waits for the
+        /// relay's answer, which comes in one piece; its refusals throw from the Gdn handling. A
+        /// relay that cannot be reached, or does not answer in time, raises the proxy exceptions.
+        /// </summary>
+        private void connectThroughRelay(EndPoint endPoint)
+        {
+            try
+            {
+                Socket = m_socketHelper.ConnectToServer(endPoint);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new ProxyConnectTimeoutException(ex.Message);
+            }
+            catch (SocketException ex)
+            {
+                throw new ProxyConnectException("Connecting to the relay failed", ex);
+            }
+            m_messageHandling = m_messageHandlerHelper.Init(endPoint, m_clientId, m_clientKey);
+            Send(new Gdn(MessageType.ClientConnect, endPoint.HubSn, m_clientId).ToBytes());
+            try
+            {
+                receive();
+            }
+            catch (SocketException ex) when (ex.SocketErrorCode == SocketError.TimedOut)
+            {
+                throw new ProxyConnectPollTimeoutException("The relay did not answer");
+            }
+        }
+
+        /// <summary>
         /// The handshake helpers take each line with its closing carriage return.
         /// </summary>
         private string receiveHandshakeLine()
         {
             while (m_handshakeLines.Count == 0)
             {
-                int count = Socket.Receive(m_buffer, m_buffer.Length, SocketFlags.None);
-                if (count == 0)
-                {
-                    throw new SocketException((int)SocketError.ConnectionReset);
-                }
-                foreach (string line in m_messageHandling.CreateMessages(m_buffer.AsSpan(0, count).ToArray()))
-                {
-                    m_handshakeLines.Enqueue(line);
-                }
+                receive();
             }
             return m_handshakeLines.Dequeue() + "\r";
+        }
+
+        private void receive()
+        {
+            int count = Socket.Receive(m_buffer, m_buffer.Length, SocketFlags.None);
+            if (count == 0)
+            {
+                throw new SocketException((int)SocketError.ConnectionReset);
+            }
+            foreach (string line in m_messageHandling.CreateMessages(m_buffer.AsSpan(0, count).ToArray()))
+            {
+                m_handshakeLines.Enqueue(line);
+            }
         }
 
         private void readCallback(IAsyncResult ar)

@@ -6,7 +6,7 @@ namespace Communication.Internet
 {
     /// <summary>
     /// Picks the framing for an endpoint. The local route (port 27779) speaks plain text lines;
-    /// the internet route (Gdn frames through the relay) is not written yet.
+    /// the internet route Gdn frames through the relay, encrypted with the client key.
     /// </summary>
     public class MessageHandlerHelper : IMessageHandlerHelper
     {
@@ -14,7 +14,7 @@ namespace Communication.Internet
         {
             if (endPoint.Global)
             {
-                throw new NotSupportedException("The internet route is not available yet");
+                return new GdnMessageHandling(endPoint, clientId, clientKey);
             }
             return new LineMessageHandling();
         }
