@@ -21,6 +21,8 @@ namespace Sellaza.Tests.Integration
     [Collection("Globals")]
     public class StandInTests
     {
+        private static readonly byte[] Key = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+
         [Fact]
         public void SessionStartsAndTheStoresHoldTheStandInsHubAndDefaultWeekProgram()
         {
@@ -29,6 +31,8 @@ namespace Sellaza.Tests.Integration
                 var logic = s.App.Core.BusinessLogicObjects;
                 Assert.Equal(AppCoreState.SessionStarted, s.App.Core.State);
                 Assert.True(StandInSession.Until(() => logic.CurrentHubLogic.ItemStore.Items.Any(h => h.Snr == StandIn.Serial)));
+                // The session's start tells the app that the hub has internet access off.
+                Assert.True(StandInSession.Until(() => !logic.CurrentHubLogic.AllowInternetAccess));
                 Assert.True(StandInSession.Until(() => logic.CurrentWeekProfileLogic.DefaultWeekProfileId != Guid.Empty));
                 var program = logic.CurrentWeekProfileLogic.ItemStore.Items.Single();
                 Assert.Equal("Default", program.Name);
@@ -67,6 +71,22 @@ namespace Sellaza.Tests.Integration
         }
 
         [Fact]
+        public void WeekProgramWithAnAwayBarIsKeptByTheStandIn()
+        {
+            using (var s = new StandInSession())
+            {
+                var program = CommandFactory.WeekProfile.Create("Holiday");
+                for (int k = 32; k < 96; k++)
+                {
+                    program.Profile[WeekDay.Monday][k] = (int)Status.Away;
+                }
+                s.App.Core.BusinessLogicObjects.CurrentWeekProfileLogic.Create(program);
+                Assert.NotNull(s.StandIn.WaitFor("-> B02 \\d+ Holiday 00001,08005,00001,"));
+                Assert.True(StandInSession.Until(() => s.App.Ids.GuidToInt(program.Id, EntityType.WeekProgram) >= 20));
+            }
+        }
+
+        [Fact]
         public void WrongSerialEndsInTheSerialMismatchException()
         {
             using (new StandIn())
@@ -75,6 +95,34 @@ namespace Sellaza.Tests.Integration
                 Assert.False(verifier.VerifyConnection(IPAddress.Loopback, "102000000043").Result);
                 Assert.IsType<HandshakeSerialNumberMismatchException>(verifier.LastKnownException);
                 Assert.Null(verifier.EndPoint);
+            }
+        }
+
+        [Fact]
+        public void SessionStartsThroughTheRelayWhenTheHubIsOutOfTheAppsReach()
+        {
+            using (var s = new StandInSession(Key, "--port", "27780", "--discovery-port", "10009", "--internet", Convert.ToBase64String(Key)))
+            {
+                Assert.True(s.App.Core.EndPoint.Global);
+                Assert.NotNull(s.StandIn.WaitFor("relay: ClientConnect for " + StandIn.Serial + " .*: relayed"));
+                Assert.NotNull(s.StandIn.WaitFor("-> H05 " + StandIn.Serial + " "));
+                Assert.True(s.App.Core.BusinessLogicObjects.CurrentHubLogic.AllowInternetAccess);
+            }
+        }
+
+        [Fact]
+        public void RelayRefusesAHubWithInternetAccessOffAndAWrongKey()
+        {
+            var verifier = new HubVerifier();
+            using (new StandIn("--port", "27780", "--discovery-port", "10009"))
+            {
+                Assert.False(verifier.VerifyConnection(IPAddress.Loopback, StandIn.Serial, Key).Result);
+                Assert.IsType<HubNotFoundException>(verifier.LastKnownException);
+            }
+            using (new StandIn("--port", "27780", "--discovery-port", "10009", "--internet", Convert.ToBase64String(new byte[16])))
+            {
+                Assert.False(verifier.VerifyConnection(IPAddress.Loopback, StandIn.Serial, Key).Result);
+                Assert.IsType<InternetHandshakeAnswerException>(verifier.LastKnownException);
             }
         }
 
