@@ -242,7 +242,9 @@ namespace Android.Content
                     : new XElement(kv.Value is bool ? "boolean" : kv.Value.GetType().Name == "Int32" ? "int" : kv.Value is long ? "long" : "float",
                         new XAttribute("name", kv.Key), new XAttribute("value", Convert.ToString(kv.Value, CultureInfo.InvariantCulture).ToLowerInvariant()))));
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                root.Save(path);
+                // Written beside and then moved over the old file, so a process that ends mid-write leaves the old one whole.
+                root.Save(path + ".new");
+                File.Move(path + ".new", path, true);
             }
             ISharedPreferencesOnSharedPreferenceChangeListener[] ls;
             lock (listeners) ls = listeners.ToArray();
