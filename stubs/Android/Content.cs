@@ -187,7 +187,8 @@ namespace Android.Content
         {
             lock (open)
             {
-                if (!open.TryGetValue(name, out var p)) open[name] = p = new SharedPreferences(Path.Combine(Device.DataDir, "shared_prefs", name + ".xml"));
+                var path = Path.Combine(Device.DataDir, "shared_prefs", name + ".xml");
+                if (!open.TryGetValue(path, out var p)) open[path] = p = new SharedPreferences(path);
                 return p;
             }
         }

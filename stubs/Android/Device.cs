@@ -99,9 +99,14 @@ namespace Android.StandIn
             root.Layout(0, 0);
         }
 
-        /// <summary>Starts the app as the launcher does: the [Application] class, then the main activity. Call on the UI thread.</summary>
+        /// <summary>Starts the app as the launcher does, in a new process: the [Application] class, then the main activity. Call on the UI thread.</summary>
         public static void Launch(Assembly app)
         {
+            lock (stack) stack.Clear();
+            lock (dialogs) dialogs.Clear();
+            lock (popups) popups.Clear();
+            services.Clear();
+            bindings.Clear();
             AppAssembly = app;
             PackageName = app.GetName().Name.ToLowerInvariant();
             ResourceStore.Load(app);
@@ -285,6 +290,33 @@ namespace Android.StandIn
         }
 
         public static IEnumerable<(DialogButtonType Which, string Text)> Buttons(AlertDialog d) => d.Buttons.Select(b => (b.Key, b.Value.Text));
+
+        /// <summary>What a user sees: the dialog over the current activity if one is open, else the activity and its popups.</summary>
+        public static IEnumerable<Android.Views.View> ScreenRoots()
+        {
+            var dialog = ShownDialogs.LastOrDefault();
+            if (dialog != null) return new Android.Views.View[] { dialog.Frame };
+            var a = Current;
+            return a == null ? new Android.Views.View[0] : new Android.Views.View[] { a.Content }.Concat(Popups.Where(p => p.ContentView != null).Select(p => p.ContentView)).ToList();
+        }
+
+        /// <summary>The children a user sees: a closed drawer shows only its content, a pager its current page.</summary>
+        public static IEnumerable<Android.Views.View> ShownChildren(Android.Views.View v)
+        {
+            if (v is Android.Support.V4.Widget.DrawerLayout dl) return dl.IsOpen ? dl.Children.ToList().AsEnumerable().Reverse() : dl.Children.Take(1).ToList();
+            if (v is Android.Support.V4.View.ViewPager vp) return vp.CurrentPageView is Android.Views.View cur ? new[] { cur } : new Android.Views.View[0];
+            return v is ViewGroup g ? g.Children.ToList() : Enumerable.Empty<Android.Views.View>();
+        }
+
+        /// <summary>Every view a user sees on the screen, each before its children.</summary>
+        public static IEnumerable<Android.Views.View> Shown() => ScreenRoots().SelectMany(WalkShown).ToList();
+
+        static IEnumerable<Android.Views.View> WalkShown(Android.Views.View v)
+        {
+            if (v == null || v.Visibility != ViewStates.Visible) yield break;
+            yield return v;
+            foreach (var c in ShownChildren(v)) foreach (var d in WalkShown(c)) yield return d;
+        }
 
         internal static void ShowDialog(Dialog d) { lock (dialogs) dialogs.Add(d); }
         internal static void HideDialog(Dialog d) { lock (dialogs) dialogs.Remove(d); }

@@ -19,7 +19,7 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 
-static class Program
+public static class Program
 {
     const string Usage = @"usage: AndroidHost <app.dll> [command file]
 Commands (one a line; # starts a comment):
@@ -77,7 +77,8 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
         return 0;
     }
 
-    static void Run(string line)
+    /// <summary>Plays one command, as a line of the commands file.</summary>
+    public static void Run(string line)
     {
         var parts = line.Split(' ', 2);
         var cmd = parts[0];
@@ -163,15 +164,6 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
 
     // The screen -------------------------------------------------------------------------------
 
-    static IEnumerable<View> Roots()
-    {
-        var a = Device.Current;
-        var dialogs = Device.ShownDialogs;
-        if (dialogs.Count > 0) return new View[] { Frame(dialogs.Last()) };
-        var popups = Device.Popups.Where(p => p.ContentView != null).Select(p => p.ContentView).ToList();
-        return a == null ? new View[0] : new[] { Content(a) }.Concat(popups);
-    }
-
     static View Content(Activity a) => a.FindViewById(Android.Resource.Id.Content);
     static View Frame(Dialog d) => d.FindViewById(Android.Resource.Id.Content);
 
@@ -214,14 +206,6 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
         return Texts(v);
     }
 
-    static IEnumerable<View> Children(View v)
-    {
-        if (v is DrawerLayout dl) return dl.IsOpen ? Kids(dl).Reverse() : Kids(dl).Take(1);
-        if (v is ViewPager vp) return vp.CurrentPageView is View cur ? new[] { cur } : new View[0];
-        return v is ViewGroup g ? Kids(g) : Enumerable.Empty<View>();
-    }
-
-    static IEnumerable<View> Kids(ViewGroup g) => Enumerable.Range(0, g.ChildCount).Select(g.GetChildAt).ToList();
 
     static void Tree(View v, int depth, StringBuilder sb)
     {
@@ -235,7 +219,7 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
             depth++;
         }
         if (v is Spinner) return;
-        foreach (var c in Children(v)) Tree(c, depth, sb);
+        foreach (var c in Device.ShownChildren(v)) Tree(c, depth, sb);
     }
 
     /// <summary>One line for a view worth showing: widgets, and containers with an id; null for plain containers.</summary>
@@ -304,7 +288,7 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
 
     // Finding and touching views -----------------------------------------------------------------
 
-    static View Find(string target)
+    public static View Find(string target)
     {
         var t = target.Trim('[', ']');
         if (int.TryParse(t, out var n))
@@ -312,18 +296,11 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
             if (n < 1 || n > shown.Count) throw new InvalidOperationException($"no view [{n}] in the last show");
             return shown[n - 1];
         }
-        var all = Roots().SelectMany(Walk).ToList();
+        var all = Device.Shown().ToList();
         var id = ResourceStore.IdOf("id", t);
         return all.FirstOrDefault(v => id != 0 && v.Id == id)
             ?? all.FirstOrDefault(v => v is TextView tv && tv.Text == target)
             ?? throw new InvalidOperationException("no view " + target + " on the screen");
-    }
-
-    static IEnumerable<View> Walk(View v)
-    {
-        if (v == null || v.Visibility != ViewStates.Visible) yield break;
-        yield return v;
-        foreach (var c in Children(v)) foreach (var d in Walk(c)) yield return d;
     }
 
     static void Tap(View v, bool longTap, string at)

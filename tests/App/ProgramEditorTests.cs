@@ -1,0 +1,54 @@
+using System.Linq;
+using Android.StandIn;
+using Sellaza.AndroidUI;
+using Xunit;
+
+namespace AppTests
+{
+    /// <summary>
+    /// A new week program, made from the default one in the program editor (zone settings, then the
+    /// program's settings button), edited and saved as the editor is left. The editor is locked to
+    /// landscape: 640 px wide, a day's 96 quarters of an hour in 626 px.
+    /// </summary>
+    [Collection("Globals")]
+    public class ProgramEditorTests
+    {
+        private static void OpenNewProgram(AppSession app)
+        {
+            app.AddZone("Office", "168112121199");
+            app.Page(1);
+            app.Play("tap zone_item_settings_btn\ntap profile_setting_button\nmenu \"Save as new program\"\ntype np_edittext Evening\ntap Create");
+            Assert.NotNull(app.Hub.WaitFor("-> B02 20 Evening "));
+            // The new program's editor, not the read-only one before it, which says so above its days.
+            Assert.True(app.Until(() => Device.Shown().Any(v => v is Android.Widget.TextView t && t.Text == "06:00") && !Device.Shown().Any(v => v.Id == Resource.Id.explanationTxt)));
+        }
+
+        [Fact]
+        public void DraggingATimeMovesItAndTheProgramIsSaved()
+        {
+            using (var app = new AppSession())
+            {
+                OpenNewProgram(app);
+                // The handle is 50 px wide; 26 px to the right are three quarters of an hour past
+                // where the finger took it.
+                app.Play("drag \"06:00\" 25 48 51 48");
+                Assert.True(app.Until(() => Device.Shown().Any(v => v is Android.Widget.TextView t && t.Text == "06:45")));
+                app.Play("back");
+                Assert.NotNull(app.Hub.WaitFor("-> V02 20 Evening 00000,06451,08000,15001,23000,00000,06001,"));
+            }
+        }
+
+        [Fact]
+        public void CopyingADayGivesTheChosenDaysItsAwayBar()
+        {
+            using (var app = new AppSession())
+            {
+                OpenNewProgram(app);
+                // Monday's 08:00-15:00 bar (the third) becomes Away, then Monday is copied to Tuesday and Wednesday.
+                app.Ui(() => Device.Shown().OfType<Sellaza.AndroidUI.Widgets.ProgramEditor.TimeBar>().ElementAt(2).PerformClick());
+                app.Play("tap status_away\ntap Monday\ntap \"Select days\"\ntap Tuesday\ntap Wednesday\nmenu Copy\nback");
+                Assert.NotNull(app.Hub.WaitFor("-> V02 20 Evening " + string.Concat(Enumerable.Repeat("00000,06001,08005,15001,23000,", 3)) + "00000,06001,08000,"));
+            }
+        }
+    }
+}

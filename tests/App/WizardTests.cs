@@ -1,0 +1,53 @@
+using System.Linq;
+using Android.StandIn;
+using Android.Widget;
+using Sellaza.AndroidUI;
+using Xunit;
+
+namespace AppTests
+{
+    /// <summary>The setup wizard and the help pages, as a new user meets them.</summary>
+    [Collection("Globals")]
+    public class WizardTests
+    {
+        [Fact]
+        public void WrongDigitsOfTheHubShowTheFailedConnectionText()
+        {
+            using (var app = new AppSession(AppSession.Start.Wizard))
+            {
+                app.Play("tap setup_wizard_start_start_btn\ntap setup_wizard_continue_btn");
+                Assert.True(app.Until(() => ((ListView)Program.Find("setup_wizard_hub_searching_list")).ChildCount == 1));
+                app.Play("pick setup_wizard_hub_searching_list 0\ntype verify_hub_lastthree_et 043\ntap Connect");
+                Assert.NotNull(app.Hub.WaitFor("-> REJECT 1"));
+                var couldNotConnect = Device.Application.GetString(Resource.String.could_not_connect);
+                Assert.True(app.Until(() => Device.Shown().Any(v => v.Id == Resource.Id.verify_hub_error_text && ((TextView)v).Text == couldNotConnect)));
+            }
+        }
+
+        [Fact]
+        public void WizardPageHasItsHelpOnceAndBackLeavesHelp()
+        {
+            using (var app = new AppSession(AppSession.Start.Wizard))
+            {
+                app.Play("tap setup_wizard_start_start_btn");
+                var menu = app.Ui(() => Device.Menu(Device.Current));
+                Assert.Single(Enumerable.Range(0, menu.Size()).Select(menu.GetItem), i => i.ItemId == Resource.Id.menu_help && i.IsVisible);
+                app.Play("menu Help\nback");
+                Assert.True(app.Until(() => Device.Current is Sellaza.AndroidUI.Activities.SetupWizardActivity));
+            }
+        }
+
+        [Fact]
+        public void BackFromHelpOpenedByTheNewVersionNoteLeavesHelp()
+        {
+            using (var app = new AppSession(AppSession.Start.NewVersionNote))
+            {
+                app.Play("tap \"Read more\"");
+                Assert.True(app.Until(() => Device.Current is HelpActivity));
+                app.Play("back");
+                Assert.True(app.Until(() => Device.Current is MainActivity));
+                Assert.Single(app.Ui(() => Device.ShownDialogs));
+            }
+        }
+    }
+}
