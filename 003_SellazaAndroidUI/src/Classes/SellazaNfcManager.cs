@@ -20,10 +20,11 @@ namespace Sellaza.AndroidUI.Classes
             if (BusinessLogic.Globals.ActiveHub == null || App.Instance.DemoMode)
                 return null;
 
-            byte[] bytes = Encoding.UTF8.GetBytes(string.Format("__nobohub__[{0}]", BusinessLogic.Globals.ActiveHub.Snr));
+            // The saved hub's address and serial, in the form NfcReceiverActivity.SnrBeamRegex reads.
+            var endPoint = SettingsManager.Instance.GetEndPoint(Android.App.Application.Context);
+            byte[] bytes = Encoding.UTF8.GetBytes(string.Format("__nobohub__[{0},{1}]", endPoint.Address, BusinessLogic.Globals.ActiveHub.Snr));
 
-            // Concatenating a byte array logs its type name, not the contents.
-            Log.Info(TAG, "Creating NdefMessage: " + bytes);
+            Log.Info(TAG, "Creating NdefMessage: " + Encoding.UTF8.GetString(bytes));
 
             var rec = new NdefRecord(NdefRecord.TnfMimeMedia, Encoding.UTF8.GetBytes("application/com.sellaza.noboenergy"), new byte[0], bytes);
             // The application record makes Android open or offer the named app package on the
