@@ -141,18 +141,9 @@ namespace Sellaza.AndroidUI.Activities
             string title = m_pagerAdapter.GetTitle(m_pager.CurrentItem);
             switch (title)
             {
-                // Persists the verified hub, clears any queued commands and id mapping from a
-                // previous hub, and stops the core so the loading screen restarts it with the new
-                // settings.
                 case tag_connected:
                     var connectedFragment = (SetupWizardHubConnectedFragment)m_pagerAdapter.GetFragmentByTag(tag_connected);
-                    Context context = Application.Context;
-                    SettingsManager.Instance.SetEndPoint(context, connectedFragment.EndPoint);
-                    // A missing key is stored as 16 zero bytes, the same value demo mode uses.
-                    SettingsManager.Instance.SetClientKey(context, connectedFragment.EncKey ?? new byte[16]);
-                    SettingsManager.Instance.SetMessageQueue((ConcurrentQueue<HubCommand>)null);
-                    SettingsManager.Instance.SetIdMapping((IIdMapper<EntityType>)null);
-                    App.Instance.Core.Stop();
+                    SaveVerifiedHub(connectedFragment.EndPoint, connectedFragment.EncKey);
                     startMain();
                     return;
                 case tag_searching:
@@ -168,6 +159,22 @@ namespace Sellaza.AndroidUI.Activities
                     m_pager.SetCurrentItem(m_pager.CurrentItem + 1, true);
                     break;
             }
+        }
+
+        /// <summary>
+        /// Persists the verified hub, clears any queued commands and id mapping from a previous
+        /// hub, and stops the core so the loading screen restarts it with the new settings. A
+        /// hub shared by NFC is saved the same way.
+        /// </summary>
+        public static void SaveVerifiedHub(EndPoint endPoint, byte[] encKey)
+        {
+            Context context = Application.Context;
+            SettingsManager.Instance.SetEndPoint(context, endPoint);
+            // A missing key is stored as 16 zero bytes, the same value demo mode uses.
+            SettingsManager.Instance.SetClientKey(context, encKey ?? new byte[16]);
+            SettingsManager.Instance.SetMessageQueue((ConcurrentQueue<HubCommand>)null);
+            SettingsManager.Instance.SetIdMapping((IIdMapper<EntityType>)null);
+            App.Instance.Core.Stop();
         }
 
         private void startMain()
