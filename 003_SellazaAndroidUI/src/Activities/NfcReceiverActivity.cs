@@ -6,6 +6,8 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Common;
+using Communication;
+using System.Net;
 using Sellaza.AndroidUI.Classes;
 using System.Text.RegularExpressions;
 using System.Text;
@@ -95,11 +97,14 @@ namespace Sellaza.AndroidUI.Activities
                 m_ip = match.Groups["ip"].Value;
                 m_snr = match.Groups["snr"].Value;
                 // A beam for the hub that is already active goes straight to the main screen.
-                if (BusinessLogic.Globals.ActiveHub != null && BusinessLogic.Globals.ActiveHub.Snr == m_snr)
+                if (BusinessLogic.Globals.CurrentHubLogic != null && BusinessLogic.Globals.ActiveHub != null && BusinessLogic.Globals.ActiveHub.Snr == m_snr)
                 {
-                    startMain();
+                    startMain(typeof(MainActivity));
                 }
-                m_okButton_Click(null, null);
+                else
+                {
+                    m_okButton_Click(null, null);
+                }
             }
             else
             {
@@ -123,6 +128,7 @@ namespace Sellaza.AndroidUI.Activities
             if (!m_snr.IsValidSerialNumber())
             {
                 Finish();
+                return;
             }
 
             m_buttonContainer.Visibility = ViewStates.Gone;
@@ -132,7 +138,15 @@ namespace Sellaza.AndroidUI.Activities
 
             try
             {
-                startMain();
+                // The hub read from the beam is verified as the setup wizard verifies one, saved
+                // the same way, and the app starts on it as the wizard's Finish does.
+                var verifier = new HubVerifier();
+                if (!await verifier.VerifyConnection(IPAddress.Parse(m_ip), m_snr))
+                {
+                    throw verifier.LastKnownException;
+                }
+                SetupWizardActivity.SaveVerifiedHub(verifier.EndPoint, null);
+                startMain(typeof(LoadingActivity));
             }
             catch
             {
@@ -145,7 +159,7 @@ namespace Sellaza.AndroidUI.Activities
 
         }
 
-        void startMain()
+        void startMain(Type activity)
         {
             // No navigation happens while paused, so a beam handled after the activity left the
             // foreground opens nothing.
@@ -153,7 +167,7 @@ namespace Sellaza.AndroidUI.Activities
             {
                 return;
             }
-            var intent = new Intent(this, typeof(MainActivity));
+            var intent = new Intent(this, activity);
             StartActivity(intent);
             Finish();
         }
