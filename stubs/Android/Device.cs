@@ -178,8 +178,10 @@ namespace Android.StandIn
             }
         }
 
+        /// <summary>An activity already there takes the new intent: paused first, as on a device, then resumed.</summary>
         static void Bring(Activity existing, Intent intent)
         {
+            existing.PerformPause();
             existing.PerformNewIntent(intent);
             existing.PerformStart();
             existing.PerformResume();

@@ -30,6 +30,8 @@ namespace AppTests
         public AppSession(Start start = Start.MainScreen, params string[] hubArgs)
         {
             Hub = new StandIn(hubArgs);
+            // The app's statics outlive a session in this test process; a new process starts without a session.
+            Globals.Init(null, null, null, null, null);
             Device.DataDir = Directory.CreateTempSubdirectory().FullName;
             Device.PackageName = typeof(MainApplication).Assembly.GetName().Name.ToLowerInvariant();
             SettingsManager.Instance.SetHasAcceptedGdprTerms(null);
@@ -113,6 +115,7 @@ namespace AppTests
             return true;
         }
 
+        /// <summary>The session ends and the device stops, as the runner's quit stops it.</summary>
         public void Dispose()
         {
             Sellaza.AndroidUI.Classes.App.Instance.Core.Stop();

@@ -16,7 +16,8 @@ namespace AppTests
             using (var app = new AppSession(AppSession.Start.Wizard))
             {
                 app.Play("tap setup_wizard_start_start_btn\ntap setup_wizard_continue_btn");
-                Assert.True(app.Until(() => ((ListView)Program.Find("setup_wizard_hub_searching_list")).ChildCount == 1));
+                // The search has found the hub stand-in when its progress view goes.
+                Assert.True(app.Until(() => !Device.Shown().Any(v => v.Id == Resource.Id.setup_wizard_hub_searching_progress_view) && ((ListView)Program.Find("setup_wizard_hub_searching_list")).ChildCount == 1));
                 app.Play("pick setup_wizard_hub_searching_list 0\ntype verify_hub_lastthree_et 043\ntap Connect");
                 Assert.NotNull(app.Hub.WaitFor("-> REJECT 1"));
                 var couldNotConnect = Device.Application.GetString(Resource.String.could_not_connect);
