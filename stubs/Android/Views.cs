@@ -376,7 +376,7 @@ namespace Android.Views
         // Layout: by default children lie on top of each other at the padding (plus margins and a
         // relative layout's alignment rules), as in a frame; a group's content is its largest child.
         internal virtual LayoutParams DefaultParams => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
-        internal IEnumerable<View> Laid => Children.Where(c => c.Visibility != ViewStates.Gone).ToList();
+        internal List<View> Laid => Children.Where(c => c.Visibility != ViewStates.Gone).ToList();
         internal LayoutParams ParamsOf(View c) => c.LayoutParameters ?? DefaultParams;
         internal static (int L, int T, int R, int B) Margins(LayoutParams lp) => lp is MarginLayoutParams m ? (m.LeftMargin, m.TopMargin, m.RightMargin, m.BottomMargin) : (0, 0, 0, 0);
 
@@ -426,14 +426,14 @@ namespace Android.Views
             int mainPad = vertical ? PaddingTop + PaddingBottom : PaddingLeft + PaddingRight, crossPad = vertical ? PaddingLeft + PaddingRight : PaddingTop + PaddingBottom;
             int used = 0, cross = 0;
             float weights = 0;
-            var kids = Laid.ToList();
+            var kids = Laid;
             int Main(View c) => vertical ? c.MeasuredHeight : c.MeasuredWidth;
-            void Measure(View c, int mainSize, bool exact)
+            void Measure(View c, int mainSize, bool fixedSize)
             {
                 var lp = ParamsOf(c);
                 var m = Margins(lp);
                 int crossChild = MeasureSpec.ForChild(crossSpec, crossPad + (vertical ? m.L + m.R : m.T + m.B), vertical ? lp.Width : lp.Height);
-                int mainChild = exact ? MeasureSpec.MakeMeasureSpec(Math.Max(0, mainSize), MeasureSpecMode.Exactly) : MeasureSpec.ForChild(mainSpec, mainPad + used + (vertical ? m.T + m.B : m.L + m.R), mainSize);
+                int mainChild = fixedSize ? MeasureSpec.MakeMeasureSpec(Math.Max(0, mainSize), MeasureSpecMode.Exactly) : MeasureSpec.ForChild(mainSpec, mainPad + used + (vertical ? m.T + m.B : m.L + m.R), mainSize);
                 if (vertical) c.Measure(crossChild, mainChild); else c.Measure(mainChild, crossChild);
             }
             bool exact = MeasureSpec.GetMode(mainSpec) == MeasureSpecMode.Exactly;
