@@ -138,7 +138,7 @@ namespace Android.Views
         public View RootView { get { var v = this; while (v.Parent is View p) v = p; return v; } }
         public Resources Resources => Context?.Resources ?? Resources.Instance;
         public string ContentDescription { get; set; }
-        public virtual ViewStates Visibility { get => visibility; set { if (visibility != value) StandIn.Device.LayoutRequested = true; visibility = value; } }
+        public virtual ViewStates Visibility { get => visibility; set { if (visibility != value) RequestLayout(); visibility = value; } }
         public virtual bool Enabled { get => enabled; set => enabled = value; }
         public bool Clickable { get; set; } = true;
         public bool Selected { get; set; }
