@@ -1,4 +1,5 @@
 using System.Linq;
+using Android.Graphics.Drawables;
 using Android.StandIn;
 using Sellaza.AndroidUI;
 using Xunit;
@@ -48,6 +49,21 @@ namespace AppTests
                 app.Ui(() => Device.Shown().OfType<Sellaza.AndroidUI.Widgets.ProgramEditor.TimeBar>().ElementAt(2).PerformClick());
                 app.Play("tap status_away\ntap Monday\ntap \"Select days\"\ntap Tuesday\ntap Wednesday\nmenu Copy\nback");
                 Assert.NotNull(app.Hub.WaitFor("-> V02 20 Evening " + string.Concat(Enumerable.Repeat("00000,06001,08005,15001,23000,", 3)) + "00000,06001,08000,"));
+            }
+        }
+
+        [Fact]
+        public void AFreezeBarShowsTheOffBackgroundAndIcon()
+        {
+            using (var app = new AppSession())
+            {
+                OpenNewProgram(app);
+                // Monday's 08:00-15:00 bar, seven hours: wide enough for its icon.
+                app.Ui(() => Device.Shown().OfType<Sellaza.AndroidUI.Widgets.ProgramEditor.TimeBar>().ElementAt(2).PerformClick());
+                app.Play("tap status_freeze");
+                var bar = app.Ui(() => Device.Shown().OfType<Sellaza.AndroidUI.Widgets.ProgramEditor.TimeBar>().ElementAt(2));
+                Assert.Equal(Resource.Drawable.off_c, app.Ui(() => ((ResourceDrawable)bar.Background).Id));
+                Assert.Equal(Resource.Drawable.Mode_OffMode, app.Ui(() => bar.ImageResource));
             }
         }
     }

@@ -45,7 +45,7 @@ namespace Sellaza.AndroidUI.Fragments
                 Dismiss();
             };
             freezeButton.Click += delegate {
-                StatusChosen(this, Status.Frost);
+                StatusChosen(this, Status.Off);
                 Dismiss();
             };
 
