@@ -144,6 +144,10 @@ namespace Android.StandIn
             bool clearTask = intent.Flags.HasFlag(ActivityFlags.ClearTask) && intent.Flags.HasFlag(ActivityFlags.NewTask);
             bool clearTop = intent.Flags.HasFlag(ActivityFlags.ClearTop) || info.LaunchMode == LaunchMode.SingleTask || info.LaunchMode == LaunchMode.SingleInstance;
             bool reuse = intent.Flags.HasFlag(ActivityFlags.SingleTop) || info.LaunchMode != LaunchMode.Multiple;
+            // A finishing activity still in front pauses before another one resumes, as on a device.
+            List<Activity> finishing;
+            lock (stack) finishing = stack.Where(a => a.IsFinishing).ToList();
+            foreach (var a in finishing) a.PerformPause();
 
             if (clearTask)
                 foreach (var a in live) Remove(a, false);
@@ -160,10 +164,6 @@ namespace Android.StandIn
             activity.Intent = intent;
             activity.Caller = requestCode >= 0 ? caller : null;
             activity.RequestCode = requestCode;
-            // A finishing activity still in front pauses before the new one resumes, as on a device.
-            List<Activity> finishing;
-            lock (stack) finishing = stack.Where(a => a.IsFinishing).ToList();
-            foreach (var a in finishing) a.PerformPause();
             top?.PerformPause();
             lock (stack) stack.Add(activity);
             activity.PerformCreate(null);
@@ -191,6 +191,7 @@ namespace Android.StandIn
         {
             if (activity.IsFinishing || activity.IsDestroyed) return;
             activity.IsFinishing = true;
+            activity.PerformPause();
             UiLoop.Post(() => Remove(activity, true), 0);
         }
 
@@ -199,15 +200,22 @@ namespace Android.StandIn
             foreach (var a in Activities) Finish(a);
         }
 
-        /// <summary>Takes an activity off the stack: paused, stopped, destroyed; the one below comes back with its result.</summary>
+        /// <summary>
+        /// Takes an activity off the stack: paused, and the one below comes back with its result; it
+        /// is stopped and destroyed after the messages already queued, as a device does once the next screen shows.
+        /// </summary>
         static void Remove(Activity activity, bool resumeBelow)
         {
             activity.IsFinishing = true;
-            if (activity.IsDestroyed) return;
             Activity below;
-            lock (stack) below = stack.TakeWhile(a => a != activity).LastOrDefault(a => !a.IsFinishing);
             bool wasTop;
-            lock (stack) wasTop = stack.SkipWhile(a => a != activity).Skip(1).All(a => a.IsFinishing);
+            lock (stack)
+            {
+                if (!stack.Contains(activity)) return;
+                below = stack.TakeWhile(a => a != activity).LastOrDefault(a => !a.IsFinishing);
+                wasTop = stack.SkipWhile(a => a != activity).Skip(1).All(a => a.IsFinishing);
+                stack.Remove(activity);
+            }
             activity.PerformPause();
             if (activity.Caller != null && !activity.Caller.IsDestroyed)
                 activity.Caller.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
@@ -218,8 +226,11 @@ namespace Android.StandIn
                 below.PerformResume();
             }
             else if (resumeBelow && wasTop && below != null) below.PerformResume();
-            Destroy(activity);
-            if (Current == null) Print("[no activity left: the app has closed]");
+            UiLoop.Post(() =>
+            {
+                Destroy(activity);
+                if (Current == null) Print("[no activity left: the app has closed]");
+            }, 0);
         }
 
         static void Destroy(Activity activity)

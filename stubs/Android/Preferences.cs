@@ -50,7 +50,9 @@ namespace Android.Support.V7.Preferences
         public Context Context { get; }
         public string Key { get; set; }
         public string Title { get; set; }
-        public virtual string Summary { get => summary; set => summary = value; }
+        /// <summary>Setting it shows it in the preference's row, as notifyChanged does.</summary>
+        public virtual string Summary { get => summary; set { summary = value; Changed?.Invoke(); } }
+        internal Action Changed;
         public bool Enabled { get; set; } = true;
         public bool Persistent { get; set; } = true;
         public bool Visible { get; set; } = true;
@@ -206,10 +208,11 @@ namespace Android.Support.V7.Preferences
             return list;
         }
 
-        /// <summary>The rows: one per visible preference, rebuilt each time the screen is shown or tapped.</summary>
+        /// <summary>The rows: one per visible preference, rebuilt each time the screen is shown or tapped, or a summary changes.</summary>
         internal class PreferenceList : LinearLayout
         {
             readonly PreferenceFragmentCompat owner;
+            bool refreshPosted;
             public PreferenceList(Context context, PreferenceFragmentCompat owner) : base(context) { this.owner = owner; Orientation = Android.Widget.Orientation.Vertical; }
 
             internal void Refresh()
@@ -220,9 +223,17 @@ namespace Android.Support.V7.Preferences
                 {
                     View row;
                     if (p is TwoStatePreference t) row = new CheckBox(Context) { Text = p.Title, Checked = t.Checked };
-                    else row = new TextView(Context) { Text = p is PreferenceGroup ? p.Title : p.Title + (string.IsNullOrEmpty(p.Summary) ? "" : "\n  " + p.Summary) };
+                    else
+                    {
+                        // The title, and under it the summary, as a preference's row shows them.
+                        var texts = new LinearLayout(Context) { Orientation = Android.Widget.Orientation.Vertical };
+                        texts.AddView(new TextView(Context) { Text = p.Title });
+                        if (!(p is PreferenceGroup) && !string.IsNullOrEmpty(p.Summary)) texts.AddView(new TextView(Context) { Text = p.Summary });
+                        row = texts;
+                    }
                     row.Enabled = p.Enabled;
                     row.Tag = p.Key;
+                    p.Changed = () => { if (!refreshPosted) { refreshPosted = true; UiLoop.Post(() => { refreshPosted = false; Refresh(); }, 0); } };
                     if (!(p is PreferenceGroup)) row.Click += (s, e) => { p.PerformClick(); UiLoop.Post(Refresh, 0); };
                     AddView(row);
                 }

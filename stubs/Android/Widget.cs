@@ -58,7 +58,8 @@ namespace Android.Widget
                 foreach (var f in filters) if (f is InputFilterLengthFilter l && s.Length > l.Max) s = s.Substring(0, l.Max);
                 BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(old, 0, old.Length, s.Length));
                 text = s;
-                if (s != old) RequestLayout();
+                // New text clears the field's error, as typing does.
+                if (s != old) { Error = null; RequestLayout(); }
                 TextChanged?.Invoke(this, new TextChangedEventArgs(s, 0, old.Length, s.Length));
                 AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new Editable(this)));
             }

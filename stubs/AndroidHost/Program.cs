@@ -307,7 +307,7 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
     {
         if (!v.IsShown) throw new InvalidOperationException("the view is not shown");
         // A tap on a row of a list goes to the list, unless a view on the way handles it; a view
-        // that takes no taps passes it to the first parent that does.
+        // that takes no taps or touches passes it to the first parent that does.
         var taker = v;
         for (var cur = v; cur != null; cur = cur.Parent as View)
         {
@@ -318,7 +318,7 @@ ANDROID_DATA (the app's data folder, default ./data), ANDROID_NFC=1 (the device 
                 else list.PerformItemClick(cur, pos, list.GetItemIdAtPosition(pos));
                 return;
             }
-            if (cur.HasClickHandler || cur is CompoundButton || (longTap && cur.HasLongClickHandler) || cur.GetType().Assembly != typeof(View).Assembly) { taker = cur; break; }
+            if (cur.HasClickHandler || cur.HasTouchHandler || cur is CompoundButton || (longTap && cur.HasLongClickHandler) || cur.GetType().Assembly != typeof(View).Assembly) { taker = cur; break; }
         }
         var xy = at.Length > 0 ? at.Split(' ').Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray() : null;
         if (xy != null && taker != v)
