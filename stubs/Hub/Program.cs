@@ -596,14 +596,15 @@ namespace HubStandIn
                 case "X00":
                     m_searching = true;
                     from.Send("Y00");
-                    // The receivers in range answer a moment after the search starts.
-                    Task.Delay(1000).ContinueWith(_ =>
+                    // The receivers in range answer one by one, a moment apart, as the hub hears each.
+                    Task.Run(async () =>
                     {
-                        lock (m_lock)
+                        foreach (var snr in m_receivers)
                         {
-                            foreach (var snr in m_receivers.Where(r => m_searching && m_components.All(c => c.Snr != r)))
+                            await Task.Delay(500);
+                            lock (m_lock)
                             {
-                                from.Send("Y04 " + snr);
+                                if (m_searching && m_components.All(c => c.Snr != snr)) from.Send("Y04 " + snr);
                             }
                         }
                     });
