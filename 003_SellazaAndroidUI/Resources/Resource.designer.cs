@@ -672,6 +672,14 @@ namespace Sellaza.AndroidUI
 			public const int settings_delete_overrides_message = 0x7f0700df;
 			public const int settings_delete_overrides_toast = 0x7f0700e0;
 			public const int settings_no_overrides = 0x7f0700e1;
+			public const int zone_label = 0x7f0700e2;
+			public const int add_units_add_button = 0x7f0700e3;
+			public const int add_units_scan_button = 0x7f0700e4;
+			public const int add_units_none_added = 0x7f0700e5;
+			public const int add_units_none_found = 0x7f0700e6;
+			public const int verify_hub_ip_hint = 0x7f0700e7;
+			public const int verify_hub_snr_hint = 0x7f0700e8;
+			public const int verify_hub_lastthree_hint = 0x7f0700e9;
 		}
 
 		public partial class Style

@@ -53,6 +53,7 @@ namespace Sellaza.AndroidUI.Activities
 
             var noResult = FindViewById<widget.TextView>(Resource.Id.noEvents);
             m_listView = FindViewById<widget.ListView>(Resource.Id.eventList);
+            m_listView.EmptyView = noResult;
 
             m_zoneId = Intent.GetGuidExtra("zoneId");
 
