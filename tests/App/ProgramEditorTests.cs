@@ -18,7 +18,11 @@ namespace AppTests
         {
             app.AddZone("Office", "168112121199");
             app.Page(1);
-            app.Play("tap zone_item_settings_btn\ntap profile_setting_button\nmenu \"Save as new program\"\ntype np_edittext Evening\ntap Create");
+            app.Play("tap zone_item_settings_btn\ntap profile_setting_button");
+            // The menu acts on the program list, which is filled once the screen is ready (the
+            // zone's read-only program is shown); a user waits for that.
+            Assert.True(app.Until(() => Device.Shown().Any(v => v.Id == Resource.Id.explanationTxt)));
+            app.Play("menu \"Save as new program\"\ntype np_edittext Evening\ntap Create");
             Assert.NotNull(app.Hub.WaitFor("-> B02 20 Evening "));
             // The new program's editor, not the read-only one before it, which says so above its days.
             Assert.True(app.Until(() => Device.Shown().Any(v => v is Android.Widget.TextView t && t.Text == "06:00") && !Device.Shown().Any(v => v.Id == Resource.Id.explanationTxt)));

@@ -20,7 +20,10 @@ namespace AppTests
             {
                 app.AddZone("Office", "168112121199", "184112121123");
                 app.Page(1);
-                app.Play("tap zone_item_settings_btn\ntap \"Unit 1\"\nmenu rename");
+                app.Play("tap zone_item_settings_btn\ntap \"Unit 1\"");
+                // Rename acts on the unit's page, shown once the screen is ready; a user waits for it.
+                Assert.True(app.Until(() => Device.Shown().Any(v => v.Id == Resource.Id.compInfo_serialnummerTV)));
+                app.Play("menu rename");
                 app.Ui(() => ((TextView)Device.Shown().First(v => v is EditText)).Text = "Study");
                 app.Play("tap OK\nmenu remove\ntap sellaza_dialog_positive_button");
                 Assert.NotNull(app.Hub.WaitFor("-> S01 168112121199 "));
