@@ -144,7 +144,8 @@ namespace Android.StandIn
             bool clearTask = intent.Flags.HasFlag(ActivityFlags.ClearTask) && intent.Flags.HasFlag(ActivityFlags.NewTask);
             bool clearTop = intent.Flags.HasFlag(ActivityFlags.ClearTop) || info.LaunchMode == LaunchMode.SingleTask || info.LaunchMode == LaunchMode.SingleInstance;
             bool reuse = intent.Flags.HasFlag(ActivityFlags.SingleTop) || info.LaunchMode != LaunchMode.Multiple;
-            // A finishing activity still in front pauses before another one resumes, as on a device.
+            // A finishing activity still in front pauses before another one resumes, as on a device
+            // (one that finished in its OnResume was resumed after Finish).
             List<Activity> finishing;
             lock (stack) finishing = stack.Where(a => a.IsFinishing).ToList();
             foreach (var a in finishing) a.PerformPause();
@@ -270,8 +271,7 @@ namespace Android.StandIn
             UiLoop.Invoke(() =>
             {
                 v.GetLocationOnScreen(at);
-                var (hit, _, _) = v.HitTest(x1, y1);
-                for (var t = hit; t != null && taker == null; t = t.Parent as Android.Views.View)
+                for (var t = v.HitTest(x1, y1); t != null && taker == null; t = t.Parent as Android.Views.View)
                     if (t.DispatchTouch(Event(t, MotionEventActions.Down, at[0] + x1, at[1] + y1))) taker = t;
             });
             if (taker == null) return false;

@@ -215,6 +215,14 @@ namespace Android.Support.V7.Preferences
             bool refreshPosted;
             public PreferenceList(Context context, PreferenceFragmentCompat owner) : base(context) { this.owner = owner; Orientation = Android.Widget.Orientation.Vertical; }
 
+            /// <summary>Rebuilds the rows once, after what is running now.</summary>
+            void RefreshSoon()
+            {
+                if (refreshPosted) return;
+                refreshPosted = true;
+                UiLoop.Post(() => { refreshPosted = false; Refresh(); }, 0);
+            }
+
             internal void Refresh()
             {
                 RemoveAllViews();
@@ -233,8 +241,8 @@ namespace Android.Support.V7.Preferences
                     }
                     row.Enabled = p.Enabled;
                     row.Tag = p.Key;
-                    p.Changed = () => { if (!refreshPosted) { refreshPosted = true; UiLoop.Post(() => { refreshPosted = false; Refresh(); }, 0); } };
-                    if (!(p is PreferenceGroup)) row.Click += (s, e) => { p.PerformClick(); UiLoop.Post(Refresh, 0); };
+                    p.Changed = RefreshSoon;
+                    if (!(p is PreferenceGroup)) row.Click += (s, e) => { p.PerformClick(); RefreshSoon(); };
                     AddView(row);
                 }
             }

@@ -290,8 +290,8 @@ namespace Android.Views
 
         internal virtual void LayoutChildren() { }
 
-        /// <summary>The deepest shown view under a point given in this view's coordinates, and the point in its own.</summary>
-        internal virtual (View, float, float) HitTest(float x, float y) => (this, x, y);
+        /// <summary>The deepest shown view under a point given in this view's coordinates.</summary>
+        internal virtual View HitTest(float x, float y) => this;
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
         protected virtual IParcelable OnSaveInstanceState() => null;
         protected virtual void OnRestoreInstanceState(IParcelable state) { }
@@ -482,7 +482,7 @@ namespace Android.Views
         }
 
         /// <summary>Children are asked from the one drawn on top down, as touches are dispatched.</summary>
-        internal override (View, float, float) HitTest(float x, float y)
+        internal override View HitTest(float x, float y)
         {
             int n = Children.Count;
             for (int i = n - 1; i >= 0; i--)
@@ -491,7 +491,7 @@ namespace Android.Views
                 if (c == null || c.Visibility != ViewStates.Visible || x < c.Left || x >= c.Right || y < c.Top || y >= c.Bottom) continue;
                 return c.HitTest(x - c.Left, y - c.Top);
             }
-            return (this, x, y);
+            return this;
         }
 
         public class LayoutParams : Java.Lang.Object

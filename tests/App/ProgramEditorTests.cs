@@ -28,6 +28,9 @@ namespace AppTests
             Assert.True(app.Until(() => Device.Shown().Any(v => v is Android.Widget.TextView t && t.Text == "06:00") && !Device.Shown().Any(v => v.Id == Resource.Id.explanationTxt)));
         }
 
+        /// <summary>Bar n of the day shown, Monday when the editor opens.</summary>
+        private static Sellaza.AndroidUI.Widgets.ProgramEditor.TimeBar MondayBar(int n) => Device.Shown().OfType<Sellaza.AndroidUI.Widgets.ProgramEditor.TimeBar>().ElementAt(n);
+
         [Fact]
         public void DraggingATimeMovesItAndTheProgramIsSaved()
         {
@@ -50,7 +53,7 @@ namespace AppTests
             {
                 OpenNewProgram(app);
                 // Monday's 08:00-15:00 bar (the third) becomes Away, then Monday is copied to Tuesday and Wednesday.
-                app.Ui(() => Device.Shown().OfType<Sellaza.AndroidUI.Widgets.ProgramEditor.TimeBar>().ElementAt(2).PerformClick());
+                app.Ui(() => MondayBar(2).PerformClick());
                 app.Play("tap status_away\ntap Monday\ntap \"Select days\"\ntap Tuesday\ntap Wednesday\nmenu Copy\nback");
                 Assert.NotNull(app.Hub.WaitFor("-> V02 20 Evening " + string.Concat(Enumerable.Repeat("00000,06001,08005,15001,23000,", 3)) + "00000,06001,08000,"));
             }
@@ -63,9 +66,9 @@ namespace AppTests
             {
                 OpenNewProgram(app);
                 // Monday's 08:00-15:00 bar, seven hours: wide enough for its icon.
-                app.Ui(() => Device.Shown().OfType<Sellaza.AndroidUI.Widgets.ProgramEditor.TimeBar>().ElementAt(2).PerformClick());
+                app.Ui(() => MondayBar(2).PerformClick());
                 app.Play("tap status_freeze");
-                var bar = app.Ui(() => Device.Shown().OfType<Sellaza.AndroidUI.Widgets.ProgramEditor.TimeBar>().ElementAt(2));
+                var bar = app.Ui(() => MondayBar(2));
                 Assert.Equal(Resource.Drawable.off_c, app.Ui(() => ((ResourceDrawable)bar.Background).Id));
                 Assert.Equal(Resource.Drawable.Mode_OffMode, app.Ui(() => bar.ImageResource));
             }
