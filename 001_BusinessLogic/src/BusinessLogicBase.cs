@@ -115,8 +115,7 @@ namespace BusinessLogic
             // The commands are assigned before the event subscription, because a response can
             // arrive on another thread as soon as the handler is attached.
             AssociatedReturnCommands = associatedReturnCommands;
-            // The handler is never detached, so the hub keeps this instance alive and it keeps
-            // receiving responses after Dispose.
+            // The handler is detached again in Dispose.
             remoteHub.MessageReceived += new EventHandler<HubResponseReceivedEventArgs>(communicationsManager_HubResponseReceived);
             m_itemStore = itemStore;
             RemoteHub = remoteHub;
@@ -139,8 +138,8 @@ namespace BusinessLogic
         /// </summary>
         public void Dispose()
         {
-            // Dispose only raises the notification; it releases nothing and does not unsubscribe
-            // from the hub.
+            // Dispose stops the hub's responses reaching this instance, then raises the notification.
+            RemoteHub.MessageReceived -= communicationsManager_HubResponseReceived;
             onInstanceDisposed();
         }
     }

@@ -124,7 +124,7 @@ namespace BusinessLogic
 				throw new ArgumentNullException("item", @"Parameter cannot be null or empty");
 
 			Console.WriteLine(@"DataStore ({0}) updating item ({1})", typeof(T), item);
-			// Update calls Add on the list, so the old entry is not replaced or removed here.
+			// The list's Add takes out an equal entry (the same id) first, so the item replaces it.
 			m_items.Add(item);
 
 			var eventArgs = new DataStoreEventArgs<T> { Items = new[] { item }, Action = DataStoreEventArgsType.Update };

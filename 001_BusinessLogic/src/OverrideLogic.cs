@@ -63,7 +63,7 @@ namespace BusinessLogic
                 IEnumerable<IOverride> overrides = ItemStore.GetItems(x => x.Target == item.Target && x.TargetId == item.TargetId);
 
                 // The new override is stored before the target checks run. If a check below
-                // throws, the override stays in the store, and the older overrides for the same
+                // throws, the catch takes it out again, and the older overrides for the same
                 // target are not removed.
                 ItemStore.Add(item);
 
@@ -111,6 +111,7 @@ namespace BusinessLogic
             }
             catch (Exception e)
             {
+                ItemStore.Remove(item);
                 throw new SellazaUnexpectedException("Unexpected exception caught while attempting to send Create override command", e);
             }
         }

@@ -36,7 +36,8 @@ namespace Common
 
         public bool Equals(ISellazaSerializable obj)
         {
-            return Equals((object)(obj as IComponentPairing));
+            var other = obj as IComponentPairing;
+            return other != null && other.Snr == Snr && other.PairingSuccessful == PairingSuccessful;
         }
     }
 }

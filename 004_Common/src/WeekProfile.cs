@@ -31,17 +31,16 @@ namespace Common
                 comfortTempArray[i] = (int)Status.Comfort;
             }
 
-            // All seven days share one array instance, so writing a slot on one day changes every
-            // day until that day's array is replaced.
+            // Each day gets its own copy, so writing a slot on one day changes that day alone.
             this.Profile = new Dictionary<WeekDay, int[]>
                                {
                                        { WeekDay.Monday, comfortTempArray },
-                                       { WeekDay.Tuesday, comfortTempArray },
-                                       { WeekDay.Wednesday, comfortTempArray },
-                                       { WeekDay.Thursday, comfortTempArray },
-                                       { WeekDay.Friday, comfortTempArray },
-                                       { WeekDay.Saturday, comfortTempArray },
-                                       { WeekDay.Sunday, comfortTempArray }
+                                       { WeekDay.Tuesday, (int[])comfortTempArray.Clone() },
+                                       { WeekDay.Wednesday, (int[])comfortTempArray.Clone() },
+                                       { WeekDay.Thursday, (int[])comfortTempArray.Clone() },
+                                       { WeekDay.Friday, (int[])comfortTempArray.Clone() },
+                                       { WeekDay.Saturday, (int[])comfortTempArray.Clone() },
+                                       { WeekDay.Sunday, (int[])comfortTempArray.Clone() }
                                };
             this.m_id = Guid.NewGuid();
             this.IsReadOnly = false;
@@ -226,8 +225,8 @@ namespace Common
 
         public ISellazaSerializable Copy()
         {
-            // Unlike Clone, IsReadOnly and IsDefault are not copied and stay false.
-            var c = new WeekProfile(Name) { Id = Id };
+            // As in Clone, IsReadOnly and IsDefault are copied.
+            var c = new WeekProfile(Name) { Id = Id, IsReadOnly = IsReadOnly, IsDefault = IsDefault };
             foreach (var pair in this.Profile)
             {
                 var arr = new int[pair.Value.Length];
@@ -291,15 +290,14 @@ namespace Common
         public bool IsDefault { get; set; }
 
         /// <summary>
-        /// Gets a fresh Id but shares each day's array with this profile, so later slot edits
-        /// affect both.
+        /// Gets a fresh Id and a copy of each day's array, so later slot edits affect one of the two.
         /// </summary>
         public IWeekProfile CreateCopyWithName(string name)
         {
             var copy = new WeekProfile(name);
             foreach (var pair in this.Profile)
             {
-                copy.Profile[pair.Key] = pair.Value;
+                copy.Profile[pair.Key] = (int[])pair.Value.Clone();
             }
 
             return copy;

@@ -134,6 +134,30 @@ namespace Sellaza.Tests.BusinessLogic
         }
 
         [Fact]
+        public void EachDayAndEachCopyOfAWeekProfileKeepsItsOwnSlots()
+        {
+            var standard = CommandFactory.WeekProfile.Create("Standard");
+            standard.Profile[WeekDay.Monday][0] = (int)Status.Eco;
+            Assert.Equal((int)Status.Comfort, standard.Profile[WeekDay.Tuesday][0]);
+
+            var copy = standard.CreateCopyWithName("Copy");
+            copy.Profile[WeekDay.Tuesday][0] = (int)Status.Eco;
+            Assert.Equal((int)Status.Comfort, standard.Profile[WeekDay.Tuesday][0]);
+
+            standard.IsDefault = standard.IsReadOnly = true;
+            var sent = (IWeekProfile)standard.Copy();
+            Assert.True(sent.IsDefault && sent.IsReadOnly);
+        }
+
+        [Fact]
+        public void ADisposedLogicTakesNoMoreHubReplies()
+        {
+            logic.Zones.Dispose();
+            logic.Remote.Reply("H01", logic.Zone(1, "Office"));
+            Assert.Empty(logic.Zones.ItemStore.Items);
+        }
+
+        [Fact]
         public void DeletingAWeekProfileMovesItsZonesToTheDefaultOrIsRefusedWithoutOne()
         {
             var evening = CommandFactory.WeekProfile.Create("Evening");

@@ -77,6 +77,7 @@ namespace Sellaza.Tests.BusinessLogic
             var unknownZone = CommandFactory.Override.CreateNowOverride(OverrideMode.Comfort, OverrideTarget.Zone, Guid.NewGuid());
             var ex = Assert.Throws<SellazaUnexpectedException>(() => logic.Overrides.Create(unknownZone));
             Assert.IsType<SellazaBusinessLogicException>(ex.InnerException);
+            Assert.Empty(logic.Overrides.ItemStore.Items);
 
             var hubWithTarget = CommandFactory.Override.CreateNowOverride(OverrideMode.Comfort, OverrideTarget.Hub, zone.Id);
             Assert.Throws<ArgumentException>(() => logic.Overrides.Create(hubWithTarget));
