@@ -236,7 +236,7 @@ namespace Communication
             }
         }
 
-        private EventHandler<AppCoreSessionInitialStartFailedEventArgs> SessionInitialStartFailed;
+        public event EventHandler<AppCoreSessionInitialStartFailedEventArgs> SessionInitialStartFailed;
 
         public void RaiseSessionInitialStartFailedEvent(Exception newException)
         {

@@ -151,7 +151,7 @@ namespace Communication
 
         /// <summary>
         /// Start failures are reported immediately but stay in Starting until the 30 s start timer
-        /// fires. The last error is kept to carry forward.
+        /// fires. The last error is kept, so the timeout knows one was reported.
         /// </summary>
         public override void OnRestarting(IStateMachine app, Exception newException)
         {
@@ -161,9 +161,9 @@ namespace Communication
 
         public override void OnSessionStartTimeout(IStateMachine app)
         {
-            // If no error was reported before the timeout, a TimeoutException is supplied so that
-            // listeners always get a non-null error.
-            app.SetState(new StateSessionRestartingInitially(lastException ?? new TimeoutException("Session init timeout")));
+            // If no error was reported before the timeout, a TimeoutException is carried so that
+            // listeners always get a non-null error; one already reported is not raised again.
+            app.SetState(new StateSessionRestartingInitially(lastException == null ? new TimeoutException("Session init timeout") : null));
         }
 
         public override void OnStarted(IStateMachine app, EndPoint newEndPoint)
@@ -198,8 +198,9 @@ namespace Communication
 
         public override void EnterState(IStateMachine app)
         {
-            // Reports the carried error once on entry; each later failure is reported again.
-            app.RaiseSessionInitialStartFailedEvent(lastException);
+            // Reports the carried error, if any, once on entry; each later failure is reported again.
+            if (lastException != null)
+                app.RaiseSessionInitialStartFailedEvent(lastException);
         }
 
         public override AppCoreState State

@@ -142,6 +142,9 @@ namespace Communication
             // Remember to unregister
             (sender as IHubConnection).Disconnected -= 
                 new EventHandler<DisconnectEventArgs>(connection_Disconnected);
+            // The hub lets go of the lost link, so it no longer reads as connected.
+            if (sender == connector.Connection)
+                hub.Connection = null;
 			
             // Raise event for app
             lock (thisLock)
@@ -186,13 +189,15 @@ namespace Communication
         /// </summary>
         public void Resume()
         {
-            // Unlike Start, this only sets the flag and schedules nothing; a reconnect occurs only
-            // if an event later triggers one.
+            // Unlike Start, this schedules a connect only when the hub has no link, as when it was
+            // lost or not made while paused.
             lock (thisLock)
             {
                 if (!running)
                 {
                     running = true;
+                    if (!hub.IsConnected)
+                        reconnectScheduler.Schedule(new Schedulable(connect));
                 }
             }
         }

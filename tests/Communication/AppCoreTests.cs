@@ -106,10 +106,30 @@ namespace CommunicationTests
         }
 
         [Fact]
+        public void LinkLostWhilePausedIsMadeAgainOnResume()
+        {
+            var core = new AppCore(this, new FakeTimer(), new FakeTimer(), null);
+            var started = new SemaphoreSlim(0);
+            core.SessionStarted += (s, e) => started.Release();
+            core.Start(new Common.EndPoint(System.Net.IPAddress.Loopback, 27779, "102000000042"), new byte[16]);
+            var connection = NextSession();
+            Assert.True(started.Wait(3000));
+
+            core.Pause();
+            connection.Drop();
+            core.Resume();
+            Assert.True(connections.TryTake(out connection, 3000));
+            Assert.Equal("G00\r", connection.Next());
+            core.Stop();
+        }
+
+        [Fact]
         public void FirstStartThatTimesOutKeepsTrying()
         {
             var startTimer = new FakeTimer();
             var core = new AppCore(this, new FakeTimer(), startTimer, null);
+            Exception failed = null;
+            core.SessionInitialStartFailed += (s, e) => failed = core.LastException;
             core.Start(new Common.EndPoint(System.Net.IPAddress.Loopback, 27779, "102000000042"), new byte[16]);
             FakeConnection connection;
             Assert.True(connections.TryTake(out connection, 3000));
@@ -117,6 +137,7 @@ namespace CommunicationTests
             startTimer.Fire();
             Assert.Equal(AppCoreState.SessionRestartingInitially, core.State);
             Assert.IsType<TimeoutException>(core.LastException);
+            Assert.Same(core.LastException, failed);
             Assert.Equal("G00\r", connection.Next());
             connection.Reply(HubSession.H05);
             Assert.True(SpinWait.SpinUntil(() => core.State == AppCoreState.SessionStarted, 3000));
