@@ -59,7 +59,7 @@ namespace Communication
                 Globals.HelloFormat,
                 Globals.AppCommandSetVersion,
                 hubSn,
-                DateTime.Now.ToString(Globals.HandshakeTimeFormat));
+                DateTime.Now.ToString(Globals.HandshakeTimeFormat, CultureInfo.InvariantCulture));
 
             return Globals.CurrentEncoding.GetBytes(message);
         }

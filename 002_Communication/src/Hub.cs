@@ -144,6 +144,13 @@ namespace Communication
                 // Read before the queue is rebuilt, so it reports whether overrides were present
                 // beforehand.
                 removedOverrides = isAnyOverrideMessagesInQueue;
+                // A removed head no longer waits for its reply, so the next command may go.
+                HubCommand head;
+                if (answerPending && outMessageQueue.TryPeek(out head) && (head.IsOperationAboutOverride() || head.IsOperationAProtocolMessage()))
+                {
+                    queueTimer.Stop();
+                    answerPending = false;
+                }
                 ConcurrentQueue<HubCommand> tmpQueue = new ConcurrentQueue<HubCommand>(outMessageQueue.Where(hubCommand => !hubCommand.IsOperationAboutOverride() && ! hubCommand.IsOperationAProtocolMessage()));
                 outMessageQueue = tmpQueue;
                 SaveIdMappingAndMessageQueue();
@@ -248,9 +255,9 @@ namespace Communication
                         connection.MessageReceived += onMessageReceived;
                         maybeSendEvent.Set();
 
-                        // Every new session begins with H05; its reply is what raises
-                        // OnSessionInitFinished.
-                        Send( new HubCommand("G00", CommandDefinition.HubCommands.H05) );
+                        // Every new session begins with G00, ahead of the commands kept from
+                        // before; its H05 reply is what raises OnSessionInitFinished.
+                        outMessageQueue = new ConcurrentQueue<HubCommand>(new[] { new HubCommand("G00", CommandDefinition.HubCommands.H05) }.Concat(outMessageQueue));
                     }                    
                 }
             } 

@@ -38,9 +38,9 @@ namespace CommunicationTests
         public readonly Hub Hub;
         public readonly BlockingCollection<HubResponse> Pushed = new BlockingCollection<HubResponse>();
 
-        public HubSession(int keepAliveMs = 60000, int queueTimeoutMs = 60000)
+        public HubSession(int keepAliveMs = 60000, int queueTimeoutMs = 60000, ConcurrentQueue<HubCommand> queue = null)
         {
-            Hub = new Hub(keepAliveMs, queueTimeoutMs, 120000, 120, Ids, new HubResponseParser(Ids), null, _ => { }, _ => { });
+            Hub = new Hub(keepAliveMs, queueTimeoutMs, 120000, 120, Ids, new HubResponseParser(Ids), queue, _ => { }, _ => { });
             Hub.MessageReceived += (s, e) => Pushed.Add(e.HubResponse);
             Hub.Start();
             Hub.Connection = Conn;

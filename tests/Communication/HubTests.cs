@@ -70,6 +70,45 @@ namespace CommunicationTests
         }
 
         [Fact]
+        public void HelloCarriesTheGregorianTimeUnderAnyCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+            try
+            {
+                var hello = System.Text.Encoding.UTF8.GetString(Communication.Globals.HelloMessage("102000000042"));
+                Assert.StartsWith("HELLO 1.1 102000000042 " + DateTime.Now.Year, hello);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void SessionOpensAheadOfTheCommandsKeptFromBefore()
+        {
+            using (var s = new HubSession(queue: new System.Collections.Concurrent.ConcurrentQueue<HubCommand>(new[] { new HubCommand("X00", "Y00") })))
+            {
+                Assert.Equal("G00\r", s.Conn.Next());
+            }
+        }
+
+        [Fact]
+        public void CleaningTheOverrideAwaitingItsReplyLetsTheNextCommandGo()
+        {
+            using (var s = new HubSession().Started())
+            {
+                var zoneId = s.Ids.GetOrAddMapping(1, EntityType.Zone);
+                s.Hub.Send(new HubCommand("A03", "B03", CommandFactory.Override.CreateNowOverride((OverrideMode)1, OverrideTarget.Zone, zoneId)));
+                Assert.StartsWith("A03 ", s.Conn.Next());
+                Assert.True(s.Hub.CleanObsoleteMessagesFromQueue());
+                s.Hub.Send(new HubCommand("X00", "Y00"));
+                Assert.Equal("X00\r", s.Conn.Next());
+            }
+        }
+
+        [Fact]
         public void KeepaliveGoesAfterSilenceAndOkAnswersIt()
         {
             using (var s = new HubSession(keepAliveMs: 200).Started())
