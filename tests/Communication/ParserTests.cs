@@ -22,6 +22,7 @@ namespace CommunicationTests
         [Theory]
         [InlineData("H05 " + Hub, typeof(Common.IHub))]
         [InlineData("V03 " + Hub, typeof(Common.IHub))]
+        [InlineData("H05 102000000042 My\u00A0hub 300 -1 1.0.0-test42298 2188-00-00 20130604", typeof(Common.IHub))]
         [InlineData("H01 " + Zone, typeof(IZone))]
         [InlineData("B00 " + Zone, typeof(IZone))]
         [InlineData("V00 " + Zone, typeof(IZone))]
@@ -90,6 +91,14 @@ namespace CommunicationTests
             var encryption = (IEncryption)parser.Parse("V06 1 " + Key + " 0 0").Item;
             Assert.True(encryption.AllowInternetAccess);
             Assert.Equal(Key, string.Join(" ", encryption.EncryptionKey));
+        }
+
+        [Fact]
+        public void ErrorFrameReadsAsItsErrorCode()
+        {
+            var gdn = new Communication.Internet.GdnMessageHandling(new EndPoint(System.Net.IPAddress.Loopback, 27778, "102000000042"), Guid.Empty, new byte[16]);
+            var e = Assert.Throws<Common.Exceptions.InternetHandshakeAnswerException>(() => gdn.CreateMessages(new Gdn("E07").ToBytes()));
+            Assert.Equal("E07", e.Message);
         }
 
         [Fact]

@@ -45,6 +45,9 @@ namespace Common
             MessageType = MessageType.Error;
             ErrorCode = errorCode;
             Length = 8;
+            // No hub: a zero serial; the error code is the payload, as the client reads an error.
+            HubSerialNumber = "000000000000";
+            Message = Encoding.UTF8.GetBytes(errorCode);
         }
 
         public byte[] ToBytes(bool ToEncrypt = false)

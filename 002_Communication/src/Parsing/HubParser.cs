@@ -32,7 +32,7 @@ namespace Communication.Parsing
 
         private static readonly Regex _hubCommandRegex = new Regex
         (
-            "^((?<commandname>\\w{3})\\x20)?(?<snr>([0-1][0-9][0-9]|2[0-4][0-9]|25[0-5]){4})" + "\\x20(?<name>[^\\x20\\x0D]+)" + "\\x20(?<defaultawayoverridelength>\\d+)" + "\\x20(?<activeoverrideid>\\-?\\d+)" + "\\x20(?<softwareversion>[\\w\\.]*)" + "\\x20(?<hardwareversion>[^ ]+)" + "\\x20(?<productiondate>\\d{8})" + "(.*)?\\x0D?$");
+            "^((?<commandname>\\w{3})\\x20)?(?<snr>([0-1][0-9][0-9]|2[0-4][0-9]|25[0-5]){4})" + "\\x20(?<name>[^\\x20\\x0D]+)" + "\\x20(?<defaultawayoverridelength>\\d+)" + "\\x20(?<activeoverrideid>\\-?\\d+)" + "\\x20(?<softwareversion>[\\w\\.\\-]*)" + "\\x20(?<hardwareversion>[^ ]+)" + "\\x20(?<productiondate>\\d{8})" + "(.*)?\\x0D?$");
 
         public HubResponse Parse(string command)
         {
