@@ -53,7 +53,7 @@ namespace Communication
         private CancellationTokenSource cancellationTokenSource;
         private Task discoverBroadcastTask;
         private Task discoverMulticastTask;
-        private readonly object resultsLock = new object();
+        internal readonly object resultsLock = new object();
 
         /// <summary>
         /// The payload must be exactly the prefix followed by three groups of 0–255 written with
@@ -69,9 +69,9 @@ namespace Communication
             }
 
             /// <summary>
-            /// The result is private, so HubFound handlers cannot read it from the event args.
+            /// The hub found, for HubFound handlers.
             /// </summary>
-            private BonGiornoDiscoverResult Result { set; get; }
+            public BonGiornoDiscoverResult Result { private set; get; }
         }
 
         public event EventHandler<BonGiornoResultEventArgs> HubFound;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -150,11 +151,12 @@ namespace Communication
         {
             do
             {
-                var results = BonGiornoWrapper.Instance.Results.ToList();
-                // A found hub matches when its serial is a prefix of the target serial. A found
-                // serial longer than the target makes Substring throw, which aborts the whole
-                // connect as failed.
-                foreach(var result in results.Where(result => result.Hub.Snr == endPoint.HubSn.Substring(0, result.Hub.Snr.Length)))
+                List<BonGiornoDiscoverResult> results;
+                // The listener tasks add to Results under this lock while the search runs.
+                lock (BonGiornoWrapper.Instance.ResultsLock)
+                    results = BonGiornoWrapper.Instance.Results.ToList();
+                // A found hub matches when its serial is a prefix of the target serial.
+                foreach(var result in results.Where(result => endPoint.HubSn.StartsWith(result.Hub.Snr, StringComparison.Ordinal)))
                 {
                     var hubEndPoint = await ConnectToHubAsync(new EndPoint(result.IpAddress, 27779, endPoint.HubSn));
                     if(hubEndPoint != null)

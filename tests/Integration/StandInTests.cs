@@ -141,6 +141,19 @@ namespace Sellaza.Tests.Integration
         }
 
         [Fact]
+        public void SearchStartedRightAfterAStopRunsAgain()
+        {
+            var search = global::BusinessLogic.BonGiornoWrapper.Instance;
+            Assert.True(StandInSession.Until(() => !BonGiornoServiceTest.Instance.IsRunning));
+            search.StartSearch();
+            search.StopSearch();
+            search.StartSearch();
+            System.Threading.Thread.Sleep(2000);
+            Assert.True(BonGiornoServiceTest.Instance.IsRunning);
+            search.StopSearch();
+        }
+
+        [Fact]
         public void DiscoveryReportsTheStandInsAnnouncement()
         {
             var discovery = BonGiornoServiceTest.Instance;
@@ -148,11 +161,14 @@ namespace Sellaza.Tests.Integration
             {
                 // A connect's discovery may still be stopping (up to a second).
                 Assert.True(StandInSession.Until(() => !discovery.IsRunning));
+                BonGiornoDiscoverResult found = null;
+                discovery.HubFound += (o, e) => found = e.Result;
                 discovery.Start();
                 try
                 {
                     Assert.True(StandInSession.Until(() => discovery.Results.ToList().Any(r =>
                         r.IpAddress.Equals(IPAddress.Loopback) && r.Hub.Snr == StandIn.Serial.Substring(0, 9))));
+                    Assert.Equal(StandIn.Serial.Substring(0, 9), found.Hub.Snr);
                 }
                 finally
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using Common;
 using Communication;
 
@@ -16,12 +17,24 @@ namespace BusinessLogic
         public event EventHandler HubFound { add { hubFound += value; } remove { hubFound -= value; } }
 
         private static EventHandler _instanceDisposed = (e, i) => {};
+        private Task stopping = Task.CompletedTask;
 
         public IList<BonGiornoDiscoverResult> Results
         {
             get
             {
                 return BonGiornoServiceTest.Instance.Results;
+            }
+        }
+
+        /// <summary>
+        /// Lock this while reading Results during a search; the listener tasks add under it.
+        /// </summary>
+        public object ResultsLock
+        {
+            get
+            {
+                return BonGiornoServiceTest.Instance.resultsLock;
             }
         }
 
@@ -62,8 +75,10 @@ namespace BusinessLogic
 
         #region Public methods
 
-        public void StartSearch()
+        public async void StartSearch()
         {
+            // A search still stopping is awaited first, as it counts as running until it ends.
+            await stopping;
             // Starts the search only when it is not already running, so repeated calls are
             // harmless.
             if (BonGiornoServiceTest.Instance.IsRunning == false)
@@ -74,7 +89,7 @@ namespace BusinessLogic
 
         public void StopSearch()
         {
-            BonGiornoServiceTest.Instance.Stop();
+            stopping = BonGiornoServiceTest.Instance.Stop();
         }
 
         #endregion
