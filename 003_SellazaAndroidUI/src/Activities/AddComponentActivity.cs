@@ -342,7 +342,7 @@ namespace Sellaza.AndroidUI.Activities
         {
             if (tag != tag_cancel_dialog)
             {
-                base.OnPositiveClick(sender, tag);
+                base.OnNeutralClick(sender, tag);
                 return;
             }
 
@@ -352,7 +352,7 @@ namespace Sellaza.AndroidUI.Activities
         {
             if (tag != tag_cancel_dialog)
             {
-                base.OnPositiveClick(sender, tag);
+                base.OnNegativeClick(sender, tag);
                 return;
             }
 

@@ -309,7 +309,7 @@ namespace Sellaza.AndroidUI.Activities
             // the current page.
             if (tag != tag_cancel_dialog)
             {
-                base.OnPositiveClick(sender, tag);
+                base.OnNeutralClick(sender, tag);
                 return;
             }
 
@@ -319,7 +319,7 @@ namespace Sellaza.AndroidUI.Activities
         {
             if (tag != tag_cancel_dialog)
             {
-                base.OnPositiveClick(sender, tag);
+                base.OnNegativeClick(sender, tag);
                 return;
             }
 
