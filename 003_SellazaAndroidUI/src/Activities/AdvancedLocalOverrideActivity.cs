@@ -100,9 +100,11 @@ namespace Sellaza.AndroidUI.Activities
 
             // After recreation the fragment manager restores the fragments itself, and adding the
             // first one again would stack a duplicate. The zone fields are read from the intent
-            // before this check, so they are set in both cases.
+            // before this check, so they are set in both cases; the chosen mode comes from the
+            // saved state.
             if (bundle != null)
             {
+                m_mode = (OverrideMode)bundle.GetInt("mode");
                 return;
             }
 
@@ -112,6 +114,12 @@ namespace Sellaza.AndroidUI.Activities
             ft.Replace(Resource.Id.content, fragment, tag_main);
             ft.AddToBackStack(tag_main);
             ft.Commit();
+        }
+
+        protected override void OnSaveInstanceState(os.Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            outState.PutInt("mode", (int)m_mode);
         }
 
         protected override void OnResume()
