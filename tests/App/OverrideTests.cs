@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Android.StandIn;
 using Common;
@@ -35,6 +36,19 @@ namespace AppTests
                 Assert.NotNull(line);
                 var stop = DateTime.ParseExact(Regex.Match(line, @"\d{12}").Value, "yyyyMMddHHmm", CultureInfo.InvariantCulture);
                 Assert.InRange(stop, DateTime.Now.AddDays(2).AddMinutes(-2), DateTime.Now.AddDays(2));
+            }
+        }
+
+        [Fact]
+        public void FromToOverrideOnALaterDayCanEndAtMidnight()
+        {
+            using (var app = new AppSession())
+            {
+                // The end day is chosen first, then a later start day: the end day is still later.
+                app.Play("longtap homePageButtons 180 300\ntap \"From - to\"\npick toDateSpinner 2\npick fromDateSpinner 1\npick toTimeSpinner 0\ntap OK");
+                var line = app.Hub.WaitFor(@"<- A03 -1 3 2 \d{12} \d{12} 0 -1$");
+                Assert.NotNull(line);
+                Assert.EndsWith("0000", Regex.Matches(line, @"\d{12}").Max(s => s.Value));
             }
         }
 

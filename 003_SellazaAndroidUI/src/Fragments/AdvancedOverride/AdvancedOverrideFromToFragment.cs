@@ -135,8 +135,9 @@ namespace Sellaza.AndroidUI.Fragments.AdvancedOverride
 			var ft = fromTimeAdapter.GetItem(this.fromTimeSpinner.SelectedItemPosition);
 			toDateAdapter.FirstValidDateTime = dt;
 			// Adding one second makes the earliest valid end time strictly later than the start
-			// time.
-			toTimeAdapter.FirstValidDateTime = ft.AddSeconds(1);
+			// time. On a later end date, any time is allowed.
+			var td = toDateAdapter.GetItem(toDateSpinner.SelectedItemPosition);
+			toTimeAdapter.FirstValidDateTime = (td > dt) ? DateTime.MinValue : ft.AddSeconds(1);
 		}
 
 		private void fromTimeSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
