@@ -197,10 +197,7 @@ namespace Sellaza.AndroidUI.Fragments
 
                 // The child position equals the weekday value only because tabs are added in map
                 // order, one per entry.
-                using (View tabView = ((ViewGroup)tabHost.TabWidget).GetChildAt((int)kvp.Key))
-                {
-                    tabView.Click += tab_click;
-                }
+                ((ViewGroup)tabHost.TabWidget).GetChildAt((int)kvp.Key).Click += tab_click;
             }
 
             return Util.ChangeFonts(fragment);
@@ -212,6 +209,12 @@ namespace Sellaza.AndroidUI.Fragments
             clickedTimeBar?.Dispose();
             explanationTxt?.Dispose();
             tabHost?.Dispose();
+        }
+
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            // The popup is built in OnCreate, so it lives as long as the fragment, not its view.
             popup?.Dispose();
         }
         #endregion

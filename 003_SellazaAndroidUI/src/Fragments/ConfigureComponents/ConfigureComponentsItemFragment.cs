@@ -39,11 +39,9 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 			get
 			{
 				// Reads the name view fresh from View, so this works only while the fragment's
-				// view exists.
-				using (EditText editText = View.FindViewById<EditText>(Resource.Id.configure_unit_component_name))
-				{
-					return editText.Text;
-				}
+				// view exists. The wrapper is the one m_nameInput holds, so it is not disposed.
+				EditText editText = View.FindViewById<EditText>(Resource.Id.configure_unit_component_name);
+				return editText.Text;
 			}
 		}
 
