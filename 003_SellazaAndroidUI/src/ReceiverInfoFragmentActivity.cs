@@ -201,7 +201,7 @@ namespace Sellaza.AndroidUI
                 catch (Exception)
                 {
                     Toast.MakeText(this, Resource.String.ErrorUpdateSingleData, ToastLength.Short).Show();
-                    throw;
+                    return;
                 }
                 Intent switchActivityIntent = new Intent(this, typeof(ZoneSettingsActivity));
                 switchActivityIntent.PutExtra("zoneId", zoneId);

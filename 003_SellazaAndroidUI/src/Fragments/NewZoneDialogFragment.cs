@@ -48,10 +48,9 @@ namespace Sellaza.AndroidUI.Fragments {
                 }
                 catch (Exception)
                 {
-                    // The user sees a send error, and the exception is thrown again, so the dialog
-                    // is not dismissed.
+                    // The user sees a send error, and the dialog is not dismissed.
                     Toast.MakeText(Activity, Resource.String.error_message_communication_send_error, ToastLength.Short).Show();
-					throw;
+					return;
                 }
                 Dismiss();
             }

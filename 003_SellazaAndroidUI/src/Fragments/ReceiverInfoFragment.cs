@@ -298,7 +298,7 @@ namespace Sellaza.AndroidUI.Fragments
         /// Writes the pending edits: the reverse on/off flag, the zone or sensor choice, and the
         /// name. The store is touched only when something differs.
         /// </summary>
-        public async void SaveSettings()
+        public void SaveSettings()
         {
             var needSave = false;
             if (m_component.Type == ComponentType.Nobox && m_component.ReverseOnOff != m_reverseOnOffCheckBox.Checked)
