@@ -332,7 +332,7 @@ namespace Sellaza.AndroidUI {
 
 			// start wizard
 			var intent = new Intent(this, typeof(Sellaza.AndroidUI.Activities.SetupWizardActivity));
-			intent.AddFlags(ActivityFlags.ClearTask);
+			intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
 			StartActivity(intent);
 		}
 

@@ -26,6 +26,30 @@ namespace AppTests
         }
 
         [Fact]
+        public void BackDoesNotCloseTheVerifyingProgress()
+        {
+            using (var app = new AppSession(AppSession.Start.Wizard))
+            {
+                var progress = Sellaza.AndroidUI.Fragments.ProgressDialogFragment.newInstance(0, Resource.String.VerifyOrionHubDialogFragment_verifying);
+                app.Ui(() => { progress.Show(((Android.Support.V4.App.FragmentActivity)Device.Current).SupportFragmentManager, "progress"); return 0; });
+                UiLoop.Idle();
+                app.Play("back");
+                Assert.True(app.Ui(() => progress.Dialog.IsShowing));
+            }
+        }
+
+        [Fact]
+        public void ExitingTheDemoLeavesOnlyTheWizard()
+        {
+            using (var app = new AppSession(AppSession.Start.Wizard))
+            {
+                app.Play("tap setup_wizard_start_demo_btn\ntap OK\nmenu home\ntap exit_demo_mode_button");
+                UiLoop.Idle(200);
+                Assert.Equal(new[] { typeof(Sellaza.AndroidUI.Activities.SetupWizardActivity) }, app.Ui(() => Device.Activities.Select(a => a.GetType()).ToArray()));
+            }
+        }
+
+        [Fact]
         public void WizardPageHasItsHelpOnceAndBackLeavesHelp()
         {
             using (var app = new AppSession(AppSession.Start.Wizard))

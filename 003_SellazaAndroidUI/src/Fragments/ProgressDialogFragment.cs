@@ -67,9 +67,9 @@ namespace Sellaza.AndroidUI.Fragments
       
       var dialog = dialogBuilder.Create();
       // Both calls are needed to block: one stops taps outside, the other stops the back key, so
-      // only code can close it.
+      // only code can close it. The fragment's own flag is set, as it is applied to the dialog.
       dialog.SetCanceledOnTouchOutside(false);
-      dialog.SetCancelable(false);
+      Cancelable = false;
       return dialog;
     }
   }
