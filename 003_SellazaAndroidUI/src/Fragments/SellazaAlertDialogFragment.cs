@@ -61,9 +61,9 @@ namespace Sellaza.AndroidUI.Fragments
 		{
 			base.OnAttach(p0);
 
-			// The host activity must implement ISellazaAlertDialogClickHandler, or this cast
-			// throws on attach.
-			callback = (ISellazaAlertDialogClickHandler)p0;
+			// The host activity's handler is used when there is no handling target fragment; a
+			// host that does not implement ISellazaAlertDialogClickHandler leaves it null.
+			callback = p0 as ISellazaAlertDialogClickHandler;
 		}
 
 		public override void OnDetach()

@@ -266,9 +266,12 @@ namespace Sellaza.AndroidUI.Fragments
             if (succeeded)
             {
                 // Success hands the verified endpoint and key to the activity, then closes this
-                // dialog.
-                callback.OnHubVerifiedAndConnected(verifier.EndPoint, encKey);
-                Dismiss();
+                // dialog, on the UI thread.
+                Activity.RunOnUiThread(() =>
+                {
+                    callback.OnHubVerifiedAndConnected(verifier.EndPoint, encKey);
+                    Dismiss();
+                });
             }
             else
             {

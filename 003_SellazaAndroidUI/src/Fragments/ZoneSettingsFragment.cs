@@ -165,8 +165,9 @@ namespace Sellaza.AndroidUI.Fragments
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
             // This only records the profile id chosen on the program screen. OnResume, which
-            // follows the result, repopulates the views and applies it.
-            if (requestCode == RequestCodeProgramSettings)
+            // follows the result, repopulates the views and applies it. A cancelled result has no
+            // data.
+            if (requestCode == RequestCodeProgramSettings && resultCode == (int)Android.App.Result.Ok)
             {
                 var selectedProfileId = data.GetGuidExtra("selectedProfileId");
                 m_returnedWeekProfileId = selectedProfileId;
