@@ -81,11 +81,11 @@ namespace Sellaza.AndroidUI {
 			((Dialog)sender).Dismiss();
 			gdprDialog = null;
 
-			// The consent dialog is gone when HelpActivity opens; coming back resumes this
-			// activity, and since consent is still unset no dialog is shown again.
+			// The consent dialog is gone when HelpActivity opens, and this no-history activity is
+			// dropped; a new one under HelpActivity asks for consent again when the user comes back.
 			var intent = new Intent(this, typeof(HelpActivity));
 			intent.PutExtra("url", SharedUtils.UserGuideUrls.PrivacyPolicy);
-			StartActivity(intent);
+			StartActivities(new[] { new Intent(this, typeof(LoadingActivity)), intent });
 		}
 
 		public void gdprRejectedClick(object sender, EventArgs e) {

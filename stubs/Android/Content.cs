@@ -59,6 +59,7 @@ namespace Android.Content
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
 
         public virtual void StartActivity(Intent intent) => Device.StartActivity(intent, this as Activity, -1);
+        public virtual void StartActivities(Intent[] intents) => Device.StartActivities(intents, this as Activity);
         public virtual ComponentName StartService(Intent service) => Device.StartService(service);
         public virtual ComponentName StartForegroundService(Intent service) => Device.StartService(service);
         public virtual bool StopService(Intent name) => Device.StopService(name.Target);

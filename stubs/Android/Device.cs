@@ -134,6 +134,24 @@ namespace Android.StandIn
             UiLoop.Post(() => Open(intent, caller, requestCode), 0);
         }
 
+        /// <summary>
+        /// Starts the last intent's activity over the others; those are created only when Back
+        /// comes to them, as on a device.
+        /// </summary>
+        public static void StartActivities(Intent[] intents, Activity caller)
+        {
+            UiLoop.Post(() =>
+            {
+                Open(intents[intents.Length - 1], caller, -1);
+                foreach (var intent in intents.Take(intents.Length - 1))
+                {
+                    var below = (Activity)Activator.CreateInstance(intent.Target);
+                    below.Intent = intent;
+                    lock (stack) stack.Insert(stack.Count - 1, below);
+                }
+            }, 0);
+        }
+
         static void Open(Intent intent, Activity caller, int requestCode)
         {
             var info = Info(intent.Target);
@@ -220,7 +238,14 @@ namespace Android.StandIn
             activity.PerformPause();
             if (activity.Caller != null && !activity.Caller.IsDestroyed)
                 activity.Caller.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
-            if (resumeBelow && wasTop && below != null && !below.Started)
+            if (resumeBelow && wasTop && below != null && !below.Created)
+            {
+                below.PerformCreate(null);
+                below.PerformStart();
+                below.PerformPostCreate();
+                below.PerformResume();
+            }
+            else if (resumeBelow && wasTop && below != null && !below.Started)
             {
                 below.PerformRestart();
                 below.PerformStart();

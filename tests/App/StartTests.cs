@@ -49,5 +49,26 @@ namespace AppTests
             }
             finally { UiLoop.Quit(); }
         }
+
+        [Fact]
+        public void BackFromThePrivacyPolicyAsksForConsentAgain()
+        {
+            Device.DataDir = Directory.CreateTempSubdirectory().FullName;
+            UiLoop.Start(() => Device.Launch(typeof(MainApplication).Assembly));
+            try
+            {
+                UiLoop.Idle(200);
+                Program.Run("tap \"Privacy policy\"");
+                UiLoop.Idle(200);
+                Program.Run("back");
+                UiLoop.Idle(200);
+                UiLoop.Invoke(() =>
+                {
+                    Assert.IsType<LoadingActivity>(Device.Current);
+                    Assert.Equal(Device.Application.GetString(Resource.String.gdpr_title), Device.Dialogs.Single().FindViewById<TextView>(Resource.Id.txt_title).Text);
+                });
+            }
+            finally { UiLoop.Quit(); }
+        }
     }
 }
