@@ -184,7 +184,7 @@ namespace Sellaza.AndroidUI
 
         protected override void OnStop()
         {
-            frameworkStateHandler.OnStart();
+            frameworkStateHandler.OnStop();
             base.OnStop();
         }
 

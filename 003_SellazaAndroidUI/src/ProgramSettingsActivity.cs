@@ -100,12 +100,12 @@ namespace Sellaza.AndroidUI
 
         /// <summary>
         /// Saving happens on every pause, so changes are written however the screen is left: back,
-        /// home button, help page or another app. An empty id means creation stopped early and
-        /// there is no editor to save.
+        /// home button, help page or another app. An empty id means creation stopped early, and
+        /// no editor means the program list was not loaded; then there is no editor to save.
         /// </summary>
         protected override void OnPause()
         {
-            if (m_currentProgramId != Guid.Empty)
+            if (m_currentProgramId != Guid.Empty && m_programEditorFragment != null)
             {
                 save();
             }

@@ -63,7 +63,6 @@ namespace Sellaza.AndroidUI
 			if (savedInstanceState == null)
 			{
 				IListAdapter adapter;
-				// Hub sets no message, so an empty hub list shows a toast with resource id 0.
 				var noBuddy = 0;
 
 				switch (entityType)
@@ -81,6 +80,7 @@ namespace Sellaza.AndroidUI
 					case EntityType.Hub:
 						SetActionBarTitle(Resource.String.settings_delete_hubs);
 						adapter = new MultiChoiceListAdapter<IHub>(this, Globals.CurrentHubLogic.ItemStore.Items);
+						noBuddy = Resource.String.no_sellaza_hub_component;
 						break;
 					case EntityType.WeekProfile:
 						SetActionBarTitle(Resource.String.settings_delete_week_programs);

@@ -190,14 +190,15 @@ namespace Sellaza.AndroidUI
 
 		public SellazaAlertDialogBuilder SetIcon(int drawableResId)
 		{
-			// mIcon is only assigned by InitTitle, so a title setter must run before either
-			// SetIcon overload.
+			// mIcon is only assigned by InitTitle, which shows the title bar the icon sits in.
+			InitTitle();
 			mIcon.SetImageResource(drawableResId);
 			return this;
 		}
 
 		public SellazaAlertDialogBuilder SetIcon(Drawable icon)
 		{
+			InitTitle();
 			mIcon.SetImageDrawable(icon);
 			return this;
 		}
