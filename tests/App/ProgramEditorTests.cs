@@ -37,9 +37,9 @@ namespace AppTests
             using (var app = new AppSession())
             {
                 OpenNewProgram(app);
-                // The handle is 50 px wide; 26 px to the right are three quarters of an hour past
-                // where the finger took it.
-                app.Play("drag \"06:00\" 25 48 51 48");
+                // The handle is 50 px wide; 20 px to the right (a quarter of an hour is 6.5 px) are
+                // three quarters of an hour past where the finger took it.
+                app.Play("drag \"06:00\" 25 48 45 48");
                 Assert.True(app.Until(() => Device.Shown().Any(v => v is Android.Widget.TextView t && t.Text == "06:45")));
                 app.Play("back");
                 Assert.NotNull(app.Hub.WaitFor("-> V02 20 Evening 00000,06451,08000,15001,23000,00000,06001,"));

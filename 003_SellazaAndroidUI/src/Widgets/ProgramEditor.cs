@@ -240,10 +240,10 @@ namespace Sellaza.AndroidUI.Widgets
             switch (e.Event.Action)
             {
                 case MotionEventActions.Down:
-                    // Stores the offset between the finger and the handle's centre, so the
-                    // boundary does not jump to the finger on the first move.
-                    var x = screenCoordToLocal(e.Event.RawX);
-                    touchDelta = x - (ttv.Mid + timeBarContainer.Left) - Left;
+                    // Stores the offset from the finger to the handle's centre (in the coordinates
+                    // handleTouchMove compares), so the boundary does not jump on the first move.
+                    var x = e.Event.RawX;
+                    touchDelta = ttv.Mid - timeBarContainer.Left + Left - x;
                     break;
                 case MotionEventActions.Move:
                     handleTouchMove(ttv, e.Event);
