@@ -192,6 +192,8 @@ namespace Sellaza.AndroidUI
 				updateAdapterTimer.Stop();
 				updateAdapterTimer.Dispose();
 			}
+			// A recreated view gets its adapter from the first updateListAdapter after it.
+			m_listAdapter = null;
 		}
 
 		void ItemStore_ItemUpdated(object sender, EventArgs e)
@@ -212,8 +214,8 @@ namespace Sellaza.AndroidUI
 		}
 
 		/// <summary>
-		/// Runs on the UI thread only. The first call creates and wires the adapter once; later
-		/// calls just reload its data.
+		/// Runs on the UI thread only. The first call for a view creates and wires the adapter;
+		/// later calls just reload its data.
 		/// </summary>
 		void updateListAdapter()
 		{

@@ -32,7 +32,7 @@ namespace Sellaza.AndroidUI.Adapters
         private int listPreferredItemHeight;
 
         public DrawableLeftArrayAdapter(content.Context context, int textViewResourceId, system.Collections.Generic.IList<T> objects)
-            : base(context, objects)
+            : base(context, textViewResourceId, objects)
         {
             Init();
         }

@@ -166,8 +166,8 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 				{
 					var hub = Sellaza.AndroidUI.Classes.App.Instance.Core.Hub;
 					// The flag is reset before subscribing, so an event from an earlier attempt
-					// cannot end this wait early. Handlers are added again on every retry and are
-					// never removed.
+					// cannot end this wait early. Handlers are added on every try and removed once
+					// the wait is over.
 					isWaitForHubConnectionFinished = false;
 					hub.OnNetworkActivityStopped += finishWaitForHubConnection;
 					hub.OnSessionInitFinished += finishWaitForHubConnection;
@@ -183,6 +183,8 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 						await waitForHubConnectionAsync();
 						System.Console.WriteLine("Finished waiting for Hub to be ready before sending X03!");
 					}
+					hub.OnNetworkActivityStopped -= finishWaitForHubConnection;
+					hub.OnSessionInitFinished -= finishWaitForHubConnection;
 
 					normalView.Visibility = ViewStates.Visible;
 					progressBarView.Visibility = ViewStates.Gone;
