@@ -392,10 +392,9 @@ namespace Sellaza.AndroidUI
 			}
 			catch (Exception)
 			{
-				// The rethrow leaves an async void handler, so after the toast the exception goes
-				// unobserved and can end the app.
+				// The toast tells the user; nothing is rethrown, as this is an async void handler.
 				Android.Widget.Toast.MakeText(this.Activity.ApplicationContext, Resource.String.connectionErrorHomePage, Android.Widget.ToastLength.Short).Show();
-				throw;
+				return;
 			}
 
 			updateOverrideInfo();

@@ -473,9 +473,8 @@ namespace Sellaza.AndroidUI {
 			try {
 				BusinessLogic.Globals.CurrentWeekProfileLogic.Create(newProfile);
 			} catch (Exception) {
-				// The toast tells the user of the failure before the exception is rethrown.
+				// The toast tells the user of the failure; nothing is rethrown from this async void method.
 				Toast.MakeText(this, Resource.String.network_error, ToastLength.Short).Show();
-				throw;
 			}
 		}
 	}
