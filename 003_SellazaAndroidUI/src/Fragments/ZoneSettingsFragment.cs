@@ -345,11 +345,12 @@ namespace Sellaza.AndroidUI.Fragments
         private void ComponentLogic_ItemStoreEventHandler(object sender, DataStoreEventArgs<IComponent> e)
         {
             // The list is rebuilt here without the name ordering that populateViews applies. Grid
-            // positions can therefore differ after a component event.
+            // positions can therefore differ after a component event. Store events can arrive off
+            // the UI thread, so the grid's adapter is changed on it.
             m_components =
                 Globals.CurrentComponentLogic.ItemStore.Items.Where(c => c.ZoneId == m_zoneId)
                     .ToList();
-            m_componentGridAdapter.SetData(m_components);
+            Activity.RunOnUiThread(() => m_componentGridAdapter.SetData(m_components));
         }
 
         private void numberPicker_ValueChanged(object sender, HorizontalNumberPicker.ValueChangeEventArgs e)
