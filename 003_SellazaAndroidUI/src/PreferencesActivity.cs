@@ -41,6 +41,9 @@ namespace Sellaza.AndroidUI
                     // and 1 hour.
                     prefFrag.m_awayOverridePreference.Summary = string.Format(Resources.GetString(Resource.String.pref_away_override_string),
                         awayOverrideTime.Days, awayOverrideTime.Hours);
+                    // With no active hub (as OnResume allows) there is no hub to save the length to.
+                    if (BusinessLogic.Globals.ActiveHub == null)
+                        break;
                     BusinessLogic.Globals.ActiveHub.DefaultAwayOverrideLength = (int)awayOverrideTime.TotalMinutes;
                     Log.Info(TAG, $"Saving away override length: {BusinessLogic.Globals.ActiveHub.DefaultAwayOverrideLength}");
                     try
