@@ -273,7 +273,7 @@ namespace Sellaza.AndroidUI
         {
             // This flag is shared by all uses of the callback. It starts as "cancelled" and flips
             // only when delete is pressed, so closing the action mode any other way ends selection
-            // as a cancel. It is never reset to true after a delete.
+            // as a cancel. It is reset to true when a selection ends.
             bool actionModeCancelled = true;
 
             selectionActionMode = new ActionModeCallback
@@ -302,6 +302,7 @@ namespace Sellaza.AndroidUI
                 destroy: a =>
                 {
                     m_programEditorFragment.EndSelecting(actionModeCancelled);
+                    actionModeCancelled = true;
                     currentActionMode = null;
                 }
             );

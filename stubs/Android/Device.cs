@@ -266,11 +266,13 @@ namespace Android.StandIn
             lock (stack) stack.Remove(activity);
         }
 
-        /// <summary>The back key: closes the dialog open over the current activity, else goes to the activity.</summary>
+        /// <summary>The back key: closes the dialog open over the current activity, else its action mode, else goes to the activity.</summary>
         public static void Back()
         {
             var dialog = ShownDialogs.LastOrDefault();
             if (dialog != null) { if (dialog.Cancelable) dialog.Cancel(); return; }
+            var mode = (Current as Android.Support.V7.App.AppCompatActivity)?.CurrentActionMode;
+            if (mode != null) { mode.Finish(); return; }
             Current?.OnBackPressed();
         }
 

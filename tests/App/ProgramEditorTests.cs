@@ -60,6 +60,18 @@ namespace AppTests
         }
 
         [Fact]
+        public void ASelectionLeftByBackAfterACopyCopiesNothing()
+        {
+            using (var app = new AppSession())
+            {
+                OpenNewProgram(app);
+                app.Ui(() => MondayBar(2).PerformClick());
+                app.Play("tap status_away\ntap Monday\ntap \"Select days\"\ntap Tuesday\nmenu Copy\ntap Monday\ntap \"Select days\"\ntap Wednesday\nback\nback");
+                Assert.NotNull(app.Hub.WaitFor("-> V02 20 Evening " + string.Concat(Enumerable.Repeat("00000,06001,08005,15001,23000,", 2)) + "00000,06001,08000,"));
+            }
+        }
+
+        [Fact]
         public void AFreezeBarShowsTheOffBackgroundAndIcon()
         {
             using (var app = new AppSession())
