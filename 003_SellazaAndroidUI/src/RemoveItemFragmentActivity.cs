@@ -47,6 +47,8 @@ namespace Sellaza.AndroidUI
 		protected override void ConditionalOnCreate(Bundle savedInstanceState)
 		{
 			base.ConditionalOnCreate(savedInstanceState);
+			// A removed hub's restart is kept across recreation, e.g. a rotation before OK.
+			shouldRestartApplication = savedInstanceState?.GetBoolean("shouldRestartApplication", false) ?? false;
 
 			// A missing extra yields -1, which matches no enum member and falls to the default
 			// case below.
@@ -216,6 +218,12 @@ namespace Sellaza.AndroidUI
 					throw new ArgumentException("Invalid entity type");
 			}
 			newFragment.Show(SupportFragmentManager, confirmationDialogTag);
+		}
+
+		protected override void OnSaveInstanceState(Bundle outState)
+		{
+			base.OnSaveInstanceState(outState);
+			outState.PutBoolean("shouldRestartApplication", shouldRestartApplication);
 		}
 
 		void cancelBtn_Click(object sender, EventArgs e)
