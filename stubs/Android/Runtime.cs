@@ -92,6 +92,8 @@ namespace Java.Lang
         public Throwable() { }
         public Throwable(string message) : base(message) { }
         public Throwable(string message, System.Exception cause) : base(message, cause) { }
+        /// <summary>A managed exception as Java sees it.</summary>
+        public static Throwable FromException(System.Exception e) => e as Throwable ?? new Throwable(e.Message, e);
     }
 
     public class OutOfMemoryError : Throwable { }
@@ -205,6 +207,8 @@ namespace Android.Util
     {
         public float Density { get; set; } = 1f;
     }
+
+    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
 
     public enum DataType { Null = 0, String = 3, Float = 4, Dimension = 5, IntDec = 16 }
 

@@ -70,6 +70,8 @@ namespace Android.Widget
         public string Error { get; set; }
         public GravityFlags Gravity { get; set; }
         public float TextSize { get; set; } = 14f;
+        /// <summary>The size in the given unit; TextSize keeps it in sp (1 sp is 1 dp here).</summary>
+        public void SetTextSize(Android.Util.ComplexUnitType unit, float size) => TextSize = unit == Android.Util.ComplexUnitType.Px ? size / Resources.DisplayMetrics.Density : size;
         public Typeface Typeface { get; private set; }
         public int CompoundDrawablePadding { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }

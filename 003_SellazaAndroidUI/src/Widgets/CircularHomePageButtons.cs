@@ -101,8 +101,8 @@ namespace Sellaza.AndroidUI.Widgets
             Bundle bundle = state as Bundle;
             if (bundle != null)
             {
-                // The restored mode only changes the property; the drawable is not refreshed here.
-                Mode = (Common.OverrideMode)bundle.GetInt("mode");
+                // SetMode also refreshes the drawable state for the restored mode.
+                SetMode((Common.OverrideMode)bundle.GetInt("mode"));
                 base.OnRestoreInstanceState((IParcelable)bundle.GetParcelable("instanceState"));
             }
             else

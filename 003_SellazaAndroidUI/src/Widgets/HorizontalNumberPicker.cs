@@ -132,9 +132,9 @@ namespace Sellaza.AndroidUI.Widgets
             TypedArray styledAttrs = Context.ObtainStyledAttributes(attrs, Resource.Styleable.horizontalnumberpicker);
             min = styledAttrs.GetInt(Resource.Styleable.horizontalnumberpicker_min, defaultMin);
             max = styledAttrs.GetInt(Resource.Styleable.horizontalnumberpicker_max, defaultMax);
-            // With no current attribute the start value is (Max - Min) / 2, e.g. 49 for 0..99;
-            // this sits in the middle only when Min is 0.
-            m_value = styledAttrs.GetInt(Resource.Styleable.horizontalnumberpicker_current, ((Max - Min) / 2));
+            // With no current attribute the start value is the middle of the range, e.g. 49 for
+            // 0..99 and 15 for 10..20.
+            m_value = styledAttrs.GetInt(Resource.Styleable.horizontalnumberpicker_current, (Min + (Max - Min) / 2));
             // Text length is limited to the digit count of Max, e.g. 2 characters for 99.
             valueTxt.SetFilters(new IInputFilter[] { new InputFilterLengthFilter( (max.ToString().Length) ) });
 

@@ -61,9 +61,8 @@ namespace Sellaza.AndroidUI.Widgets
             textView.Gravity = GravityFlags.Center;
             textView.SetPadding(boxPadding, boxPadding, boxPadding, boxPadding);
             textView.SetBackgroundResource(Resource.Drawable.s_btn_auto_normal);
-            // GetDimension returns pixels, but the TextSize setter takes sp, so the text is scaled
-            // by density twice.
-            textView.TextSize = this.Resources.GetDimension(Resource.Dimension.smallest_text);
+            // GetDimension returns pixels, so the size is set in pixels (the TextSize setter takes sp).
+            textView.SetTextSize(ComplexUnitType.Px, this.Resources.GetDimension(Resource.Dimension.smallest_text));
             textView.Text = Min.ToString() + " C";
 
             var textViewLP = new FrameLayout.LayoutParams(dpToPx(40), LayoutParams.WrapContent); // wraps content
