@@ -129,6 +129,9 @@ namespace Sellaza.AndroidUI.Activities
             // of closing.
             if (m_pager.CurrentItem > 0)
             {
+                // A search still waiting for the hub does not start once its page is left.
+                App.Instance.Core.Hub.OnNetworkActivityStopped -= startAutosearch;
+                App.Instance.Core.Hub.OnSessionInitFinished -= startAutosearch;
                 if (m_pager.CurrentItem == m_tags.IndexOf(tag_manual_add))
                 {
                     m_manualAddFragment.OnBecomingInactive();
@@ -178,7 +181,9 @@ namespace Sellaza.AndroidUI.Activities
         public override void Finish()
         {
             // The active page's work is stopped before closing, so a search or manual entry does
-            // not keep running after finish.
+            // not keep running after finish, and a search still waiting for the hub never starts.
+            App.Instance.Core.Hub.OnNetworkActivityStopped -= startAutosearch;
+            App.Instance.Core.Hub.OnSessionInitFinished -= startAutosearch;
             if (m_pager.CurrentItem == m_tags.IndexOf(tag_manual_add))
             {
                 m_manualAddFragment.OnBecomingInactive();
