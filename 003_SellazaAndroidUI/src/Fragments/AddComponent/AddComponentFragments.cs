@@ -627,8 +627,7 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
                     TryHarder = true
                 };
 
-                // The continuation may run off the UI thread, which is why addSnr posts its toast
-                // through RunOnUiThread.
+                // The continuation runs on the UI thread, as addSnr changes the list's adapter.
                 await scanner.Scan(options).ContinueWith(t =>
                 {
                     Log.Info(TAG, "QR scan done");
@@ -644,7 +643,7 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
                             addSnr(comp.Snr);
                         }
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 
