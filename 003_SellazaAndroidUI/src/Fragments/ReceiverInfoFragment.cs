@@ -238,9 +238,9 @@ namespace Sellaza.AndroidUI.Fragments
                 var selectedZone = m_component.TemperatureSensorForZoneId != Guid.Empty ? 
                     Globals.CurrentZoneLogic.ItemStore.Items.FirstOrDefault(z => z.Id == m_component.TemperatureSensorForZoneId) :
                     Globals.CurrentZoneLogic.ItemStore.Items.FirstOrDefault(z => z.Id == m_component.ZoneId);
-                // Restores the selection from the component's stored zone ids, which have not been
-                // changed yet, so a rejected zone is never the one saved.
-                m_zoneSpinner.SetSelection(m_adapter.GetPosition(selectedZone), true);
+                // Restores the chosen spinner's selection from the component's stored zone ids,
+                // which have not been changed yet, so a rejected zone is never the one saved.
+                ((Spinner)parent).SetSelection(m_adapter.GetPosition(selectedZone), true);
 
                 var fragmentTransaction = Activity.SupportFragmentManager.BeginTransaction();
                 // An already shown notice with this tag is reused, so repeated rejections do not
