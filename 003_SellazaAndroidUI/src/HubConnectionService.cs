@@ -118,7 +118,7 @@ namespace Sellaza.AndroidUI
 
         public override void OnLowMemory()
         {
-            base.OnDestroy();
+            base.OnLowMemory();
             Log.Info("HubConnectionService", "HubMessageQueueService.OnLowMemory()");
             Console.WriteLine("HubMessageQueueService.OnLowMemory()");
         }

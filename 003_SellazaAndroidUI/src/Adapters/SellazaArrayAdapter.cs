@@ -314,13 +314,13 @@ namespace Sellaza.AndroidUI.Adapters
                     textView = (widget.TextView)v.FindViewById(this.m_textViewResourceId);
                 }
             }
-            catch (Java.Lang.ClassCastException e)
+            catch (system.InvalidCastException e)
             {
-                // A ClassCastException from either cast is logged and rethrown as
+                // An InvalidCastException from either cast is logged and rethrown as
                 // IllegalStateException, with the original as its cause.
                 util.Log.Error("SellazaArrayAdapter", "You must supply a resource ID for a TextView");
                 throw new Java.Lang.IllegalStateException(
-                    "SellazaArrayAdapter requires the resource ID to be a TextView", e);
+                    "SellazaArrayAdapter requires the resource ID to be a TextView", Java.Lang.Throwable.FromException(e));
             }
 
             item = this.GetItem(position);

@@ -283,10 +283,10 @@ namespace Sellaza.AndroidUI.Adapters
 			int currentPosition = ((ViewHolder)(statusButton.Parent as View).Tag).Position;
 			IZone zone = Data [currentPosition];
 
-			// Any action other than Cancel shows the pressed image, including Up. Cancel restores
+			// Any action other than Cancel and Up shows the pressed image. Cancel and Up restore
 			// the status image.
 			var touch = (e as View.TouchEventArgs).Event.Action;
-			if (touch != MotionEventActions.Cancel)
+			if (touch != MotionEventActions.Cancel && touch != MotionEventActions.Up)
 			{
 				IOverride o = null;
 				if (Globals.CurrentOverrideLogic.isLocalOverrideSet (zone, ref o) || Globals.CurrentOverrideLogic.isGlobalOverrideSet(zone, ref o, Globals.ActiveHub))

@@ -60,9 +60,8 @@ namespace Sellaza.AndroidUI.Classes
 
                 else if (value)
                 {
-                    // Before binding, a true value is pushed once the service appears, polling
-                    // every 50 ms. A false value is not carried over, and the loop never ends if
-                    // the service is never bound.
+                    // Before binding, the latest value is pushed once the service appears, polling
+                    // every 50 ms. The loop never ends if the service is never bound.
                     Task.Run(() =>
                     {
                         while (HubConnectionServiceReference == null)
@@ -70,9 +69,9 @@ namespace Sellaza.AndroidUI.Classes
                             Thread.Sleep(50);
                         }
 
-                        Console.WriteLine("Delayed setting IsActivityInForeground = true because service had to be connected");
+                        Console.WriteLine("Delayed setting IsActivityInForeground because service had to be connected");
 
-                        HubConnectionServiceReference.IsActivityInForeground = true;
+                        HubConnectionServiceReference.IsActivityInForeground = m_activityIsInForeground;
                     });
                 }
                 m_activityIsInForeground = value;
