@@ -22,6 +22,13 @@ namespace AppTests
                 Assert.NotNull(app.Hub.WaitFor("-> REJECT 1"));
                 var couldNotConnect = Device.Application.GetString(Resource.String.could_not_connect);
                 Assert.True(app.Until(() => Device.Shown().Any(v => v.Id == Resource.Id.verify_hub_error_text && ((TextView)v).Text == couldNotConnect)));
+
+                // Cancelled while a second attempt runs, the dialog takes that attempt's late failure
+                // (about two seconds of retries) and the wizard goes on.
+                app.Play("tap Connect");
+                app.Ui(() => { Device.Dialogs.First(d => d.FindViewById(Resource.Id.verify_hub_lastthree_et) != null).FindViewById<Button>(Resource.Id.sellaza_dialog_negative_button).PerformClick(); return 0; });
+                System.Threading.Thread.Sleep(3000);
+                Assert.True(app.Until(() => Device.Current is Sellaza.AndroidUI.Activities.SetupWizardActivity));
             }
         }
 

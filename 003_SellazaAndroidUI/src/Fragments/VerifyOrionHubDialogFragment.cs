@@ -277,7 +277,7 @@ namespace Sellaza.AndroidUI.Fragments
             {
                 //showing the error right after connection has failed
                 var reason = new FrameworkUnavailableEventArgs(verifier.LastKnownException);
-                Activity.RunOnUiThread(() =>
+                Activity?.RunOnUiThread(() =>
                 {
                     errorText.SetText(Util.GetFrameworkUnavailableStringResourceId(reason.Reason));
 
