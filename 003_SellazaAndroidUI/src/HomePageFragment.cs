@@ -152,6 +152,7 @@ namespace Sellaza.AndroidUI
 			Globals.CurrentComponentLogic.ItemStore.ItemUpdated -= OverrideLogicItemStore_ItemEvent;
 
 		    overrideTimer.Stop();
+			updateOverrideGuiTimer?.Stop();
 		}
 
 		public override void OnDestroyView()
