@@ -72,6 +72,9 @@ namespace Sellaza.AndroidUI {
 				if (!helper.Init()) {
 					return;
 				}
+				SetContentView(Resource.Layout.loading);
+				updateText(Resource.String.start_check_wifi);
+				Util.ChangeFonts(FindViewById<ViewGroup>(Android.Resource.Id.Content));
 			}
 
 			startAppCore();

@@ -70,5 +70,23 @@ namespace AppTests
             }
             finally { UiLoop.Quit(); }
         }
+
+        [Fact]
+        public void AcceptingConsentWithASavedHubShowsTheLoadingScreen()
+        {
+            Device.DataDir = Directory.CreateTempSubdirectory().FullName;
+            Device.PackageName = typeof(MainApplication).Assembly.GetName().Name.ToLowerInvariant();
+            // A hub saved before consent was asked for, out of reach, so the loading screen stays.
+            SettingsManager.Instance.SetEndPoint(null, new Common.EndPoint(System.Net.IPAddress.Loopback, 27780, "102000000042"));
+            UiLoop.Start(() => Device.Launch(typeof(MainApplication).Assembly));
+            try
+            {
+                UiLoop.Idle(200);
+                UiLoop.Invoke(() => Device.Dialogs.Single().FindViewById<Button>(Resource.Id.sellaza_dialog_positive_button).PerformClick());
+                UiLoop.Idle(200);
+                UiLoop.Invoke(() => Assert.Equal(Device.Application.GetString(Resource.String.start_check_wifi), ((TextView)Device.Current.FindViewById(Resource.Id.status))?.Text));
+            }
+            finally { Sellaza.AndroidUI.Classes.App.Instance.Core.Stop(); UiLoop.Quit(); }
+        }
     }
 }
