@@ -158,7 +158,12 @@ namespace Sellaza.AndroidUI.Activities
                 buttons.Visibility = ViewStates.Invisible;
                 // Page indices 0..Count-1 map one-to-one to components, so the current component
                 // index doubles as the page to return to.
-                await saveComponent(m_currentComponentIndex);
+                // A failed save goes back to the component's page, where Next saves it again.
+                if (!await saveComponent(m_currentComponentIndex))
+                {
+                    m_pager.SetCurrentItem(m_currentComponentIndex, true);
+                    return;
+                }
                 // If this was the last one finish activity
                 if (m_currentComponentIndex == components.Count - 1)
                 {
@@ -178,20 +183,22 @@ namespace Sellaza.AndroidUI.Activities
         }
 
 
-        async Task saveComponent(int componentIndex)
+        async Task<bool> saveComponent(int componentIndex)
         {
             try
             {
                 var frag = (SaveUnitsFragment)m_pagerAdapter.GetFragmentByTag(tag_save_units);
                 Android.Util.Log.Info(TAG, "Awaiting frag.SaveComponents " + componentIndex);
-                // A failed save is only logged, and the page flow continues as if it succeeded.
+                // A failed save is shown and reported to the page flow, which does not go on.
                 await frag.SaveComponent(components[componentIndex]);
                 Android.Util.Log.Info(TAG, "frag.SaveComponents done. Setting result ok and finishing " + componentIndex);
-
+                return true;
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                Toast.MakeText(this, Resource.String.ErrorSaveData, ToastLength.Short).Show();
+                return false;
             }
         }
 
