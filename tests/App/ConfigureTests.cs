@@ -16,8 +16,12 @@ namespace AppTests
             {
                 app.Play("menu home\ntap New\ntap Units\ntap startBtn");
                 Assert.True(app.Until(() => ((ListView)Program.Find("unregisteredReceiverList")).ChildCount == 1, 10000));
+                var search = app.Ui(() => (ProgressBar)Program.Find("searchProgressBar"));
                 app.Play("tap btn_next");
                 Assert.True(app.Until(() => Device.Current is ConfigureComponentsFragmentActivity));
+                // The search's countdown stopped as the search page was left.
+                var left = app.Ui(() => search.Progress);
+                Assert.False(app.Until(() => search.Progress != left, 1500));
                 Assert.Equal(-1, app.Ui(() => ((Spinner)Program.Find("configure_unit_global_zone_spinner")).SelectedItemPosition));
 
                 // Another phone makes a zone; the page's zone list gets it, selected.

@@ -283,7 +283,7 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
 
         /// <summary>
         /// Undoes OnBecomingActive in reverse: unregisters the observer, unsubscribes both events,
-        /// then asks the hub to stop searching.
+        /// then asks the hub to stop searching and stops the countdown.
         /// </summary>
         public void OnBecomingInactive()
         {
@@ -309,9 +309,9 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
 
             Globals.CurrentHubLogic.ComponentSearchCompleted -= Instance_ComponentSearchCompleted;
 
-            // Only asks the hub to stop; the countdown timer keeps running until it reaches
-            // timerLength or the hub reports completion.
+            // The countdown stops with the search; OnBecomingActive starts both again.
             stopSearching();
+            timer.Stop();
         }
         #endregion
 
