@@ -374,8 +374,15 @@ namespace Sellaza.AndroidUI.Fragments
         {
             // Pending changes are saved before the program screen opens, so the week program it
             // edits belongs to a zone that is already up to date. If the save throws, the screen
-            // is never opened.
-            await SaveSettings();
+            // is never opened; SaveSettings has shown the error.
+            try
+            {
+                await SaveSettings();
+            }
+            catch (Exception)
+            {
+                return;
+            }
             // The returned id is cleared here. Until the program screen reports back,
             // populateViews falls back to the zone's ActiveWeekProfileId.
             m_returnedWeekProfileId = Guid.Empty;
@@ -412,7 +419,8 @@ namespace Sellaza.AndroidUI.Fragments
                 return;
             
             // All five fields are written onto the shared zone object before Save runs. If Save
-            // throws, the object in the store still holds the new values.
+            // throws, they are set back, so the next save sees the changes again.
+            var savedZone = (IZone)m_zone.Copy();
             m_zone.ComfortTemperature = m_comfortPicker.Value;
             m_zone.EcoTemperature = m_ecoPicker.Value;
             m_zone.ActiveWeekProfileId = formerProfile.Id;
@@ -425,6 +433,11 @@ namespace Sellaza.AndroidUI.Fragments
             }
             catch(Exception)
             {
+                m_zone.ComfortTemperature = savedZone.ComfortTemperature;
+                m_zone.EcoTemperature = savedZone.EcoTemperature;
+                m_zone.ActiveWeekProfileId = savedZone.ActiveWeekProfileId;
+                m_zone.Name = savedZone.Name;
+                m_zone.AllowOverride = savedZone.AllowOverride;
                 Toast.MakeText(Activity, Resource.String.failure_communicating_with_sellaza, ToastLength.Short).Show();
                 throw;
             }
