@@ -508,6 +508,7 @@ namespace Android.Views
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
             public MarginLayoutParams(LayoutParams source) : base(source) { }
+            public MarginLayoutParams(MarginLayoutParams source) : base(source) { LeftMargin = source.LeftMargin; TopMargin = source.TopMargin; RightMargin = source.RightMargin; BottomMargin = source.BottomMargin; }
             public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }

@@ -264,6 +264,7 @@ namespace Android.Widget
             public LayoutParams(int width, int height) : base(width, height) { }
             public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) { Gravity = gravity; }
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
+            public LayoutParams(ViewGroup.MarginLayoutParams source) : base(source) { }
             public GravityFlags Gravity { get; set; }
         }
     }

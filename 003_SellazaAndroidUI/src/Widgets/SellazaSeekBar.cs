@@ -100,7 +100,7 @@ namespace Sellaza.AndroidUI.Widgets
             double x = (((double)((View)seekBar).Width / ((double)seekBar.Max)) * seekBar.Progress) + ((View)seekBar).Left - (((View)textView).Width / 2);
             // A new LayoutParams object is assigned so that the frame lays out again with the new
             // margin.
-            var lp = new FrameLayout.LayoutParams(textView.LayoutParameters);
+            var lp = new FrameLayout.LayoutParams((ViewGroup.MarginLayoutParams)textView.LayoutParameters);
             lp.LeftMargin = (int)x;
             textView.LayoutParameters = (ViewGroup.LayoutParams)lp;
         }

@@ -52,7 +52,7 @@ namespace Sellaza.AndroidUI.Widgets
             get { return m_numColumns; }
             set
             {
-                m_numColumns = value;
+                m_numColumns = Math.Max(value, 1);
                 // Posted rather than run at once so the rebuild happens on the UI thread after the
                 // current call returns.
                 Post(fullInvalidate);
@@ -79,7 +79,7 @@ namespace Sellaza.AndroidUI.Widgets
                 // The observer is re-created for each adapter so that later data changes post a
                 // full rebuild.
                 m_dataSetObserver = new AdapterDataSetObserver(this);
-                m_adapter.RegisterDataSetObserver(m_dataSetObserver);
+                m_adapter?.RegisterDataSetObserver(m_dataSetObserver);
                 Post(fullInvalidate);
             }
         }
@@ -122,8 +122,8 @@ namespace Sellaza.AndroidUI.Widgets
         private void fullInvalidate()
         {
             // Runs posted from the setters, so it can fire before an adapter is set; with none
-            // there is nothing to build.
-            if (m_adapter == null) return;
+            // the grid is left empty.
+            if (m_adapter == null) { RemoveAllViewsInLayout(); return; }
 
             // Rows and their views are rebuilt from scratch, so a later updateLayout always
             // inflates new cells and hooks their click handler once each.
