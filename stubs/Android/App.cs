@@ -1,5 +1,6 @@
 // Stand-in for Android.App: Application, Activity (lifecycle, results, menus), Service, Dialog and
-// AlertDialog, notifications (record nothing), and the manifest attributes the app carries.
+// AlertDialog, notifications (record nothing), the manifest attributes the app carries, and the
+// names of the platform's own fragment types.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -187,6 +188,14 @@ namespace Android.App
         internal virtual bool SelectMenuItem(IMenuItem item) => OnOptionsItemSelected(item);
         internal IMenu CurrentMenu => OptionsMenu;
     }
+
+    // The platform's own fragments, beside the support library's that the app uses: a file that
+    // imports both namespaces names the one it means.
+    public class Fragment : Java.Lang.Object { }
+    public class DialogFragment : Fragment { }
+    public class ListFragment : Fragment { }
+    public class FragmentManager : Java.Lang.Object { }
+    public class FragmentTransaction : Java.Lang.Object { }
 
     public class Dialog : Java.Lang.Object, IDialogInterface
     {

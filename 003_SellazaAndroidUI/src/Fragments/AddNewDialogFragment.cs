@@ -10,7 +10,7 @@ namespace Sellaza.AndroidUI.Fragments {
     /// Lets the user choose whether to add a component, a zone or a week program, and reports the
     /// choice to the hosting activity.
     /// </summary>
-    public class AddNewDialogFragment : DialogFragment {
+    public class AddNewDialogFragment : Android.Support.V4.App.DialogFragment {
 		IAddEntityListener callback;
 
 		public static AddNewDialogFragment newInstance ()

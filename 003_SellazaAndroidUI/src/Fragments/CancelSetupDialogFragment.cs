@@ -9,7 +9,7 @@ namespace Sellaza.AndroidUI.Fragments {
 	/// Yes/No confirmation for cancelling setup; the caller subscribes to PositiveClick or
 	/// NegativeClick, and with no subscriber a button only closes the dialog.
 	/// </summary>
-	class CancelSetupDialogFragment : DialogFragment {
+	class CancelSetupDialogFragment : Android.Support.V4.App.DialogFragment {
 
 		public event EventHandler PositiveClick;
 		public event EventHandler NegativeClick;

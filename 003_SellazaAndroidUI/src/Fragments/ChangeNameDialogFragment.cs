@@ -9,7 +9,7 @@ namespace Sellaza.AndroidUI.Fragments {
 	using Sellaza.AndroidUI.Interfaces;
 
 
-	public class ChangeNameDialogFragment : DialogFragment {
+	public class ChangeNameDialogFragment : Android.Support.V4.App.DialogFragment {
 
 		INameChangeDialogHandler callback;
 

@@ -9,7 +9,7 @@ using Android.Widget;
 
 namespace Sellaza.AndroidUI.Fragments
 {
-    public class ExtraComponentInfoDialogFragment : DialogFragment
+    public class ExtraComponentInfoDialogFragment : Android.Support.V4.App.DialogFragment
     {
         public ExtraComponentInfoDialogFragment()
         {

@@ -11,7 +11,7 @@ namespace Sellaza.AndroidUI.Fragments
 	/// List with multiple selection that passes item clicks on to the hosting activity when it
 	/// implements the click listener.
 	/// </summary>
-	public class MultiChoiceListFragment : ListFragment
+	public class MultiChoiceListFragment : Android.Support.V4.App.ListFragment
 	{
 		private AdapterView.IOnItemClickListener callback;
 

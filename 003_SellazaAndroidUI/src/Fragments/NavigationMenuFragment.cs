@@ -10,7 +10,7 @@ namespace Sellaza.AndroidUI.Fragments {
 	/// Placeholder fragment that adds nothing to the base view creation, so it shows whatever the
 	/// base class returns.
 	/// </summary>
-	public class NavigationMenuFragment : Fragment {
+	public class NavigationMenuFragment : Android.Support.V4.App.Fragment {
 
 		public static NavigationMenuFragment NewInstance ()
 		{

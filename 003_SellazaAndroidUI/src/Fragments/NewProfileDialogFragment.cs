@@ -12,7 +12,7 @@ namespace Sellaza.AndroidUI.Fragments {
 	using Sellaza.AndroidUI.Adapters;
 	using Sellaza.AndroidUI.Interfaces;
 
-	public class NewProfileDialogFragment : DialogFragment {
+	public class NewProfileDialogFragment : Android.Support.V4.App.DialogFragment {
 
 		INewProfileCreator callback;
 

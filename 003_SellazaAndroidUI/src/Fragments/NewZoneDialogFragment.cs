@@ -9,7 +9,7 @@ namespace Sellaza.AndroidUI.Fragments {
     using BusinessLogic;
     using Common;
 
-    public class NewZoneDialogFragment : DialogFragment {
+    public class NewZoneDialogFragment : Android.Support.V4.App.DialogFragment {
 
         const string TAG = "SellazaEnergy.NewZoneDialog";
 

@@ -9,7 +9,7 @@ namespace Sellaza.AndroidUI.Fragments {
 	/// <summary>
 	/// This dialog is shown to the user to warn the user about global sensors and how to cope with it.
 	/// </summary>
-	public class TemperatureSensorWarningDialogFragment : DialogFragment {
+	public class TemperatureSensorWarningDialogFragment : Android.Support.V4.App.DialogFragment {
 		public static TemperatureSensorWarningDialogFragment NewInstance ()
 		{
 			return new TemperatureSensorWarningDialogFragment ();
