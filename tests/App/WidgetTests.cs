@@ -11,7 +11,7 @@ namespace AppTests
 {
     /// <summary>The app's own widgets, made on the stand-in device's UI thread as a layout makes them.</summary>
     [Collection("Globals")]
-    public class UiFindsPart3Tests
+    public class WidgetTests
     {
         /// <summary>Runs each step on the UI thread of a started app, letting posted work run between steps.</summary>
         private static void OnUi(params Action[] steps)
