@@ -238,20 +238,21 @@ namespace Android.StandIn
             activity.PerformPause();
             if (activity.Caller != null && !activity.Caller.IsDestroyed)
                 activity.Caller.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
-            if (resumeBelow && wasTop && below != null && !below.Created)
+            if (resumeBelow && wasTop && below != null)
             {
-                below.PerformCreate(null);
-                below.PerformStart();
-                below.PerformPostCreate();
+                if (!below.Created)
+                {
+                    below.PerformCreate(null);
+                    below.PerformStart();
+                    below.PerformPostCreate();
+                }
+                else if (!below.Started)
+                {
+                    below.PerformRestart();
+                    below.PerformStart();
+                }
                 below.PerformResume();
             }
-            else if (resumeBelow && wasTop && below != null && !below.Started)
-            {
-                below.PerformRestart();
-                below.PerformStart();
-                below.PerformResume();
-            }
-            else if (resumeBelow && wasTop && below != null) below.PerformResume();
             UiLoop.Post(() =>
             {
                 Destroy(activity);
