@@ -85,7 +85,7 @@ namespace Sellaza.AndroidUI.Adapters
             var draw = Context.Resources.GetDrawable(icon);
 
             // Pixel limit for both icon sides; for example, an item height of 100 px gives 80.
-            double densityRatio = (double)this.listPreferredItemHeight * 0.8;
+            double densityRatio = this.listPreferredItemHeight * 0.8;
             double drawableHeight = draw.IntrinsicHeight;
             double drawableWidth = draw.IntrinsicWidth;
             double ratio = 0;

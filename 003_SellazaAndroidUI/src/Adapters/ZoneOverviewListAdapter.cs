@@ -270,7 +270,7 @@ namespace Sellaza.AndroidUI.Adapters
 			var headerContainer = (sender as View).Parent as View;
 			ViewHolder holder = (ViewHolder)headerContainer.Tag;
 			// The header sits directly inside the row view, whose Tag holds the holder.
-			int p = (headerContainer.Tag as ViewHolder).Position;
+			int p = holder.Position;
             IZone zone = Data[p];
             // A zone not yet seen counts as collapsed, so the first tap expands it.
             m_zoneExpandedDict[zone.Id] = !getIsExpanded(zone.Id);

@@ -36,7 +36,7 @@ namespace Sellaza.AndroidUI.Fragments {
 
 		public override Dialog OnCreateDialog (Bundle p0)
 		{
-			var view = ((Activity)Activity).LayoutInflater.Inflate (Resource.Layout.dialog_add_new, null);
+			var view = Activity.LayoutInflater.Inflate (Resource.Layout.dialog_add_new, null);
 
 			//	Component
 			Button button = view.FindViewById<Button> (Resource.Id.dan_button_component);

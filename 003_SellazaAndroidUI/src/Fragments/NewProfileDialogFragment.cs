@@ -32,7 +32,7 @@ namespace Sellaza.AndroidUI.Fragments {
 
 		public override Dialog OnCreateDialog (Bundle p0)
 		{
-			LayoutInflater inflater = ((Activity)Activity).LayoutInflater;
+			LayoutInflater inflater = Activity.LayoutInflater;
 			View view = inflater.Inflate (Resource.Layout.dialog_new_profile, null);
 
 			EditText dialogEditText = view.FindViewById<EditText> (Resource.Id.np_edittext);

@@ -185,7 +185,7 @@ namespace Sellaza.AndroidUI.Fragments
                 editor.SetProfile(m_weekProfile.Profile[kvp.Key]);
                 editor.TimeBarClick += editor_TimeBarClick;
 
-                View tabIndicator = inflater.Inflate(Resource.Layout.program_editor_tab, (ViewGroup)tabHost.TabWidget, false);
+                View tabIndicator = inflater.Inflate(Resource.Layout.program_editor_tab, tabHost.TabWidget, false);
                 tabIndicator.FindViewById<TextView>(Resource.Id.programEditorTabLabel).Text = tabName;
                 CheckBox checkBox = tabIndicator.FindViewById<CheckBox>(Resource.Id.programEditorSelectableCheckBox);
                 // The checkbox only mirrors selection state; taps go to the tab view, whose click
@@ -197,7 +197,7 @@ namespace Sellaza.AndroidUI.Fragments
 
                 // The child position equals the weekday value only because tabs are added in map
                 // order, one per entry.
-                ((ViewGroup)tabHost.TabWidget).GetChildAt((int)kvp.Key).Click += tab_click;
+                tabHost.TabWidget.GetChildAt((int)kvp.Key).Click += tab_click;
             }
 
             return Util.ChangeFonts(fragment);
@@ -281,12 +281,12 @@ namespace Sellaza.AndroidUI.Fragments
 
             if (!cancelled)
             {
-                var selectedDay = ((ProgramEditor)((ViewGroup)tabHost.TabContentView).GetChildAt(leftOverChildIndex)).GetDayProfile();
+                var selectedDay = ((ProgramEditor)tabHost.TabContentView.GetChildAt(leftOverChildIndex)).GetDayProfile();
                 // Starts at 1 so the source day is not written onto itself; with no days ticked
                 // the loop does nothing.
                 for (int i = 1; i < selectedChildren.Count; i++)
                 {
-                    ((ProgramEditor)((ViewGroup)tabHost.TabContentView).GetChildAt(selectedChildren[i])).SetProfile(selectedDay);
+                    ((ProgramEditor)tabHost.TabContentView.GetChildAt(selectedChildren[i])).SetProfile(selectedDay);
                 }
             }
 
@@ -299,7 +299,7 @@ namespace Sellaza.AndroidUI.Fragments
 
             for (int i = 0; i < tabHost.TabWidget.TabCount; i++)
             {
-                using (CheckBox checkBox = ((ViewGroup)tabHost.TabWidget).GetChildAt(i).FindViewById<CheckBox>(Resource.Id.programEditorSelectableCheckBox))
+                using (CheckBox checkBox = tabHost.TabWidget.GetChildAt(i).FindViewById<CheckBox>(Resource.Id.programEditorSelectableCheckBox))
                 {
                     checkBox.Visibility = ViewStates.Gone;
                 }
@@ -358,7 +358,7 @@ namespace Sellaza.AndroidUI.Fragments
                 {
                     if (i != this.tabHost.CurrentTab)
                     {
-                        using (CheckBox checkBox = ((ViewGroup)tabHost.TabWidget).GetChildAt(i).FindViewById<CheckBox>(Resource.Id.programEditorSelectableCheckBox))
+                        using (CheckBox checkBox = tabHost.TabWidget.GetChildAt(i).FindViewById<CheckBox>(Resource.Id.programEditorSelectableCheckBox))
                         {
                             checkBox.Checked = false;
                             checkBox.Visibility = ViewStates.Visible;
@@ -415,7 +415,7 @@ namespace Sellaza.AndroidUI.Fragments
 
         private int getIndexOfTab(View v)
         {
-            return ((ViewGroup)this.tabHost.TabWidget).IndexOfChild(v);
+            return this.tabHost.TabWidget.IndexOfChild(v);
         }
 
         private void editor_TimeBarClick(object sender, EventArgs e)

@@ -42,7 +42,7 @@ namespace Sellaza.AndroidUI.Fragments
       };
       linearLayout.SetVerticalGravity(GravityFlags.Center);
 
-      var progressBar = new ProgressBar((Android.Content.Context)Activity, null, Android.Resource.Attribute.ProgressBarStyleLarge)
+      var progressBar = new ProgressBar(Activity, null, Android.Resource.Attribute.ProgressBarStyleLarge)
       {
         Indeterminate = true,
         LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent)

@@ -97,12 +97,12 @@ namespace Sellaza.AndroidUI.Widgets
 
             // Thumb x = width / Max * Progress + Left - half the label width; e.g. width 400, Max
             // 100, Progress 25, Left 0 and a 40 px label give 80.
-            double x = (((double)((View)seekBar).Width / ((double)seekBar.Max)) * seekBar.Progress) + ((View)seekBar).Left - (((View)textView).Width / 2);
+            double x = (((double)seekBar.Width / seekBar.Max) * seekBar.Progress) + seekBar.Left - (textView.Width / 2);
             // A new LayoutParams object is assigned so that the frame lays out again with the new
             // margin.
             var lp = new FrameLayout.LayoutParams((ViewGroup.MarginLayoutParams)textView.LayoutParameters);
             lp.LeftMargin = (int)x;
-            textView.LayoutParameters = (ViewGroup.LayoutParams)lp;
+            textView.LayoutParameters = lp;
         }
 
         private int dpToPx(int px)

@@ -303,7 +303,7 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 			saveBtn.Click += async (object sender, EventArgs args) =>
 			{
 				// A name that fails IsValidSellazaName is reported as the empty-name error.
-				if (!((String)et.Text).IsValidSellazaName())
+				if (!et.Text.IsValidSellazaName())
 				{
 					et.SetError(Resources.GetString(Resource.String.configure_zone_name_error_empty), null);
 					et.RequestFocus();
