@@ -59,7 +59,6 @@ namespace Sellaza.AndroidUI.Adapters
         public override views.View GetView(int position, views.View convertView, views.ViewGroup parent)
         {
             views.View v = base.GetView(position, convertView, parent);
-            int dpAsPixels = Util.DpToPx(Context, 10);
 
             // The row may be the CheckedTextView itself, or it may contain one with the standard
             // text1 id.

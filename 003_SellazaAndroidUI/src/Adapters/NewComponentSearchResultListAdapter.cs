@@ -21,12 +21,11 @@ namespace Sellaza.AndroidUI.Adapters
             View view = convertView ?? LayoutInflater.From(Context).Inflate(Resource.Layout.newcomponentsearchresult_item, null);
 
             var btn_addComponent = view.FindViewById<ImageButton>(Resource.Id.btn_newComponentSearchResult_add);
-			View addComponenetView = (View) btn_addComponent;
 			// The position is kept on the button so the shared handler knows which row was tapped.
-			addComponenetView.Tag = position;
+			btn_addComponent.Tag = position;
 			// Removing the handler before adding it keeps a recycled view from firing twice.
-			addComponenetView.Click -= btn_Click;
-			addComponenetView.Click += btn_Click;
+			btn_addComponent.Click -= btn_Click;
+			btn_addComponent.Click += btn_Click;
 
 			var txt = view.FindViewById<TextView> (Resource.Id.txt_newComponentSearchResult_serialNumber);
 			txt.Text = string.Format (Context.Resources.GetString (Resource.String.newComponentSerialNumberText), serialNr.GetFormattedSerialNumber());

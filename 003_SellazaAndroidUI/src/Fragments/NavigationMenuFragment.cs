@@ -14,9 +14,7 @@ namespace Sellaza.AndroidUI.Fragments {
 
 		public static NavigationMenuFragment NewInstance ()
 		{
-			var fragment = new NavigationMenuFragment ();
-
-			return fragment;
+			return new NavigationMenuFragment ();
 		}
 
 		public override View OnCreateView (LayoutInflater p0, ViewGroup p1, Bundle p2)

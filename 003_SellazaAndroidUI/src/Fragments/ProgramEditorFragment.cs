@@ -420,10 +420,9 @@ namespace Sellaza.AndroidUI.Fragments
 
         private void editor_TimeBarClick(object sender, EventArgs e)
         {
-            var timeBar = sender as ProgramEditor.TimeBar;
             // The bar is kept because the status dialog reports back through an event that carries
             // no reference to it.
-            clickedTimeBar = timeBar;
+            clickedTimeBar = sender as ProgramEditor.TimeBar;
 
             Android.Support.V4.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
             var dialogFragment = TimeBarStatusDialogFragment.newInstance();

@@ -333,7 +333,7 @@ namespace Sellaza.AndroidUI.Fragments
                     var targetZone = m_adapter[m_zoneSpinner.SelectedItemPosition];
                     // The zone logic receives both checkbox states and the local flag, so it can
                     // decide which of ZoneId or TemperatureSensorForZoneId to set.
-                    var result = Globals.CurrentZoneLogic.TryAddComponentToZone(m_adapter[m_zoneSpinner.SelectedItemPosition], m_component, m_globalTempChkBox.Checked, m_localTempChkBox.Checked, m_isSwitchLocal);
+                    var result = Globals.CurrentZoneLogic.TryAddComponentToZone(targetZone, m_component, m_globalTempChkBox.Checked, m_localTempChkBox.Checked, m_isSwitchLocal);
                     // Any result other than Ok becomes an exception, which skips the
                     // component save below.
                     if (result != SaveComponentResult.Ok)

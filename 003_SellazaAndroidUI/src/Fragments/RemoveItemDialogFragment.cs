@@ -52,9 +52,8 @@ namespace Sellaza.AndroidUI.Fragments
 
             // The first button keeps its own params with no top margin. The zone, hub and
             // week-profile buttons share these params, which add a 10 dp gap above each.
-            LinearLayout.LayoutParams viewMargin2 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, deviceHeight);
-            viewMargin2.TopMargin = deviceMargin;
-            viewMargin = viewMargin2;
+            viewMargin = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, deviceHeight);
+            viewMargin.TopMargin = deviceMargin;
 
             var zoneButton = new Button(Activity) { LayoutParameters = viewMargin };
             zoneButton.SetPadding(deviceMargin, deviceMargin, deviceMargin, deviceMargin);

@@ -47,8 +47,7 @@ namespace Sellaza.AndroidUI.Fragments
         {
             var bundle = new Bundle();
             bundle.PutGuid("zoneId", zoneId);
-            var ret = new ZoneSettingsFragment {Arguments = bundle};
-            return ret;
+            return new ZoneSettingsFragment {Arguments = bundle};
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup root, Bundle p2)
@@ -169,8 +168,7 @@ namespace Sellaza.AndroidUI.Fragments
             // data.
             if (requestCode == RequestCodeProgramSettings && resultCode == (int)Android.App.Result.Ok)
             {
-                var selectedProfileId = data.GetGuidExtra("selectedProfileId");
-                m_returnedWeekProfileId = selectedProfileId;
+                m_returnedWeekProfileId = data.GetGuidExtra("selectedProfileId");
             }
             else
                 base.OnActivityResult(requestCode, resultCode, data);

@@ -151,8 +151,7 @@ namespace Sellaza.AndroidUI.Widgets
 
             // int.Parse throws on input that is not a number, such as a lone "-"; only the empty
             // case is guarded here.
-            var val = int.Parse(valueTxt.Text);
-            Value = val;
+            Value = int.Parse(valueTxt.Text);
         }
 
         void valueTxt_FocusChange(object sender, FocusChangeEventArgs e)

@@ -255,9 +255,7 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 
             var zone = callback.Adapter.GetItem(m_zoneSpinner.SelectedItemPosition);
 
-	        var result = Globals.CurrentZoneLogic.TryAddComponentToZone(zone, m_component, isGlobalTempChkChecked: m_globalTempChkBox.Checked, isLocalTempChkChecked: m_localTempChkBox.Checked, saveComponentAsLocal: m_isSwitchLocal);
-
-	        return result;
+	        return Globals.CurrentZoneLogic.TryAddComponentToZone(zone, m_component, isGlobalTempChkChecked: m_globalTempChkBox.Checked, isLocalTempChkChecked: m_localTempChkBox.Checked, saveComponentAsLocal: m_isSwitchLocal);
         }
 
         /// <summary>
@@ -273,9 +271,7 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 
         private IZone GetSelectedZone()
         {
-            var zone = callback.Adapter.GetItem(m_zoneSpinner.SelectedItemPosition);
-
-            return zone;
+            return callback.Adapter.GetItem(m_zoneSpinner.SelectedItemPosition);
         }
 
 		private bool ValidateName()

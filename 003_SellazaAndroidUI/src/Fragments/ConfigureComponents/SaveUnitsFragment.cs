@@ -350,8 +350,7 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 				{
 					Dismiss();
 				});
-			Dialog d = builder.Create();
-			return d;
+			return builder.Create();
 		}
 	}
 }
