@@ -26,7 +26,7 @@ namespace Sellaza.AndroidUI.Adapters
     /// </summary>
     public class SellazaArrayAdapter<T> : widget.BaseAdapter<T>
     {
-        private int m_resoruceId;
+        private int m_resourceId;
         private int m_textViewResourceId;
         private int m_dropDownTextViewResourceId;
         private views.LayoutInflater m_inflater;
@@ -74,7 +74,7 @@ namespace Sellaza.AndroidUI.Adapters
         {
             this.Context = context;
             this.m_data = objects;
-            this.m_resoruceId = resourceId;
+            this.m_resourceId = resourceId;
             this.m_textViewResourceId = textViewResourceId;
             this.m_dropDownTextViewResourceId = dropDownTextViewResourceId;
             // The inflater comes from the given context, so inflated views use that context's
@@ -115,15 +115,15 @@ namespace Sellaza.AndroidUI.Adapters
             }
         }
 
-        protected int ResoruceId
+        protected int ResourceId
         {
             get
             {
-                return m_resoruceId;
+                return m_resourceId;
             }
             set
             {
-                m_resoruceId = value;
+                m_resourceId = value;
             }
         }
 
@@ -201,7 +201,7 @@ namespace Sellaza.AndroidUI.Adapters
 
         public override views.View GetView(int position, views.View convertView, views.ViewGroup parent)
         {
-            return createViewFromResource(position, convertView, parent, m_resoruceId);
+            return createViewFromResource(position, convertView, parent, m_resourceId);
         }
 
         /// <summary>
