@@ -188,16 +188,16 @@ namespace Sellaza.AndroidUI.Fragments
 
             // The sensor is a component whose TemperatureSensorForZoneId points at this zone. It
             // is found across all components, so it need not be assigned to this zone.
-            var otherZone = Globals.CurrentComponentLogic.ItemStore.Items.FirstOrDefault(c => c.TemperatureSensorForZoneId == m_zoneId);
-            if (otherZone != null)
+            var tempSensor = Globals.CurrentComponentLogic.ItemStore.Items.FirstOrDefault(c => c.TemperatureSensorForZoneId == m_zoneId);
+            if (tempSensor != null)
             {
                 m_tempSensorContainer.Visibility = ViewStates.Visible;
                 // The separator is shown only when the grid above has at least one component. With
                 // an empty grid it is Gone.
-                var coSensors = m_components.Count > 0;
-                m_tempSensorSeparator.Visibility = coSensors ? ViewStates.Visible : ViewStates.Gone;
-                m_tempSensorNameTxt.Text = otherZone.Name;
-                m_tempSensorValueTxt.Text = otherZone.Temperature;
+                var hasComponents = m_components.Count > 0;
+                m_tempSensorSeparator.Visibility = hasComponents ? ViewStates.Visible : ViewStates.Gone;
+                m_tempSensorNameTxt.Text = tempSensor.Name;
+                m_tempSensorValueTxt.Text = tempSensor.Temperature;
             }
             else
                 m_tempSensorContainer.Visibility = ViewStates.Gone;
@@ -305,10 +305,10 @@ namespace Sellaza.AndroidUI.Fragments
         private void m_tempSensorContainer_Click(object sender, EventArgs e)
         {
             //the one that we use as our temp sensor
-            var otherComponent = Globals.CurrentComponentLogic.ItemStore.Items.First(c => c.TemperatureSensorForZoneId == m_zoneId);
+            var tempSensor = Globals.CurrentComponentLogic.ItemStore.Items.First(c => c.TemperatureSensorForZoneId == m_zoneId);
 
             var i = new Intent(Activity, typeof(ReceiverInfoFragmentActivity));
-            i.PutExtra("snr", otherComponent.Snr);
+            i.PutExtra("snr", tempSensor.Snr);
             i.PutExtra("zoneId", m_zone.Id);
             StartActivity(i);
         }
@@ -403,8 +403,8 @@ namespace Sellaza.AndroidUI.Fragments
         {
             // The spinner's current item is taken as the chosen profile. If the spinner holds no
             // selection, the adapter lookup gets the position it reports for that state, and
-            // formerProfile.Id below depends on an item coming back.
-            var formerProfile = ((SellazaArrayAdapter<IWeekProfile>) m_profileSpinner.Adapter).GetItem(m_profileSpinner.SelectedItemPosition);
+            // chosenProfile.Id below depends on an item coming back.
+            var chosenProfile = ((SellazaArrayAdapter<IWeekProfile>) m_profileSpinner.Adapter).GetItem(m_profileSpinner.SelectedItemPosition);
 
             // Returns early, with no write to the zone, when no field differs from what the screen
             // shows. The override box is inverted: checked means AllowOverride is false, so the
@@ -412,7 +412,7 @@ namespace Sellaza.AndroidUI.Fragments
             if (m_zone.Name == m_zoneName &&
                 m_zone.ComfortTemperature == m_comfortPicker.Value &&
                 m_zone.EcoTemperature == m_ecoPicker.Value &&
-                m_zone.ActiveWeekProfileId == formerProfile.Id &&
+                m_zone.ActiveWeekProfileId == chosenProfile.Id &&
                 m_zone.AllowOverride == !m_overrideCheckBox.Checked)
                 return;
             
@@ -421,7 +421,7 @@ namespace Sellaza.AndroidUI.Fragments
             var savedZone = (IZone)m_zone.Copy();
             m_zone.ComfortTemperature = m_comfortPicker.Value;
             m_zone.EcoTemperature = m_ecoPicker.Value;
-            m_zone.ActiveWeekProfileId = formerProfile.Id;
+            m_zone.ActiveWeekProfileId = chosenProfile.Id;
             m_zone.Name = m_zoneName;
             m_zone.AllowOverride = !m_overrideCheckBox.Checked;
             
