@@ -148,16 +148,16 @@ namespace Sellaza.AndroidUI.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup parent, Bundle extras)
         {
-            var fragment = inflater.Inflate(Resource.Layout.program_editor_fragment, parent, false);
+            var rootView = inflater.Inflate(Resource.Layout.program_editor_fragment, parent, false);
 
-            explanationTxt = fragment.FindViewById<TextView>(Resource.Id.explanationTxt);
+            explanationTxt = rootView.FindViewById<TextView>(Resource.Id.explanationTxt);
             if (IsReadOnly)
             {
                 explanationTxt.SetText(Resource.String.ReadOnlyDayProfileHint);
                 explanationTxt.Visibility = ViewStates.Visible;
             }
 
-            tabHost = fragment.FindViewById<TabHost>(Resource.Id.tabHost);
+            tabHost = rootView.FindViewById<TabHost>(Resource.Id.tabHost);
             tabHost.Setup();
 
             tabHost.TabWidget.BringToFront();
@@ -180,7 +180,7 @@ namespace Sellaza.AndroidUI.Fragments
                 var tabName = dayNames[(int)kvp.Key];
                 TabHost.TabSpec tabSpec = tabHost.NewTabSpec(tabName);
                 
-                var editor = fragment.FindViewById<ProgramEditor>(viewId);
+                var editor = rootView.FindViewById<ProgramEditor>(viewId);
                 editor.ShowOnlyTimeBars = IsReadOnly;
                 editor.SetProfile(m_weekProfile.Profile[kvp.Key]);
                 editor.TimeBarClick += editor_TimeBarClick;
@@ -200,7 +200,7 @@ namespace Sellaza.AndroidUI.Fragments
                 tabHost.TabWidget.GetChildAt((int)kvp.Key).Click += tab_click;
             }
 
-            return Util.ChangeFonts(fragment);
+            return Util.ChangeFonts(rootView);
         }
 
         public override void OnDestroyView()
@@ -261,14 +261,14 @@ namespace Sellaza.AndroidUI.Fragments
                 return true;
             }
 
-            bool oldProfileCommandStructure = m_originalWeekProfile.GetProfileCommandStructure() != m_weekProfile.GetProfileCommandStructure();
+            bool structureChanged = m_originalWeekProfile.GetProfileCommandStructure() != m_weekProfile.GetProfileCommandStructure();
 
             Log.Info(ProgramEditorFragment.TAG, "originalProfileCommandStructure");
             Log.Info(ProgramEditorFragment.TAG, m_originalWeekProfile.GetProfileCommandStructure());
             Log.Info(ProgramEditorFragment.TAG, "newProfileCommandStructure");
             Log.Info(ProgramEditorFragment.TAG, m_weekProfile.GetProfileCommandStructure());
 
-            return oldProfileCommandStructure;
+            return structureChanged;
         }
 
         /// <summary>
@@ -277,11 +277,11 @@ namespace Sellaza.AndroidUI.Fragments
         /// </summary>
         public void EndSelecting(bool cancelled)
         {
-            var leftOverChildIndex = selectedChildren[0];
+            var sourceTabIndex = selectedChildren[0];
 
             if (!cancelled)
             {
-                var selectedDay = ((ProgramEditor)tabHost.TabContentView.GetChildAt(leftOverChildIndex)).GetDayProfile();
+                var selectedDay = ((ProgramEditor)tabHost.TabContentView.GetChildAt(sourceTabIndex)).GetDayProfile();
                 // Starts at 1 so the source day is not written onto itself; with no days ticked
                 // the loop does nothing.
                 for (int i = 1; i < selectedChildren.Count; i++)
@@ -290,12 +290,12 @@ namespace Sellaza.AndroidUI.Fragments
                 }
             }
 
-            tabHost.CurrentTab = leftOverChildIndex;
+            tabHost.CurrentTab = sourceTabIndex;
             setIsSelecting(false);
 
             // Current tab is set both before and after leaving selection mode; setIsSelecting acts
             // on tabHost.CurrentView, so the source tab must be current first.
-            tabHost.CurrentTab = leftOverChildIndex;
+            tabHost.CurrentTab = sourceTabIndex;
 
             for (int i = 0; i < tabHost.TabWidget.TabCount; i++)
             {
