@@ -38,13 +38,13 @@ namespace Sellaza.AndroidUI.Fragments
             var layout = new LinearLayout(Activity){ Orientation = Orientation.Vertical, LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent)};
             // Each button is 48 dp high with 10 dp padding, converted to pixels for the current
             // screen density.
-            int deviceHeight = Util.DpToPx(Activity, 48);
-            int deviceMargin = Util.DpToPx(Activity, 10);
+            int buttonHeight = Util.DpToPx(Activity, 48);
+            int buttonMargin = Util.DpToPx(Activity, 10);
 
-            LinearLayout.LayoutParams viewMargin = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, deviceHeight);
+            LinearLayout.LayoutParams buttonParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, buttonHeight);
 
-            var componentButton = new Button(Activity) {LayoutParameters = viewMargin };
-            componentButton.SetPadding(deviceMargin, deviceMargin, deviceMargin, deviceMargin);
+            var componentButton = new Button(Activity) {LayoutParameters = buttonParams };
+            componentButton.SetPadding(buttonMargin, buttonMargin, buttonMargin, buttonMargin);
             componentButton.SetText(Resource.String.admin_remove_component);
             componentButton.SetCompoundDrawablesWithIntrinsicBounds(Resources.GetDrawable(Resource.Drawable.comp_knapp), null, null, null);
             componentButton.Click += (a, c) => { MenuItemChosen(this, MenuItem.Component); };
@@ -52,25 +52,25 @@ namespace Sellaza.AndroidUI.Fragments
 
             // The first button keeps its own params with no top margin. The zone, hub and
             // week-profile buttons share these params, which add a 10 dp gap above each.
-            viewMargin = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, deviceHeight);
-            viewMargin.TopMargin = deviceMargin;
+            buttonParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, buttonHeight);
+            buttonParams.TopMargin = buttonMargin;
 
-            var zoneButton = new Button(Activity) { LayoutParameters = viewMargin };
-            zoneButton.SetPadding(deviceMargin, deviceMargin, deviceMargin, deviceMargin);
+            var zoneButton = new Button(Activity) { LayoutParameters = buttonParams };
+            zoneButton.SetPadding(buttonMargin, buttonMargin, buttonMargin, buttonMargin);
             zoneButton.SetText(Resource.String.admin_remove_zone);
             zoneButton.SetCompoundDrawablesWithIntrinsicBounds(Resources.GetDrawable(Resource.Drawable.rom_knapp), null, null, null);
             zoneButton.Click += (a, c) => { MenuItemChosen(this, MenuItem.Zone); };
             layout.AddView(zoneButton);
 
-            var readerButton = new Button(Activity){LayoutParameters = viewMargin };
-            readerButton.SetPadding(deviceMargin, deviceMargin, deviceMargin, deviceMargin);
-            readerButton.SetText(Resource.String.admin_remove_hub);
-            readerButton.SetCompoundDrawablesWithIntrinsicBounds(Resources.GetDrawable(Resource.Drawable.hub_knapp), null, null, null);
-            readerButton.Click += (a, c) => { MenuItemChosen(this, MenuItem.Hub); };
-            layout.AddView(readerButton);
+            var hubButton = new Button(Activity){LayoutParameters = buttonParams };
+            hubButton.SetPadding(buttonMargin, buttonMargin, buttonMargin, buttonMargin);
+            hubButton.SetText(Resource.String.admin_remove_hub);
+            hubButton.SetCompoundDrawablesWithIntrinsicBounds(Resources.GetDrawable(Resource.Drawable.hub_knapp), null, null, null);
+            hubButton.Click += (a, c) => { MenuItemChosen(this, MenuItem.Hub); };
+            layout.AddView(hubButton);
 
-            var wpButton = new Button(Activity) { LayoutParameters = viewMargin };
-            wpButton.SetPadding(deviceMargin, deviceMargin, deviceMargin, deviceMargin); 
+            var wpButton = new Button(Activity) { LayoutParameters = buttonParams };
+            wpButton.SetPadding(buttonMargin, buttonMargin, buttonMargin, buttonMargin); 
             wpButton.SetText(Resource.String.admin_remove_weekProfile);
             wpButton.SetCompoundDrawablesWithIntrinsicBounds(Resources.GetDrawable(Resource.Drawable.sett_knapp), null, null, null);
             wpButton.Click += (a, c) => { MenuItemChosen(this, MenuItem.WeekProfile); };
