@@ -358,11 +358,11 @@ namespace Sellaza.AndroidUI.Fragments
         /// </summary>
         private bool shouldSaveSwitch()
         {
-            var isResetGlobalZoneId = m_component.ZoneId == Guid.Empty;
-            // This is always the negation of isResetGlobalZoneId, so exactly one of the two
+            var isStoredGlobal = m_component.ZoneId == Guid.Empty;
+            // This is always the negation of isStoredGlobal, so exactly one of the two
             // branches below can match the stored mode.
-            var isResetLocalZoneId = m_component.ZoneId != Guid.Empty;
-            var isComponentTempComponent = m_component.TemperatureSensorForZoneId != Guid.Empty;
+            var isStoredLocal = m_component.ZoneId != Guid.Empty;
+            var isStoredTempSensor = m_component.TemperatureSensorForZoneId != Guid.Empty;
             var zoneId = m_adapter[m_zoneSpinner.SelectedItemPosition].Id;
             var currentZoneId = m_component.ZoneId;
             var currentTempSensorZoneId = m_component.TemperatureSensorForZoneId;
@@ -371,21 +371,21 @@ namespace Sellaza.AndroidUI.Fragments
             //This chunk is all about saving menu radiobutton to zone data.
             //When you change to global menu, local zone should reset its value 
             //and vise versa.
-            if (isResetGlobalZoneId && !m_isSwitchLocal) //Current Id should be global type.
+            if (isStoredGlobal && !m_isSwitchLocal) //Current Id should be global type.
             {
                 //When user switched view, then change the checkbox values as well.
                 //If checkbox have changed, we need to save this tempsensor change
-                if (isComponentTempComponent == m_globalTempChkBox.Checked)
+                if (isStoredTempSensor == m_globalTempChkBox.Checked)
                 {
                     results = false;
                 }
                 else { results = true; }
             }
-            else if (isResetLocalZoneId && m_isSwitchLocal) //Current Id should be local type.
+            else if (isStoredLocal && m_isSwitchLocal) //Current Id should be local type.
             {
                 //When user switched view, then change the checkbox values as well.
                 //If checkbox have changed, we need to save this tempsensor change
-                if (isComponentTempComponent == m_localTempChkBox.Checked)
+                if (isStoredTempSensor == m_localTempChkBox.Checked)
                 {
                     results = false;
                 }
