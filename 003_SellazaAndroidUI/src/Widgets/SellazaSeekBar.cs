@@ -105,12 +105,12 @@ namespace Sellaza.AndroidUI.Widgets
             textView.LayoutParameters = lp;
         }
 
-        private int dpToPx(int px)
+        private int dpToPx(int dp)
         {
             float scale = Resources.DisplayMetrics.Density;
             // Adding 0.5 rounds to the nearest pixel, e.g. 5 dp at a density of 1.5 gives 7.5+0.5
             // = 8 px.
-            return (int)((px * scale) + 0.5f);
+            return (int)((dp * scale) + 0.5f);
         }
 
 
