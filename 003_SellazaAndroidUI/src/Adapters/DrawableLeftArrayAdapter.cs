@@ -84,7 +84,7 @@ namespace Sellaza.AndroidUI.Adapters
             var draw = Context.Resources.GetDrawable(icon);
 
             // Pixel limit for both icon sides; for example, an item height of 100 px gives 80.
-            double densityRatio = this.listPreferredItemHeight * 0.8;
+            double maxIconSide = this.listPreferredItemHeight * 0.8;
             double drawableHeight = draw.IntrinsicHeight;
             double drawableWidth = draw.IntrinsicWidth;
             double ratio = 0;
@@ -93,33 +93,33 @@ namespace Sellaza.AndroidUI.Adapters
             // With a limit of 80, a 40x120 icon (width x height) becomes 26x80 and a 120x40 icon
             // becomes 80x26. A 160x100 icon scales by its longer side to 80x50. Smaller icons keep
             // their intrinsic size.
-            if (drawableHeight > densityRatio && drawableWidth < densityRatio)
+            if (drawableHeight > maxIconSide && drawableWidth < maxIconSide)
             {
-                ratio = densityRatio / drawableHeight;
-                int height = (int)(densityRatio);
+                ratio = maxIconSide / drawableHeight;
+                int height = (int)(maxIconSide);
                 double width = (drawableWidth * ratio);
 
                 drawableHeight = height;
                 drawableWidth = (int)width;
             }
-            else if (drawableWidth > densityRatio && drawableHeight < densityRatio)
+            else if (drawableWidth > maxIconSide && drawableHeight < maxIconSide)
             {
-                ratio = densityRatio / drawableWidth;
-                int width = (int)(densityRatio);
+                ratio = maxIconSide / drawableWidth;
+                int width = (int)(maxIconSide);
                 double height = (drawableHeight * ratio);
 
                 drawableHeight = (int)height;
                 drawableWidth = width;
             }
-            else if (drawableWidth > densityRatio && drawableHeight > densityRatio)
+            else if (drawableWidth > maxIconSide && drawableHeight > maxIconSide)
             {
                 if (drawableWidth >= drawableHeight)
                 {
-                    ratio = densityRatio / drawableWidth;
+                    ratio = maxIconSide / drawableWidth;
                 }
                 else
                 {
-                    ratio = densityRatio / drawableHeight;
+                    ratio = maxIconSide / drawableHeight;
                 }
 
                 var height = (drawableHeight * ratio);
