@@ -511,12 +511,12 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
             return Util.ChangeFonts(rootView);
         }
 
-        public override void OnActivityResult(int requestCode, int p1, Intent data)
+        public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
             if (requestCode == REQUEST_CODE_QR_SCANNER)
             {
                 // Any result other than Ok, such as the scan being cancelled, is only logged.
-                if (p1 == (int)Android.App.Result.Ok)
+                if (resultCode == (int)Android.App.Result.Ok)
                 {
                     var content = data.GetStringExtra("SCAN_RESULT");
                     var formatName = data.GetStringExtra("SCAN_RESULT_FORMAT");
