@@ -187,15 +187,15 @@ namespace Sellaza.AndroidUI.Fragments
                 }
 
                 //Interval of 0-255 to represent serial number segments
-                int p;
-                if (!int.TryParse(lastThreeDigits, out p))
+                int lastSegment;
+                if (!int.TryParse(lastThreeDigits, out lastSegment))
                 {
-                    p = -1;
+                    lastSegment = -1;
                 }
 
                 // Non-numeric input was mapped to -1 above so it fails this same range check;
                 // "256" is rejected, "007" accepted.
-                if (p < 0 || 255 < p)
+                if (lastSegment < 0 || 255 < lastSegment)
                 {
                     lastThreeET.SetError(Resources.GetString(Resource.String.snEmpty), null);
                     lastThreeET.RequestFocus();
