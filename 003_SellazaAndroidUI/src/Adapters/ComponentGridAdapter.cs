@@ -25,23 +25,23 @@ namespace Sellaza.AndroidUI.Adapters
 		{
 			IComponent component = GetItem(position);
 
-			ViewHolder v;
+			ViewHolder holder;
 
 			if (convertView == null)
 			{
 				// A recycled view keeps its holder in Tag, so lookups by view id only happen when
 				// a view is first inflated.
 				convertView = LayoutInflater.From (Context).Inflate (mResourceId, parent, false);
-				v = new ViewHolder
+				holder = new ViewHolder
 				{
 					TextView = convertView.FindViewById<TextView> (Resource.Id.txt_componentName),
 					ImageView = convertView.FindViewById<ImageView> (Resource.Id.img_component)
 				};
-				convertView.Tag = v;
+				convertView.Tag = holder;
 			}
 			else
 			{
-				v = (ViewHolder)convertView.Tag;
+				holder = (ViewHolder)convertView.Tag;
 			}
 
             // When the list holds more items than the overflow limit, the last visible slot shows
@@ -49,13 +49,13 @@ namespace Sellaza.AndroidUI.Adapters
             // items, position 3 shows the overflow icon.
             if (position == m_numItemsToShowBeforeOverflow - 1 && Data.Count > m_numItemsToShowBeforeOverflow)
             {
-                v.TextView.Text = "";
-                v.ImageView.SetImageResource(Resource.Drawable.overflowbutton);
+                holder.TextView.Text = "";
+                holder.ImageView.SetImageResource(Resource.Drawable.overflowbutton);
             }
             else
             {
-                v.TextView.Text = component.Name;
-                v.ImageView.SetImageResource(component.GetThumbnail());
+                holder.TextView.Text = component.Name;
+                holder.ImageView.SetImageResource(component.GetThumbnail());
             }
 
 			// Every returned view passes through Util.ChangeFonts, both freshly inflated and
