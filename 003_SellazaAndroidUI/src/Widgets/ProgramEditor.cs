@@ -562,12 +562,12 @@ namespace Sellaza.AndroidUI.Widgets
                         // The plus mark uses a 2px stroke. The width is restored afterwards
                         // because the labels and lines share this paint.
                         var oldStrokeWidth = paint.StrokeWidth;
-                        var aSideLenght = (xforArrow - x)/2;
-                        var aCenterX = x + aSideLenght;
+                        var aSideLength = (xforArrow - x)/2;
+                        var aCenterX = x + aSideLength;
                         var aCenterY = y3;
                         paint.StrokeWidth = 2;
-                        canvas.DrawLine(aCenterX - aSideLenght/2, aCenterY, aCenterX + aSideLenght/2, aCenterY, paint);
-                        canvas.DrawLine(aCenterX, aCenterY - aSideLenght/2, aCenterX, aCenterY + aSideLenght/2, paint);
+                        canvas.DrawLine(aCenterX - aSideLength/2, aCenterY, aCenterX + aSideLength/2, aCenterY, paint);
+                        canvas.DrawLine(aCenterX, aCenterY - aSideLength/2, aCenterX, aCenterY + aSideLength/2, paint);
                         paint.StrokeWidth = oldStrokeWidth;
                     }
                     else
@@ -577,7 +577,7 @@ namespace Sellaza.AndroidUI.Widgets
                 }
             }
 
-            public override void SetAlpha(int _alpha)
+            public override void SetAlpha(int alpha)
             {
             }
 
