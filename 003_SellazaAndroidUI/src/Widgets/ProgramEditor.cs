@@ -206,12 +206,12 @@ namespace Sellaza.AndroidUI.Widgets
             var touchContainerParams = new LayoutParams(LayoutParams.WrapContent, LayoutParams.MatchParent);
             touchContainerParams.AddRule(LayoutRules.AlignParentLeft);
 
-            var v1 = new View(Context);
-            v1.Touch += splitterBtn_Touch;
+            var splitterBtn = new View(Context);
+            splitterBtn.Touch += splitterBtn_Touch;
             var viewParams = new LinearLayout.LayoutParams(dpToPx(36), 0, 1);
-            var v2 = new View(Context);
-            touchContainer.AddView(v1, viewParams);
-            touchContainer.AddView(v2, viewParams);
+            var lowerHalf = new View(Context);
+            touchContainer.AddView(splitterBtn, viewParams);
+            touchContainer.AddView(lowerHalf, viewParams);
 
             // The order fixes child indexes 0, 1 and 2. SetProfile and the reversed drawing order
             // rely on these indexes.
