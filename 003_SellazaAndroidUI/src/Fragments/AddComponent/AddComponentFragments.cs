@@ -267,7 +267,7 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
             // serial list in DiscoveryDataStore_ItemsAdded.
             Globals.CurrentComponentLogic.DiscoveryDataStore.ItemsAdded += DiscoveryDataStore_ItemsAdded;
 
-            Globals.CurrentHubLogic.ComponentSearchCompleted += Instance_ComponentSearchCompleted;
+            Globals.CurrentHubLogic.ComponentSearchCompleted += HubLogic_ComponentSearchCompleted;
 
             // The adapter is built over the activity's SerialNumbers collection, so units found
             // here and units typed in the manual fragment share one list.
@@ -307,7 +307,7 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
             // handler would keep adding to a detached adapter.
             Globals.CurrentComponentLogic.DiscoveryDataStore.ItemsAdded -= DiscoveryDataStore_ItemsAdded;
 
-            Globals.CurrentHubLogic.ComponentSearchCompleted -= Instance_ComponentSearchCompleted;
+            Globals.CurrentHubLogic.ComponentSearchCompleted -= HubLogic_ComponentSearchCompleted;
 
             // The countdown stops with the search; OnBecomingActive starts both again.
             stopSearching();
@@ -315,7 +315,7 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
         }
         #endregion
 
-        void Instance_ComponentSearchCompleted(object sender, EventArgs e)
+        void HubLogic_ComponentSearchCompleted(object sender, EventArgs e)
         {
             searchFinished();
         }
