@@ -19,7 +19,7 @@ namespace Sellaza.AndroidUI.Fragments.SetupWizard
 	/// </summary>
 	class SetupWizardHubConnectedFragment : Fragment
 	{
-		TextView m_tv;
+		TextView m_connectedHubLabel;
 		EndPoint m_endPoint;
 
 		public EndPoint EndPoint 
@@ -36,10 +36,10 @@ namespace Sellaza.AndroidUI.Fragments.SetupWizard
 				// Before the view is created, only the field is stored, and OnCreateView reads it
 				// then. Afterwards the label is updated on the UI thread, because the setter may
 				// be called from another thread.
-				if (m_tv != null)
+				if (m_connectedHubLabel != null)
 				{
 					// update text
-					Activity.RunOnUiThread(() => { m_tv.Text = string.Format(Resources.GetString(Resource.String.SetupWizardHubConnectedConnectedToHubLabel), m_endPoint.HubSn.GetFormattedSerialNumber()); });
+					Activity.RunOnUiThread(() => { m_connectedHubLabel.Text = string.Format(Resources.GetString(Resource.String.SetupWizardHubConnectedConnectedToHubLabel), m_endPoint.HubSn.GetFormattedSerialNumber()); });
 				}
 			}
 		}
@@ -59,9 +59,9 @@ namespace Sellaza.AndroidUI.Fragments.SetupWizard
 		{
 			View v = p0.Inflate(Resource.Layout.SetupWizardHubConnectedLayout, p1, false);
 
-			m_tv = v.FindViewById<TextView>(Resource.Id.setup_wizard_hub_connected_connected_hub_label);
+			m_connectedHubLabel = v.FindViewById<TextView>(Resource.Id.setup_wizard_hub_connected_connected_hub_label);
 			// With no endpoint yet, an empty serial is formatted instead of dereferencing null.
-			m_tv.Text = string.Format(Resources.GetString(Resource.String.SetupWizardHubConnectedConnectedToHubLabel), (m_endPoint != null ? m_endPoint.HubSn : string.Empty).GetFormattedSerialNumber());
+			m_connectedHubLabel.Text = string.Format(Resources.GetString(Resource.String.SetupWizardHubConnectedConnectedToHubLabel), (m_endPoint != null ? m_endPoint.HubSn : string.Empty).GetFormattedSerialNumber());
 			
 			return Util.ChangeFonts(v);
 		}
