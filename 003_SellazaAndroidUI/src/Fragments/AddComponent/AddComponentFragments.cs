@@ -249,7 +249,7 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
             return base.OnOptionsItemSelected(p0);
         }
 
-        #region AndroidUI.Classes.BecomingActiveOrInactive.IBecomingActiveOrInactive implementation
+        #region Becoming active or inactive
         /// <summary>
         /// Guarded by m_isActive so repeated calls do not subscribe the event handlers twice or
         /// restart the search.
@@ -480,7 +480,7 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
             tabs.Setup();
             tabs.TabWidget.BringToFront();
             // Removes the separator between the tabs.
-            tabs.TabWidget.SetDividerDrawable(null); // Fjerner separatoren
+            tabs.TabWidget.SetDividerDrawable(null);
 
             String tabName;
             TabHost.TabSpec spec;
@@ -559,7 +559,7 @@ namespace Sellaza.AndroidUI.Fragments.AddComponent
             return base.OnOptionsItemSelected(p0);
         }
 
-        #region AndroidUI.Classes.BecomingActiveOrInactive.IBecomingActiveOrInactive implementation
+        #region Becoming active or inactive
 
         /// <summary>
         /// Unlike the search fragment, this does not set m_isActive, so the early-return guards

@@ -141,13 +141,13 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 				case ComponentProductName.SellazaPowerSocket:
 				case ComponentProductName.SellazaWaterHeater:
 				case ComponentProductName.SellazaThermostat:
-					m_pairTextView.Text = string.Format(Resources.GetString(Resource.String.setup_text_pair_thermostat_switch), component.Name); ;
+					m_pairTextView.Text = string.Format(Resources.GetString(Resource.String.setup_text_pair_thermostat_switch), component.Name);
 					break;
 				case ComponentProductName.SellazaWirelessThermostat:
-					m_pairTextView.Text = string.Format(Resources.GetString(Resource.String.setup_text_pair_wireless_thermostat), component.Name); ;
+					m_pairTextView.Text = string.Format(Resources.GetString(Resource.String.setup_text_pair_wireless_thermostat), component.Name);
 					break;
 				case ComponentProductName.SellazaWirelessAdapter:
-					m_pairTextView.Text = string.Format(Resources.GetString(Resource.String.setup_text_pair_wireless_adapter), component.Name); ;
+					m_pairTextView.Text = string.Format(Resources.GetString(Resource.String.setup_text_pair_wireless_adapter), component.Name);
 					break;
 				default:
 					break;
