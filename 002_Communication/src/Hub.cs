@@ -467,7 +467,7 @@ namespace Communication
 
                                 // Peek, not dequeue: the command leaves the queue only in
                                 // dequeuePending, once a reply matches it.
-                                connection.SendMessage(container.JWoww);
+                                connection.SendMessage(container.Bytes);
 
                                 answerPending = true;
                                 queueTimer.Stop();

@@ -13,12 +13,12 @@ namespace Common
                 throw new ArgumentNullException("command",
                                                 "Parameter property message was null or empty. Stop that!");
             }
-            Snooki = command;
-            TheSituation = uniqueId;
+            Command = command;
+            UniqueId = uniqueId;
             try
             {
-                JWoww = currentEncoding.GetBytes(Snooki);
-                if (JWoww.Length < 3)
+                Bytes = currentEncoding.GetBytes(Command);
+                if (Bytes.Length < 3)
                 {
                     throw new ArgumentException("We have abraham lincoln vampire hunter here. your argument is invalid");
                 }
@@ -46,9 +46,9 @@ namespace Common
             }
         }
 
-        private Guid TheSituation { set; get; }
+        private Guid UniqueId { set; get; }
 
-        public string Snooki { get; private set; }
-        public byte[] JWoww { get; private set; }
+        public string Command { get; private set; }
+        public byte[] Bytes { get; private set; }
     }
 }

@@ -5,6 +5,6 @@ namespace Common
         /// <summary>
         /// Raw command bytes held by the container.
         /// </summary>
-        byte[] JWoww { get; }
+        byte[] Bytes { get; }
     }
 }
