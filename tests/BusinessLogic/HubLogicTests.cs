@@ -70,7 +70,7 @@ namespace Sellaza.Tests.BusinessLogic
 
             logic.Remote.Reply("V06", Encryption(false, key));
 
-            Assert.Equal(key, got.m_key);
+            Assert.Equal(key, got.Key);
             Assert.False(logic.Hub.AllowInternetAccess);
             Assert.Empty(logic.Remote.Sent);
         }

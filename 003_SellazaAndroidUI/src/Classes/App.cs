@@ -124,15 +124,15 @@ namespace Sellaza.AndroidUI.Classes
         {
             var ctx = Android.App.Application.Context;
             // A stored key that differs from the new one is replaced.
-            var keyArraysAreNotEqual = !SettingsManager.Instance.GetClientKey(ctx).SequenceEqual(e.m_key);
+            var keyArraysAreNotEqual = !SettingsManager.Instance.GetClientKey(ctx).SequenceEqual(e.Key);
             // A 16-byte all-zero key is always written back, even when it matches the stored one.
-            var isDefaultKey = e.m_key.SequenceEqual(new byte[16]);
+            var isDefaultKey = e.Key.SequenceEqual(new byte[16]);
 
             if (keyArraysAreNotEqual || isDefaultKey)
             {
-                SettingsManager.Instance.SetClientKey(ctx, e.m_key);
+                SettingsManager.Instance.SetClientKey(ctx, e.Key);
                 // Sets the encryption notice flag only when the new key is not all zeros.
-                SettingsManager.Instance.SetNotifyEncryption(ctx, !new byte[16].SequenceEqual(e.m_key));
+                SettingsManager.Instance.SetNotifyEncryption(ctx, !new byte[16].SequenceEqual(e.Key));
             }
         }
 
