@@ -157,11 +157,11 @@ namespace BusinessLogic
         {
             // Rules out mixing an NTB2R setpoint with ordinary components in one zone. The
             // SenseBox is allowed in any zone.
-            SaveComponentResult crfz = CanAddComponentToZone(zone, component);
+            SaveComponentResult result = CanAddComponentToZone(zone, component);
 
-            if (crfz != SaveComponentResult.Ok)
+            if (result != SaveComponentResult.Ok)
             {
-                return crfz;
+                return result;
             }
 
             // Earlier assignments are cleared first. A SenseBox that has neither box ticked ends
@@ -195,7 +195,7 @@ namespace BusinessLogic
 
             }
 
-            return crfz;
+            return result;
         }
 
         /// <summary>
