@@ -7,8 +7,8 @@ namespace Common.Exceptions
     /// </summary>
     public class DnsLookupFailedException : Exception
     {
-        public DnsLookupFailedException(string p)
-            : base(p)
+        public DnsLookupFailedException(string message)
+            : base(message)
         {
         }
     }

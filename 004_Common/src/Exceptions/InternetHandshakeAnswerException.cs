@@ -7,8 +7,8 @@ namespace Common.Exceptions
     /// </summary>
     public class InternetHandshakeAnswerException : Exception
     {
-        public InternetHandshakeAnswerException(string p)
-            : base(p)
+        public InternetHandshakeAnswerException(string message)
+            : base(message)
         { }
     }
 }

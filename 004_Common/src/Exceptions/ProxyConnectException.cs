@@ -7,8 +7,8 @@ namespace Common.Exceptions
     /// </summary>
     public class ProxyConnectException : Exception
     {
-        public ProxyConnectException(string p, Exception ex)
-            : base(p, ex)
+        public ProxyConnectException(string message, Exception innerException)
+            : base(message, innerException)
             {}
     }
 }

@@ -7,8 +7,8 @@ namespace Common.Exceptions
     /// </summary>
     public class ProxyConnectPollTimeoutException : Exception
     {
-        public ProxyConnectPollTimeoutException(string s)
-            : base(s)
+        public ProxyConnectPollTimeoutException(string message)
+            : base(message)
         {
         }
     }

@@ -7,8 +7,8 @@ namespace Common.Exceptions
     /// </summary>
     public class ProxyConnectTimeoutException : Exception
     {
-        public ProxyConnectTimeoutException(string s)
-            : base(s)
+        public ProxyConnectTimeoutException(string message)
+            : base(message)
         {
         }
     }
