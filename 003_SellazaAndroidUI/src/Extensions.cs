@@ -232,7 +232,7 @@ namespace Sellaza.AndroidUI
         {
             // The two-argument GetString exists only from API level 12; older systems get the
             // default via the null check.
-            if ((int)Build.VERSION.SdkInt >= 12)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.HoneycombMr1)
                 return bundle.GetString(key, defaultValue);
 
             return bundle.GetString(key) ?? defaultValue;

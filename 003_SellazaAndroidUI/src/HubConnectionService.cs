@@ -56,7 +56,7 @@ namespace Sellaza.AndroidUI
 
             // API 26 and above require a notification channel before a service may run in the
             // foreground; older versions skip this and run as a plain started service.
-            if ((int) Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 const string channelId = "foreground_service";
 

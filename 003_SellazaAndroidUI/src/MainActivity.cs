@@ -101,7 +101,7 @@ namespace Sellaza.AndroidUI {
 			createNavigationDrawerContents();
 
 			// NFC push is set up only where the adapter exists; devices without NFC just log it.
-			if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.IceCreamSandwich) {
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich) {
 				NfcAdapter nfc = NfcAdapter.GetDefaultAdapter(this);
 				if (nfc == null) {
 					Log.Info(TAG, "Nfc unavailable");
