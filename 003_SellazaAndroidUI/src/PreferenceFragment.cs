@@ -54,7 +54,7 @@ namespace Sellaza.AndroidUI
                 // the switch is set back to the hub's value and a toast explains why.
                 if (!App.Instance.Core.EndPoint.Global)
                 {
-                    BusinessLogic.Globals.CurrentHubLogic.AllowInternetAccess = (bool)pref.Checked;
+                    BusinessLogic.Globals.CurrentHubLogic.AllowInternetAccess = pref.Checked;
                 }
                 else
                 {

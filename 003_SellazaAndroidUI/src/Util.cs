@@ -85,7 +85,7 @@ namespace Sellaza.AndroidUI
             var twoPane = false;
             // Two panes only in landscape on a screen whose size class is normal or larger.
             if (c.Resources.Configuration.Orientation == Android.Content.Res.Orientation.Landscape &&
-                ((int)c.Resources.Configuration.ScreenLayout & (int)Android.Content.Res.ScreenLayout.SizeMask) >= (int)Android.Content.Res.ScreenLayout.SizeNormal)
+                (c.Resources.Configuration.ScreenLayout & Android.Content.Res.ScreenLayout.SizeMask) >= Android.Content.Res.ScreenLayout.SizeNormal)
             {
                 twoPane = true;
             }

@@ -151,8 +151,8 @@ namespace Sellaza.AndroidUI.Activities
             catch
             {
                 m_infoText.SetText(Resource.String.add_beam_error_connecting_wireless);
-                ((View)m_infoText).Visibility = ViewStates.Visible;
-                ((View)m_buttonContainer).Visibility = ViewStates.Visible;
+                m_infoText.Visibility = ViewStates.Visible;
+                m_buttonContainer.Visibility = ViewStates.Visible;
                 m_divider.Visibility = ViewStates.Visible;
                 m_progressBar.Visibility = ViewStates.Gone;
             }
