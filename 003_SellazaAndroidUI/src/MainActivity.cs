@@ -297,14 +297,12 @@ namespace Sellaza.AndroidUI {
 				new JavaList<IDictionary<string, object>>() //no children for help
 			};
 
-			IList<IList<IDictionary<string, object>>> children = childData;
-
 			var adapter = new SellazaExpandedListAdapter(this,
 				groupData,
 				Resource.Layout.drawer_group_item,
 				new[] { "group", "groupimg" },
 				new[] { Resource.Id.title, Resource.Id.image },
-				children,
+				childData,
 				Resource.Layout.drawer_child_item,
 				new[] { "child", "childimg" },
 				new[] { Resource.Id.title, Resource.Id.image });

@@ -176,10 +176,9 @@ namespace Sellaza.AndroidUI
                 return string.Format(c.GetString(Resource.String.local_timer_text_small), t.Hours, t.Minutes);
             }
 
-            var o = or as IFromToOverride;
-            if (o != null)
+            var ft = or as IFromToOverride;
+            if (ft != null)
             {
-                var ft = o;
                 var formatResId = ft.From <= DateTime.Now 
                     ? Resource.String.local_fromto_text_noprefix 
                     : Resource.String.local_fromto_text_prefix;

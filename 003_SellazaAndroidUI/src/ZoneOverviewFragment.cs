@@ -46,8 +46,7 @@ namespace Sellaza.AndroidUI
 		#region Fragment creation helper
 		public static ZoneOverviewFragment NewInstance()
 		{
-			var detailsFrag = new ZoneOverviewFragment();
-			return detailsFrag;
+			return new ZoneOverviewFragment();
 		}
 
 		public override void OnAttach(Android.App.Activity p0)

@@ -73,8 +73,7 @@ namespace Sellaza.AndroidUI.Activities
             this.SetContentView(Resource.Layout.advancedoverride);
 
             var zoneId = this.Intent.GetGuidExtra("zoneId");
-            var zoneName = this.Intent.GetStringExtra("zoneName");
-            m_zoneName = zoneName;
+            m_zoneName = this.Intent.GetStringExtra("zoneName");
 
             // A missing or empty zoneId closes the activity, since every override created here
             // needs it.
