@@ -46,7 +46,7 @@ namespace Sellaza.AndroidUI
         protected virtual void OnFrameworkReady()
         {
             // Closes a connection error dialog left open once the framework is usable again.
-            var connectionErrorFragment = SupportFragmentManager.FindFragmentByTag("connection_unavailable_frag") as SellazaAlertDialogFragment;
+            var connectionErrorFragment = SupportFragmentManager.FindFragmentByTag(FragConnectionUnavailable) as SellazaAlertDialogFragment;
             if (connectionErrorFragment != null && connectionErrorFragment.IsVisible)
                 connectionErrorFragment.Dismiss();
         }
