@@ -40,12 +40,12 @@ namespace Sellaza.AndroidUI
 		{
 			// ClearTop removes the activities above the loading screen; this activity is then
 			// finished too.
-			var loadbootstarpperwithsplash = new Intent(activity, typeof(LoadingActivity)).
+			var loadingIntent = new Intent(activity, typeof(LoadingActivity)).
 				AddFlags(ActivityFlags.ClearTop);
 
-            loadbootstarpperwithsplash.PutExtra("show_error_dialog_immediately", showErrorDialogImmediately);
+            loadingIntent.PutExtra("show_error_dialog_immediately", showErrorDialogImmediately);
 
-			activity.StartActivity(loadbootstarpperwithsplash);
+			activity.StartActivity(loadingIntent);
 			activity.Finish();
 		}
 

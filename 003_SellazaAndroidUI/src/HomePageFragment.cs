@@ -102,18 +102,18 @@ namespace Sellaza.AndroidUI
 			// Get the app version we are runing right now as float to be stored in the application settings file
 			var currentVersionString = Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Android.App.Application.Context.ApplicationContext.PackageName, 0).VersionName; 
 
-			float currentVersionVersion;
+			float currentVersion;
 
 			// Tries current culture, then en-US, then invariant, since the decimal separator in
 			// the version name may not match the device locale.
-			if (!float.TryParse(currentVersionString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out currentVersionVersion)
-				&& !float.TryParse (currentVersionString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.GetCultureInfo ("en-US"), out currentVersionVersion)
-				&& !float.TryParse (currentVersionString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out currentVersionVersion)) {
+			if (!float.TryParse(currentVersionString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out currentVersion)
+				&& !float.TryParse (currentVersionString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.GetCultureInfo ("en-US"), out currentVersion)
+				&& !float.TryParse (currentVersionString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out currentVersion)) {
 				// Fallback to current version number at time of writing if parsing fails for some reason
-				currentVersionVersion = 4f;
+				currentVersion = 4f;
 			}
 
-			SettingsManager.Instance.SetLastRunAppVersion(Activity, currentVersionVersion);
+			SettingsManager.Instance.SetLastRunAppVersion(Activity, currentVersion);
 		}
 
 		void seeHelpPage(object sender, DialogClickEventArgs e)
@@ -296,9 +296,9 @@ namespace Sellaza.AndroidUI
 			else
 			{
 				if (override_.Type == OverrideType.FromTo) {
-					var overrit = ( override_ as Common.IFromToOverride );
+					var fromToOverride = ( override_ as Common.IFromToOverride );
 					// If we have a FromTo override that is in the future don't show it as current override. Shouldn't set the mode at all really.
-					if(overrit != null && overrit.From <= DateTime.Now)
+					if(fromToOverride != null && fromToOverride.From <= DateTime.Now)
 						newMode = override_.Mode;
 					else
 						newMode = OverrideMode.Normal;

@@ -91,11 +91,11 @@ namespace Sellaza.AndroidUI
 
             //SET HELP TEXT LANGUAGE
 
-            var country = Resources.Configuration.Locale.Language.ToLower(CultureInfo.InvariantCulture);
+            var language = Resources.Configuration.Locale.Language.ToLower(CultureInfo.InvariantCulture);
             // Matches on the two-letter language code only, so regional variants map to the same
             // guide; "nb", "nn" and "no" all cover Norwegian. Any other language falls back to
             // English.
-            switch (country)
+            switch (language)
             {
                 case "ru":
                     UserGuideUrls.CurrentLanguage = UserGuideUrls.LanguageCode.Russian;

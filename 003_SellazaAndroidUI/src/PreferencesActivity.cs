@@ -166,13 +166,13 @@ namespace Sellaza.AndroidUI
             {
                 // Divides the stored length by 60 and then splits into days and the remainder mod
                 // 24, e.g. 1500 gives 25, shown as 1 day and 1 hour.
-                var totalMinutes = BusinessLogic.Globals.ActiveHub.DefaultAwayOverrideLength / 60;
-                var days = totalMinutes / 24;
+                var totalHours = BusinessLogic.Globals.ActiveHub.DefaultAwayOverrideLength / 60;
+                var days = totalHours / 24;
 
                 prefFrag.m_awayOverridePreference.Summary =
                     string.Format(Resources.GetString(Resource.String.pref_away_override_string),
                         days,
-                        totalMinutes % 24);
+                        totalHours % 24);
                 prefFrag.SetValues();
             }
         }

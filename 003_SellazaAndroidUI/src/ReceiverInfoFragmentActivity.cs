@@ -110,8 +110,8 @@ namespace Sellaza.AndroidUI
                     var comp = CurrentComponentLogic.ItemStore.Items.FirstOrDefault(c=>c.Snr == snr);
                     // comp is not null-checked here. The component is assumed to still exist after
                     // OnFrameworkReady found it.
-                    var noticeDlg = ChangeNameDialogFragment.NewInstance(Resource.String.renameReceiver, Resource.String.NameReceiver, comp.Name);
-                    noticeDlg.Show(transaction, FragTagChangeName);
+                    var changeNameDialog = ChangeNameDialogFragment.NewInstance(Resource.String.renameReceiver, Resource.String.NameReceiver, comp.Name);
+                    changeNameDialog.Show(transaction, FragTagChangeName);
                     return true;
                 case Resource.Id.remove:
                     Android.Support.V4.App.FragmentTransaction ft = SupportFragmentManager.BeginTransaction();

@@ -65,24 +65,24 @@ namespace Sellaza.AndroidUI
 			if (savedInstanceState == null)
 			{
 				IListAdapter adapter;
-				var noBuddy = 0;
+				var emptyListMessage = 0;
 
 				switch (entityType)
 				{
 					case EntityType.Component:
 						SetActionBarTitle(Resource.String.settings_delete_components);
 						adapter = new MultiChoiceListAdapter<IComponent>(this, Globals.CurrentComponentLogic.ItemStore.Items);
-						noBuddy = Resource.String.settings_no_components;
+						emptyListMessage = Resource.String.settings_no_components;
 						break;
 					case EntityType.Zone:
 						SetActionBarTitle(Resource.String.settings_delete_zones);
 						adapter = new MultiChoiceListAdapter<IZone>(this, Globals.CurrentZoneLogic.ItemStore.Items);
-						noBuddy = Resource.String.settings_no_zones;
+						emptyListMessage = Resource.String.settings_no_zones;
 						break;
 					case EntityType.Hub:
 						SetActionBarTitle(Resource.String.settings_delete_hubs);
 						adapter = new MultiChoiceListAdapter<IHub>(this, Globals.CurrentHubLogic.ItemStore.Items);
-						noBuddy = Resource.String.no_sellaza_hub_component;
+						emptyListMessage = Resource.String.no_sellaza_hub_component;
 						break;
 					case EntityType.WeekProfile:
 						SetActionBarTitle(Resource.String.settings_delete_week_programs);
@@ -93,7 +93,7 @@ namespace Sellaza.AndroidUI
 								Globals.CurrentWeekProfileLogic.ItemStore.Items.Where(wp => wp.IsReadOnly == false)
 									.OrderBy(wp => wp.Name)
 									.ToList());
-						noBuddy = Resource.String.settings_no_week_programs;
+						emptyListMessage = Resource.String.settings_no_week_programs;
 						break;
 					case EntityType.OverrideGroup:
 						SetActionBarTitle(Resource.String.settings_delete_overrides);
@@ -103,7 +103,7 @@ namespace Sellaza.AndroidUI
 							IOverride zoneOverride = null;
 							return Globals.CurrentOverrideLogic.isLocalOverrideSet(z, ref zoneOverride);
 						}).ToList());
-						noBuddy = Resource.String.settings_no_overrides;
+						emptyListMessage = Resource.String.settings_no_overrides;
 						break;
 					default:
 						StartMainActivity(false);
@@ -113,7 +113,7 @@ namespace Sellaza.AndroidUI
 				// Nothing to delete: tell the user and leave rather than show an empty list.
 				if (adapter.Count == 0)
 				{
-					Toast.MakeText(this, noBuddy, ToastLength.Short).Show();
+					Toast.MakeText(this, emptyListMessage, ToastLength.Short).Show();
 					Finish();
 					return;
 				}
@@ -284,8 +284,8 @@ namespace Sellaza.AndroidUI
 				if (candidates.ValueAt(i))
 					weekProfiles.Add(adapter.GetItem(candidates.KeyAt(i)));
 
-			foreach (var zone in weekProfiles)
-				Globals.CurrentWeekProfileLogic.Delete(zone);
+			foreach (var weekProfile in weekProfiles)
+				Globals.CurrentWeekProfileLogic.Delete(weekProfile);
 		}
 
 		private void removeHubs()

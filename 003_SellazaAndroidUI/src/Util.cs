@@ -279,15 +279,15 @@ namespace Sellaza.AndroidUI
                 var transaction = context.SupportFragmentManager.BeginTransaction();
                 // Dismissed is a static event, so the handler is removed after the wait so it does
                 // not stay attached to later dialogs.
-                EventHandler dialogDimissedHandler = (a, c) => waitDismissResetEvent.Set();
-                ExtraComponentInfoDialogFragment.Dismissed += dialogDimissedHandler;
+                EventHandler dialogDismissedHandler = (a, c) => waitDismissResetEvent.Set();
+                ExtraComponentInfoDialogFragment.Dismissed += dialogDismissedHandler;
 
                 fragment.Show(transaction, "asdf");
 
                 // This waits on a background thread; if the dialog never reports dismissal, the
                 // task never completes.
                 waitDismissResetEvent.WaitOne();
-                ExtraComponentInfoDialogFragment.Dismissed -= dialogDimissedHandler;
+                ExtraComponentInfoDialogFragment.Dismissed -= dialogDismissedHandler;
             });
         }
     }
