@@ -264,10 +264,9 @@ namespace Sellaza.AndroidUI
         }
 
         /// <summary>
-        /// Despite the name, the value comes from the same key SetDefaultAwayOverrideLength writes,
-        /// which holds minutes; -1 means not set.
+        /// Reads the key SetDefaultAwayOverrideLength writes, which holds minutes; -1 means not set.
         /// </summary>
-        public int GetDefaultAwayOverrideHours(Context c)
+        public int GetDefaultAwayOverrideLength(Context c)
         {
             return GetIntSetting(c, PREF_KEY_AWAY_OVERRIDE, -1);
         }
