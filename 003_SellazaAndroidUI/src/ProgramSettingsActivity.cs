@@ -43,7 +43,7 @@ namespace Sellaza.AndroidUI
         private IList<IWeekProfile> m_weekProfiles;
         private SellazaArrayAdapter<IWeekProfile> navigationSpinnerAdapter;
         private ActionMode currentActionMode;
-        private ActionMode.ICallback selectionActionMode;
+        private ActionMode.ICallback selectionActionModeCallback;
         private TextView titleView;
         private Guid zoneId;
 
@@ -86,7 +86,7 @@ namespace Sellaza.AndroidUI
                 SetContentView(Resource.Layout.programsettingslayout);
             }
 
-            createActionMode();
+            createSelectionActionModeCallback();
 
             Util.ChangeFonts(FindViewById<ViewGroup>(Android.Resource.Id.Content));
         }
@@ -269,14 +269,14 @@ namespace Sellaza.AndroidUI
             return base.OnOptionsItemSelected(p0);
         }
 
-        private void createActionMode()
+        private void createSelectionActionModeCallback()
         {
             // This flag is shared by all uses of the callback. It starts as "cancelled" and flips
             // only when delete is pressed, so closing the action mode any other way ends selection
             // as a cancel. It is reset to true when a selection ends.
             bool actionModeCancelled = true;
 
-            selectionActionMode = new ActionModeCallback
+            selectionActionModeCallback = new ActionModeCallback
             (
                 create: (actionMode, menu) =>
                 {
@@ -407,7 +407,7 @@ namespace Sellaza.AndroidUI
 
         public void BeginSelecting()
         {
-            currentActionMode = StartSupportActionMode(selectionActionMode);
+            currentActionMode = StartSupportActionMode(selectionActionModeCallback);
         }
 
         public void OnSelectionChanged()

@@ -159,7 +159,7 @@ namespace Sellaza.AndroidUI.Activities
 
         }
 
-        void startMain(Type activity)
+        void startMain(Type activityType)
         {
             // No navigation happens while paused, so a beam handled after the activity left the
             // foreground opens nothing.
@@ -167,7 +167,7 @@ namespace Sellaza.AndroidUI.Activities
             {
                 return;
             }
-            var intent = new Intent(this, activity);
+            var intent = new Intent(this, activityType);
             StartActivity(intent);
             Finish();
         }
