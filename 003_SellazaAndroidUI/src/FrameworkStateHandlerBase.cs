@@ -148,7 +148,7 @@ namespace Sellaza.AndroidUI
 			if (menuSpinnerItem != null)
 			{
 				// Honeycomb was the first release with MenuItemCompat-friendly ActionProviders.
-				if ((int)Build.VERSION.SdkInt >= 11)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
 				{
 					if (spinnerImageView == null)
 					{
@@ -202,7 +202,7 @@ namespace Sellaza.AndroidUI
            {
 			   // InvalidateOptionsMenu exists on Activity only from API 11; older systems use the
 			   // compat call.
-			   if ((int)Build.VERSION.SdkInt >= 11)
+			   if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
 				   activity.InvalidateOptionsMenu();
 			   else
 				   ActivityCompat.InvalidateOptionsMenu(activity);

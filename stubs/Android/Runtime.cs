@@ -124,7 +124,7 @@ namespace Java.Util
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { Base = 1, HoneycombMr1 = 12, IceCreamSandwich = 14, JellyBean = 16, Kitkat = 19, Lollipop = 21, M = 23, N = 24, O = 26, P = 28 }
+    public enum BuildVersionCodes { Base = 1, Honeycomb = 11, HoneycombMr1 = 12, IceCreamSandwich = 14, JellyBean = 16, Kitkat = 19, Lollipop = 21, M = 23, N = 24, O = 26, P = 28 }
 
     public static class Build
     {
