@@ -57,7 +57,7 @@ namespace Sellaza.AndroidUI
         }
 
         /// <summary>
-        /// Maps a moste from ComponentProductName to an real image drawables
+        /// Maps the component's ComponentProductName to its image drawable
         /// </summary>
 		public static int GetImage(this IComponent component)
 		{
@@ -143,7 +143,7 @@ namespace Sellaza.AndroidUI
 		}
 
 		/// <summary>
-		/// Maps a moste from ComponentProductName to a real image drawables
+		/// Maps the component's ComponentProductName to its thumbnail drawable
 		/// </summary>
         public static int GetThumbnail(this IComponent component)
         {

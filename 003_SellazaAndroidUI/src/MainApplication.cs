@@ -28,7 +28,7 @@ namespace Sellaza.AndroidUI
         private HubConnectionServiceConnection hubConnectionServiceConnection;
         private static readonly int hubKeepAliveInterval = 5000;
         private static readonly int hubDisconnectedTimeout = 10000;
-        private static readonly int hubConnectionUnavaibleTimeout = 120000;
+        private static readonly int hubConnectionUnavailableTimeout = 120000;
         private static readonly int hubMessageAgeLimitMinutes = 120;
 
         public MainApplication()
