@@ -94,7 +94,7 @@ namespace HubStandIn
         /// </summary>
         private static string DiscoveryPrefix()
         {
-            var field = typeof(Communication.BonGiornoServiceTest).GetField("m_resultMatchRegex", BindingFlags.NonPublic | BindingFlags.Static);
+            var field = typeof(Communication.BonGiornoService).GetField("m_resultMatchRegex", BindingFlags.NonPublic | BindingFlags.Static);
             string pattern = field.GetValue(null).ToString();
             var m = Regex.Match(pattern, @"\(\?<prefix>(?<literal>(\\.|[^()\\])*)\)");
             return Regex.Unescape(m.Groups["literal"].Value);

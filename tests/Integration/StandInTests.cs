@@ -144,19 +144,19 @@ namespace Sellaza.Tests.Integration
         public void SearchStartedRightAfterAStopRunsAgain()
         {
             var search = global::BusinessLogic.BonGiornoWrapper.Instance;
-            Assert.True(StandInSession.Until(() => !BonGiornoServiceTest.Instance.IsRunning));
+            Assert.True(StandInSession.Until(() => !BonGiornoService.Instance.IsRunning));
             search.StartSearch();
             search.StopSearch();
             search.StartSearch();
             System.Threading.Thread.Sleep(2000);
-            Assert.True(BonGiornoServiceTest.Instance.IsRunning);
+            Assert.True(BonGiornoService.Instance.IsRunning);
             search.StopSearch();
         }
 
         [Fact]
         public void DiscoveryReportsTheStandInsAnnouncement()
         {
-            var discovery = BonGiornoServiceTest.Instance;
+            var discovery = BonGiornoService.Instance;
             using (new StandIn())
             {
                 // A connect's discovery may still be stopping (up to a second).

@@ -23,7 +23,7 @@ namespace BusinessLogic
         {
             get
             {
-                return BonGiornoServiceTest.Instance.Results;
+                return BonGiornoService.Instance.Results;
             }
         }
 
@@ -34,7 +34,7 @@ namespace BusinessLogic
         {
             get
             {
-                return BonGiornoServiceTest.Instance.resultsLock;
+                return BonGiornoService.Instance.resultsLock;
             }
         }
 
@@ -58,7 +58,7 @@ namespace BusinessLogic
 
         private BonGiornoWrapper()
         {
-            BonGiornoServiceTest.Instance.HubFound += Instance_HubFound;
+            BonGiornoService.Instance.HubFound += Instance_HubFound;
         }
 
         private void Instance_HubFound(object sender, System.EventArgs e)
@@ -81,15 +81,15 @@ namespace BusinessLogic
             await stopping;
             // Starts the search only when it is not already running, so repeated calls are
             // harmless.
-            if (BonGiornoServiceTest.Instance.IsRunning == false)
+            if (BonGiornoService.Instance.IsRunning == false)
             {
-                BonGiornoServiceTest.Instance.Start();
+                BonGiornoService.Instance.Start();
             }
         }
 
         public void StopSearch()
         {
-            stopping = BonGiornoServiceTest.Instance.Stop();
+            stopping = BonGiornoService.Instance.Stop();
         }
 
         #endregion

@@ -15,11 +15,11 @@ namespace Communication
     /// Singleton hub discovery. Two background tasks listen at once, broadcast on UDP port 10000
     /// and multicast on port 10001, and both add to the shared Results list.
     /// </summary>
-    public class BonGiornoServiceTest
+    public class BonGiornoService
     {
-        private static readonly BonGiornoServiceTest _instance = new BonGiornoServiceTest();
+        private static readonly BonGiornoService _instance = new BonGiornoService();
 
-        private BonGiornoServiceTest()
+        private BonGiornoService()
         {
             this.Results = new List<BonGiornoDiscoverResult>();
             this.equalityComparer = new BonGiornoResultEqualityComparer();
@@ -37,7 +37,7 @@ namespace Communication
             }
         }
 
-        public static BonGiornoServiceTest Instance
+        public static BonGiornoService Instance
         {
             get { return _instance; }
         }
