@@ -185,18 +185,18 @@ namespace Communication
             /// </summary>
             public void Start()
             {
-                var handler1 = SessionStarting;
-                if (handler1 != null)
+                var startingHandler = SessionStarting;
+                if (startingHandler != null)
                 {
-                    handler1(this, new HubManagerSessionStartingEventArgs(endPoint, hub, blObjects));
+                    startingHandler(this, new HubManagerSessionStartingEventArgs(endPoint, hub, blObjects));
                 }
 
                 hub.Start();
 
-                var handler2 = SessionStarted;
-                if (handler2 != null)
+                var startedHandler = SessionStarted;
+                if (startedHandler != null)
                 {
-                    handler2(this, new HubManagerSessionStartedEventArgs(endPoint));
+                    startedHandler(this, new HubManagerSessionStartedEventArgs(endPoint));
                 }
             }
 
@@ -230,9 +230,9 @@ namespace Communication
                     if (command.Operation == "X03")
                     {
                         var im = new IdMapper();
-                        var temp = command.Item.GetCommandStructure(im);
-                        var bo3 = CommandFactory.Component.Create(temp, true);
-                        var response = new HubResponse("Y03", bo3);
+                        var commandStructure = command.Item.GetCommandStructure(im);
+                        var pairingResult = CommandFactory.Component.Create(commandStructure, true);
+                        var response = new HubResponse("Y03", pairingResult);
                         // Replies after 5 s on a pool thread to mimic hub latency; the handler
                         // therefore runs off the caller's thread.
                         ThreadPool.QueueUserWorkItem(_ =>
@@ -294,8 +294,8 @@ namespace Communication
 
                     // Create week profile 1
                     var parser = new WeekProfileParser(im);
-                    var temp = parser.Parse("H03 0 Default 00000,06001,08000,15001,23000,00000,06001,08000,15001,23000,00000,06001,08000,15001,23000,00000,06001,08000,15001,23000,00000,06001,08000,15001,00000,07001,00000,07001,23000");
-                    var weekProfile1 = temp.Item as IWeekProfile;
+                    var weekProfileResponse = parser.Parse("H03 0 Default 00000,06001,08000,15001,23000,00000,06001,08000,15001,23000,00000,06001,08000,15001,23000,00000,06001,08000,15001,23000,00000,06001,08000,15001,00000,07001,00000,07001,23000");
+                    var weekProfile1 = weekProfileResponse.Item as IWeekProfile;
 
                     result.Add(new HubResponse("H03", weekProfile1));
 
@@ -330,80 +330,80 @@ namespace Communication
                     result.Add(new HubResponse("H01", zone5));
 
                     // Create component 1 in kitchen zone
-                    var comp1 = CommandFactory.Component.Create("168112121111");
-                    comp1.ActiveOverrideId = Guid.Empty;
-                    comp1.Name = "Kitchen heater 1";
-                    comp1.ZoneId = zone1.Id;
-                    comp1.Status = Status.Normal;
-                    comp1.ReverseOnOff = false;
+                    var component = CommandFactory.Component.Create("168112121111");
+                    component.ActiveOverrideId = Guid.Empty;
+                    component.Name = "Kitchen heater 1";
+                    component.ZoneId = zone1.Id;
+                    component.Status = Status.Normal;
+                    component.ReverseOnOff = false;
 
-                    result.Add(new HubResponse("H02", comp1));
+                    result.Add(new HubResponse("H02", component));
 
                     // Create component 2 in kitchen zone
-                    comp1 = CommandFactory.Component.Create("184112121123");
-                    comp1.ActiveOverrideId = Guid.Empty;
-                    comp1.Name = "Kitchen heater 2";
-                    comp1.ZoneId = zone1.Id;
-                    comp1.Status = Status.Normal;
-                    comp1.ReverseOnOff = false;
+                    component = CommandFactory.Component.Create("184112121123");
+                    component.ActiveOverrideId = Guid.Empty;
+                    component.Name = "Kitchen heater 2";
+                    component.ZoneId = zone1.Id;
+                    component.Status = Status.Normal;
+                    component.ReverseOnOff = false;
 
-                    result.Add(new HubResponse("H02", comp1));
+                    result.Add(new HubResponse("H02", component));
 
                     // Create component 1 in living room zone
-                    comp1 = CommandFactory.Component.Create("168112121112");
-                    comp1.ActiveOverrideId = Guid.Empty;
-                    comp1.Name = "Living room heater 1";
-                    comp1.ZoneId = zone4.Id;
-                    comp1.Status = Status.Normal;
-                    comp1.ReverseOnOff = false;
+                    component = CommandFactory.Component.Create("168112121112");
+                    component.ActiveOverrideId = Guid.Empty;
+                    component.Name = "Living room heater 1";
+                    component.ZoneId = zone4.Id;
+                    component.Status = Status.Normal;
+                    component.ReverseOnOff = false;
 
-                    result.Add(new HubResponse("H02", comp1));
+                    result.Add(new HubResponse("H02", component));
 
                     // Create component 2 in living room zone
-                    comp1 = CommandFactory.Component.Create("198112121123");
-                    comp1.ActiveOverrideId = Guid.Empty;
-                    comp1.Name = "Living room heater 2";
-                    comp1.ZoneId = zone4.Id;
-                    comp1.Status = Status.Normal;
-                    comp1.ReverseOnOff = false;
+                    component = CommandFactory.Component.Create("198112121123");
+                    component.ActiveOverrideId = Guid.Empty;
+                    component.Name = "Living room heater 2";
+                    component.ZoneId = zone4.Id;
+                    component.Status = Status.Normal;
+                    component.ReverseOnOff = false;
 
-                    result.Add(new HubResponse("H02", comp1));
+                    result.Add(new HubResponse("H02", component));
 
                     // Create component 1 in bathroom zone
-                    comp1 = CommandFactory.Component.Create("200112121123");
-                    comp1.ActiveOverrideId = Guid.Empty;
-                    comp1.Name = "Floor heating";
-                    comp1.ZoneId = zone5.Id;
-                    comp1.Status = Status.Normal;
-                    comp1.ReverseOnOff = false;
+                    component = CommandFactory.Component.Create("200112121123");
+                    component.ActiveOverrideId = Guid.Empty;
+                    component.Name = "Floor heating";
+                    component.ZoneId = zone5.Id;
+                    component.Status = Status.Normal;
+                    component.ReverseOnOff = false;
 
-                    result.Add(new HubResponse("H02", comp1));
+                    result.Add(new HubResponse("H02", component));
 
                     // Create switch
-                    comp1 = CommandFactory.Component.Create("234112121123");
-                    comp1.ActiveOverrideId = Guid.Empty;
-                    comp1.Name = "Pridato SWITCH";
-                    comp1.TemperatureSensorForZoneId = zone4.Id;
-                    comp1.Status = Status.Normal;
-                    comp1.ReverseOnOff = false;
-                    comp1.Temperature = "22";
+                    component = CommandFactory.Component.Create("234112121123");
+                    component.ActiveOverrideId = Guid.Empty;
+                    component.Name = "Pridato SWITCH";
+                    component.TemperatureSensorForZoneId = zone4.Id;
+                    component.Status = Status.Normal;
+                    component.ReverseOnOff = false;
+                    component.Temperature = "22";
 
-                    result.Add(new HubResponse("H02", comp1));
+                    result.Add(new HubResponse("H02", component));
                     // The switch is sent as both H02 and Y02, so its temperature reading is
                     // delivered as well as its definition.
-                    result.Add(new HubResponse("Y02", comp1));
+                    result.Add(new HubResponse("Y02", component));
 
                     // Create hub
-                    var aHub = CommandFactory.Hub.Create();
-                    aHub.ActiveOverrideId = Guid.Empty;
-                    aHub.DefaultAwayOverrideLength = 300;
-                    aHub.Name = "Demo hub";
-                    aHub.Snr = "102000000000";
-                    aHub.HardwareVersion = "11123610";
-                    aHub.SoftwareVersion = "65";
-                    aHub.ProductionDate = new DateTime(2014, 10, 01);
+                    var hub = CommandFactory.Hub.Create();
+                    hub.ActiveOverrideId = Guid.Empty;
+                    hub.DefaultAwayOverrideLength = 300;
+                    hub.Name = "Demo hub";
+                    hub.Snr = "102000000000";
+                    hub.HardwareVersion = "11123610";
+                    hub.SoftwareVersion = "65";
+                    hub.ProductionDate = new DateTime(2014, 10, 01);
 
-                    result.Add(new HubResponse("H05", aHub));
+                    result.Add(new HubResponse("H05", hub));
 
                     return result;
                 }

@@ -337,11 +337,11 @@ namespace Communication
             }
 
             // Extract SNR from discovery result
-            Match m = m_resultMatchRegex.Match(result);
-            Common.IHub h = CommandFactory.Hub.Create();
-            h.Snr = m.Groups["snr"].Value;
+            Match match = m_resultMatchRegex.Match(result);
+            Common.IHub hub = CommandFactory.Hub.Create();
+            hub.Snr = match.Groups["snr"].Value;
 
-            return new BonGiornoDiscoverResult(ip, h);
+            return new BonGiornoDiscoverResult(ip, hub);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Common
     /// </summary>
     public class Gdn
     {
-        private int ab;
+        private int length;
 
         public MessageType MessageType { get; private set; }
 
@@ -24,7 +24,7 @@ namespace Common
 
         private int Length
         {
-            set { ab = value; }
+            set { length = value; }
         }
 
         public byte[] Message { get; private set; }
@@ -102,15 +102,15 @@ namespace Common
     {
         public static IEnumerable<byte> MakeMultiplumOf16(this IEnumerable<byte> enumerable)
         {
-            var l1 = enumerable.ToArray();
+            var bytes = enumerable.ToArray();
             // The outer % 16 makes the padding 0 rather than 16 when the length is already
             // aligned, so 32 stays 32 and 33 becomes 48.
-            var length = (16 - (l1.Length % 16)) % 16;
+            var length = (16 - (bytes.Length % 16)) % 16;
 
-            var l2 = new byte[l1.Length + length];
-            Array.Copy(l1, l2, l1.Length);
+            var padded = new byte[bytes.Length + length];
+            Array.Copy(bytes, padded, bytes.Length);
 
-            return l2.ToList();
+            return padded.ToList();
         }
 
         public static T[] SubArray<T>(this T[] data, int index, int length)

@@ -118,33 +118,33 @@ namespace Communication.Parsing
                 case "H02":
                     if (_commandStructureRegex.IsMatch(commandStructure))
                     {
-                        var m = _commandStructureRegex.Match(commandStructure);
+                        var match = _commandStructureRegex.Match(commandStructure);
                         // The serial is the 12 digits as four 3-digit groups each in 000–255, so
                         // "192168001010" is valid and "256000000000" is not.
-                        var c = CommandFactory.Component.Create(m.Groups["snr"].Value);
+                        var component = CommandFactory.Component.Create(match.Groups["snr"].Value);
                         // The hub's names never contain plain spaces, since space separates
                         // fields; non-breaking spaces in them are shown as ordinary spaces.
-                        c.Name = m.Groups["name"].Value.Replace('\u00A0', ' '); // non breaking space ==> space
-                        c.Status = (Status)int.Parse(m.Groups["status"].Value, CultureInfo.InvariantCulture);
-                        c.ReverseOnOff = m.Groups["reverseonoff"].Value != "0";
-						int zoneId = int.Parse(m.Groups["zoneid"].Value, CultureInfo.InvariantCulture);
+                        component.Name = match.Groups["name"].Value.Replace('\u00A0', ' '); // non breaking space ==> space
+                        component.Status = (Status)int.Parse(match.Groups["status"].Value, CultureInfo.InvariantCulture);
+                        component.ReverseOnOff = match.Groups["reverseonoff"].Value != "0";
+						int zoneId = int.Parse(match.Groups["zoneid"].Value, CultureInfo.InvariantCulture);
                         // A negative zone id means not assigned to a zone and maps to Guid.Empty;
                         // any other id is looked up or given a new Guid through the mapper.
-                        c.ZoneId = zoneId < 0 ? Guid.Empty : idMapper.GetOrAddMapping(zoneId, EntityType.Zone);
-						int activeOverrideId = int.Parse(m.Groups["activeoverrideid"].Value, CultureInfo.InvariantCulture);
-                        c.ActiveOverrideId = activeOverrideId < 0 ? Guid.Empty : idMapper.GetOrAddMapping(activeOverrideId, EntityType.Override);
-						int temperatureSensorForZoneId = int.Parse(m.Groups["temperaturesensorforzoneid"].Value, CultureInfo.InvariantCulture);
-                        c.TemperatureSensorForZoneId = temperatureSensorForZoneId < 0 ? Guid.Empty : idMapper.GetOrAddMapping(temperatureSensorForZoneId, EntityType.Zone);
-                        return new HubResponse(command, c);
+                        component.ZoneId = zoneId < 0 ? Guid.Empty : idMapper.GetOrAddMapping(zoneId, EntityType.Zone);
+						int activeOverrideId = int.Parse(match.Groups["activeoverrideid"].Value, CultureInfo.InvariantCulture);
+                        component.ActiveOverrideId = activeOverrideId < 0 ? Guid.Empty : idMapper.GetOrAddMapping(activeOverrideId, EntityType.Override);
+						int temperatureSensorForZoneId = int.Parse(match.Groups["temperaturesensorforzoneid"].Value, CultureInfo.InvariantCulture);
+                        component.TemperatureSensorForZoneId = temperatureSensorForZoneId < 0 ? Guid.Empty : idMapper.GetOrAddMapping(temperatureSensorForZoneId, EntityType.Zone);
+                        return new HubResponse(command, component);
                     }
                     break;
 
 		        case "Y02":
 			        if (_updateTemperatureRegex.IsMatch(commandStructure))
 			        {
-				        var m = _updateTemperatureRegex.Match(commandStructure);
-				        var updateComponent = CommandFactory.Component.Create(m.Groups["snr"].Value);
-				        var temperatureString = m.Groups["temperature"].Value;
+				        var match = _updateTemperatureRegex.Match(commandStructure);
+				        var updateComponent = CommandFactory.Component.Create(match.Groups["snr"].Value);
+				        var temperatureString = match.Groups["temperature"].Value;
 				        float temperature;
 				        if (float.TryParse(temperatureString, NumberStyles.Float, CultureInfo.InvariantCulture, out temperature))
 				        {
@@ -170,8 +170,8 @@ namespace Communication.Parsing
 				case "Y04":
 					if (_componentFoundRegex.IsMatch(commandStructure))
 					{
-						var m = _componentFoundRegex.Match(commandStructure);
-						var found = CommandFactory.Component.Create(m.Groups["snr"].Value);
+						var match = _componentFoundRegex.Match(commandStructure);
+						var found = CommandFactory.Component.Create(match.Groups["snr"].Value);
 					
 						return new HubResponse(command, found);
 					}
@@ -180,9 +180,9 @@ namespace Communication.Parsing
 				case "Y03":
 					if (_componentPairingResultRegex.IsMatch(commandStructure))
 					{
-						var m = _componentPairingResultRegex.Match(commandStructure);
-						var result = m.Groups["success"].Value == "1";
-						var pairingResult = CommandFactory.Component.Create(m.Groups["snr"].Value, result);
+						var match = _componentPairingResultRegex.Match(commandStructure);
+						var success = match.Groups["success"].Value == "1";
+						var pairingResult = CommandFactory.Component.Create(match.Groups["snr"].Value, success);
 
 						return new HubResponse(command, pairingResult);
 					}
