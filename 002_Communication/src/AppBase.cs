@@ -140,8 +140,7 @@ namespace Communication
 
             // The parser and the hub must share idMapping, so that ids resolved while parsing
             // match the ones used when sending.
-            var hub = new Hub(5000, 10000, 120000, 120, idMapping, new HubResponseParser(idMapping), initialMessageQueue, SaveIdMappingMethod, SaveMessageQueueMethod);
-            return hub;
+            return new Hub(5000, 10000, 120000, 120, idMapping, new HubResponseParser(idMapping), initialMessageQueue, SaveIdMappingMethod, SaveMessageQueueMethod);
         }
 
         /// <summary>

@@ -151,8 +151,7 @@ namespace Communication
                     queueTimer.Stop();
                     answerPending = false;
                 }
-                ConcurrentQueue<HubCommand> tmpQueue = new ConcurrentQueue<HubCommand>(outMessageQueue.Where(hubCommand => !hubCommand.IsOperationAboutOverride() && ! hubCommand.IsOperationAProtocolMessage()));
-                outMessageQueue = tmpQueue;
+                outMessageQueue = new ConcurrentQueue<HubCommand>(outMessageQueue.Where(hubCommand => !hubCommand.IsOperationAboutOverride() && ! hubCommand.IsOperationAProtocolMessage()));
                 SaveIdMappingAndMessageQueue();
             }
 
@@ -197,8 +196,7 @@ namespace Communication
             Console.WriteLine("Clean Prootcol Messages");
             lock (thisLock)
             {
-                ConcurrentQueue<HubCommand> tmpQueue = new ConcurrentQueue<HubCommand>(outMessageQueue.Where(hubCommand => !hubCommand.IsOperationAProtocolMessage()));
-                outMessageQueue = tmpQueue;
+                outMessageQueue = new ConcurrentQueue<HubCommand>(outMessageQueue.Where(hubCommand => !hubCommand.IsOperationAProtocolMessage()));
                 SaveIdMappingAndMessageQueue();
             }
         }
@@ -208,8 +206,7 @@ namespace Communication
             Console.WriteLine("Clean Blocking Messages");
             lock (thisLock)
             {
-                ConcurrentQueue<HubCommand> tmpQueue = new ConcurrentQueue<HubCommand>(outMessageQueue.Where(hubCommand => !hubCommand.IsOperationABlockingMessage()));
-                outMessageQueue = tmpQueue;
+                outMessageQueue = new ConcurrentQueue<HubCommand>(outMessageQueue.Where(hubCommand => !hubCommand.IsOperationABlockingMessage()));
                 SaveIdMappingAndMessageQueue();
             }
         }
@@ -219,8 +216,7 @@ namespace Communication
             Console.WriteLine("Clean too old messages");
             lock (thisLock)
             {
-                ConcurrentQueue<HubCommand> tmpQueue = new ConcurrentQueue<HubCommand>(outMessageQueue.Where(hubCommand => !hubCommand.IsMessageTooOld(ageLimitMinutes)));
-                outMessageQueue = tmpQueue;
+                outMessageQueue = new ConcurrentQueue<HubCommand>(outMessageQueue.Where(hubCommand => !hubCommand.IsMessageTooOld(ageLimitMinutes)));
                 SaveIdMappingAndMessageQueue();
             }
         }
@@ -625,8 +621,7 @@ namespace Communication
 
                             answerPending = false;
 
-                            var messageQueueIsNowEmpty = IsMessageQueueEmpty;
-                            if(messageQueueIsNowEmpty)
+                            if(IsMessageQueueEmpty)
                             {
                                 needToTellQueueHasZeroPendingMessages = true;
                             }

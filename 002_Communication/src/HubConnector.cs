@@ -182,8 +182,7 @@ namespace Communication
                 if(addresses.Any())
                 {
                     var address = addresses.First();
-                    var hubEndPoint = await ConnectToHubAsync(new EndPoint(address, 27778, endPoint.HubSn));
-                    return hubEndPoint;
+                    return await ConnectToHubAsync(new EndPoint(address, 27778, endPoint.HubSn));
                 }
                 lastException = new DnsLookupFailedException("DNS lookup failed");
                 return null;
