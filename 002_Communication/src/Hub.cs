@@ -690,7 +690,7 @@ namespace Communication
             // OK and error replies are consumed here and never passed on to MessageReceived
             // listeners.
             if (
-                ((response.Response != "OK") && (responseType != ResponseType.Error))
+                ((response.Response != CommandDefinition.HubProtocolCommands.OK) && (responseType != ResponseType.Error))
             )
             {
                 EventHandler<HubResponseReceivedEventArgs> handler = MessageReceived;
@@ -712,7 +712,7 @@ namespace Communication
 
         private bool messageIndicateSessionInitIsFinished(string message)
         {
-            return message.StartsWith("H05");
+            return message.StartsWith(CommandDefinition.HubCommands.H05);
         }
 
         /// <summary>
