@@ -11,12 +11,12 @@ namespace Communication.Internet
         /// <summary>
         /// Each BeginReceive needs a matching EndReceive, which returns the byte count read.
         /// </summary>
-        void BeginReceive(byte[] buffer, int i, int length, SocketFlags flag, AsyncCallback readCallback, object o);
+        void BeginReceive(byte[] buffer, int offset, int length, SocketFlags flag, AsyncCallback readCallback, object state);
         int EndReceive(IAsyncResult ar);
         bool Connected { get; }
         void Close();
         void Dispose();
-        void BeginSend(byte[] buffer, int i, int length, SocketFlags flag, AsyncCallback readCallback, object o);
+        void BeginSend(byte[] buffer, int offset, int length, SocketFlags flag, AsyncCallback sendCallback, object state);
         int EndSend(IAsyncResult ar);
         int Receive(byte[] bytes, int size, SocketFlags flag);
         void Send(byte[] buffer, int offset, int length, SocketFlags flag);

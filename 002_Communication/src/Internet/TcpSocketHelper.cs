@@ -34,9 +34,9 @@ namespace Communication.Internet
             m_socket = socket;
         }
 
-        public void BeginReceive(byte[] buffer, int i, int length, SocketFlags flag, AsyncCallback readCallback, object o)
+        public void BeginReceive(byte[] buffer, int offset, int length, SocketFlags flag, AsyncCallback readCallback, object state)
         {
-            m_socket.BeginReceive(buffer, i, length, flag, readCallback, o);
+            m_socket.BeginReceive(buffer, offset, length, flag, readCallback, state);
         }
 
         public int EndReceive(IAsyncResult ar) { return m_socket.EndReceive(ar); }
@@ -47,9 +47,9 @@ namespace Communication.Internet
 
         public void Dispose() { m_socket.Dispose(); }
 
-        public void BeginSend(byte[] buffer, int i, int length, SocketFlags flag, AsyncCallback readCallback, object o)
+        public void BeginSend(byte[] buffer, int offset, int length, SocketFlags flag, AsyncCallback sendCallback, object state)
         {
-            m_socket.BeginSend(buffer, i, length, flag, readCallback, o);
+            m_socket.BeginSend(buffer, offset, length, flag, sendCallback, state);
         }
 
         public int EndSend(IAsyncResult ar) { return m_socket.EndSend(ar); }
