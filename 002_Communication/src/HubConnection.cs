@@ -34,7 +34,7 @@ namespace Communication
             state = HubConnectionState.Disconnected;
             if(Disconnected != null)
             {
-                Disconnected(this, new DisconnectEventArgs(e.ex));
+                Disconnected(this, new DisconnectEventArgs(e.Exception));
             }
         }
 

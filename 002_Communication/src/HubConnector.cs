@@ -66,7 +66,7 @@ namespace Communication
             // if every route fails.
             EventHandler<ClientDisconnectedEventArgs> unavailableHandler = (s, e) =>
                                                         {
-                                                            lastException = e.ex;
+                                                            lastException = e.Exception;
                                                         };
 
             this.connection = connectionFactory.Invoke();

@@ -5,16 +5,16 @@ using System;
 namespace Communication.Events
 {
 	/// <summary>
-	/// ex holds the failure that ended the client connection.
+	/// Exception holds the failure that ended the client connection.
 	/// </summary>
 	public class ClientDisconnectedEventArgs : EventArgs
 	{
-		public Exception ex { get; private set; }
+		public Exception Exception { get; private set; }
 
 		public ClientDisconnectedEventArgs(Exception ex)
 			: base()
 		{
-			this.ex = ex;
+			this.Exception = ex;
 		}
 	}
 }
