@@ -235,11 +235,11 @@ namespace BusinessLogic
                         break;
 
                     case OverrideType.FromTo:
-                        var overridePeriod = (IFromToOverride) item;
-                        var aOverridePeriod = (IFromToOverride) @override;
+                        var storedPeriod = (IFromToOverride) item;
+                        var receivedPeriod = (IFromToOverride) @override;
 
-                        if (overridePeriod.From.ToString("yyyyMMddHHmm") != aOverridePeriod.From.ToString("yyyyMMddHHmm") ||
-                            overridePeriod.To.ToString("yyyyMMddHHmm") != aOverridePeriod.To.ToString("yyyyMMddHHmm"))
+                        if (storedPeriod.From.ToString("yyyyMMddHHmm") != receivedPeriod.From.ToString("yyyyMMddHHmm") ||
+                            storedPeriod.To.ToString("yyyyMMddHHmm") != receivedPeriod.To.ToString("yyyyMMddHHmm"))
                         {
                             return false;
                         }
