@@ -287,16 +287,16 @@ namespace BusinessLogic
             return currentGlobalOverride == OverrideMode.Comfort ? OverrideMode.Eco : OverrideMode.Comfort;
         }
 
-        public OverrideMode getLocalOverrideModeGivenWeekProfileForZone(IZone zone, WeekProfileLogic wpl)
+        public OverrideMode getLocalOverrideModeGivenWeekProfileForZone(IZone zone, WeekProfileLogic weekProfileLogic)
         {
             // Picks the opposite of the week schedule's current status. Comfort gives Eco, and
             // anything else gives Comfort.
-            return wpl.GetCurrentActiveStatusForZone(zone) == Status.Comfort ? OverrideMode.Eco : OverrideMode.Comfort;
+            return weekProfileLogic.GetCurrentActiveStatusForZone(zone) == Status.Comfort ? OverrideMode.Eco : OverrideMode.Comfort;
         }
 
-        public int getNumberOfActiveLocalOverrides(ZoneLogic zl)
+        public int getNumberOfActiveLocalOverrides(ZoneLogic zoneLogic)
         {
-            List<IZone> zones = zl.ItemStore.Items.ToList();
+            List<IZone> zones = zoneLogic.ItemStore.Items.ToList();
 
             var activeZones = 0;
             IOverride overrideInstanceRef = null;
@@ -311,9 +311,9 @@ namespace BusinessLogic
             return activeZones;
         }
 
-        public void removeAllActiveLocalOverrides(ZoneLogic zl)
+        public void removeAllActiveLocalOverrides(ZoneLogic zoneLogic)
         {
-            List<IZone> zones = zl.ItemStore.Items.ToList();
+            List<IZone> zones = zoneLogic.ItemStore.Items.ToList();
 
             foreach (IZone z in zones)
             {
@@ -336,7 +336,7 @@ namespace BusinessLogic
         /// opposite to the global override, or, when no global override is set, opposite to the
         /// week schedule.
         /// </summary>
-        public void toggleLocalOverride(IZone zone, IHub activeHub, WeekProfileLogic wpl)
+        public void toggleLocalOverride(IZone zone, IHub activeHub, WeekProfileLogic weekProfileLogic)
         {
             IOverride zoneOverride = null;
             IOverride overrideInstanceRef = null;
@@ -369,7 +369,7 @@ namespace BusinessLogic
             {
                 try
                 {
-                    zoneOverride = CommandFactory.Override.CreateNowOverride(getLocalOverrideModeGivenWeekProfileForZone(zone, wpl), OverrideTarget.Zone, zone.Id);
+                    zoneOverride = CommandFactory.Override.CreateNowOverride(getLocalOverrideModeGivenWeekProfileForZone(zone, weekProfileLogic), OverrideTarget.Zone, zone.Id);
                     Create(zoneOverride);
                 }
                 catch (Exception ex)

@@ -316,7 +316,7 @@ namespace BusinessLogic
             }
         }
 
-        public ZoneIcon getZoneStatusIcon(IZone zone, WeekProfileLogic wpl)
+        public ZoneIcon getZoneStatusIcon(IZone zone, WeekProfileLogic weekProfileLogic)
         {
             ZoneIcon icon = ZoneIcon.WeekProgramComfort;
 
@@ -347,7 +347,7 @@ namespace BusinessLogic
                 // schedule icon.
                 if (!zone.AllowOverride)
                 {
-                    icon = getLockedWeekProgramIcon(zone, wpl);
+                    icon = getLockedWeekProgramIcon(zone, weekProfileLogic);
                 }
                 else
                 {
@@ -371,11 +371,11 @@ namespace BusinessLogic
             {
                 if (!zone.AllowOverride)
                 {
-                    icon = getLockedWeekProgramIcon(zone, wpl);
+                    icon = getLockedWeekProgramIcon(zone, weekProfileLogic);
                 }
                 else
                 {
-                    switch (wpl.GetCurrentActiveStatusForZone(zone))
+                    switch (weekProfileLogic.GetCurrentActiveStatusForZone(zone))
                     {
                         case Status.Comfort:
                             icon = ZoneIcon.WeekProgramComfort;
@@ -400,10 +400,10 @@ namespace BusinessLogic
 
         }
 
-        private ZoneIcon getLockedWeekProgramIcon(IZone zone, WeekProfileLogic wpl)
+        private ZoneIcon getLockedWeekProgramIcon(IZone zone, WeekProfileLogic weekProfileLogic)
         {
             ZoneIcon icon = ZoneIcon.WeekProgramComfortLock;
-            switch (wpl.GetCurrentActiveStatusForZone(zone))
+            switch (weekProfileLogic.GetCurrentActiveStatusForZone(zone))
             {
                 case Status.Comfort:
                     icon = ZoneIcon.WeekProgramComfortLock;
