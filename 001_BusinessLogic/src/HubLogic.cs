@@ -212,10 +212,10 @@ IDataStore<IHub> itemStore,
 		}
 
 		/// <summary>
-		/// Handle "activity" responses from hub, using CanHandle method and raise events appropriately.
+		/// Handle "activity" responses from hub, using canHandle method and raise events appropriately.
 		/// Response H00 invokes FullUpdateStarting event.
 		/// Response V03 invokes ItemUpdated event.
-		/// Response H05 invokes ItemAdded event.
+		/// Response H05 invokes ItemsAdded event.
 		/// Response Y00 (vs X00) invokes ComponentSearchStarted event.
 		/// Response Y01 (vs X01) invokes ComponentSearchCompleted event.
 		/// </summary>

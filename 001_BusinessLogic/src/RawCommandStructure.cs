@@ -64,7 +64,7 @@ namespace BusinessLogic
         /// <summary>
         /// Always returns true. 
         /// </summary>
-        /// <param name="mapper">An <see cref="IdMapper{EntityType}"/> mapper
+        /// <param name="mapper">An <see cref="IIdMapper{EntityType}"/> mapper
         /// that can be used to determine the type of an id and therefore can
         /// be used to determine if this object was created from an entity</param>
         /// <param name="obj">The object that this object might have been generated from</param>
