@@ -593,28 +593,28 @@ namespace Communication
 
             lock (thisLock)
             {
-                HubCommand thispending;
+                HubCommand pending;
 
                 // A reply is matched only while a send is outstanding, and only against the head
                 // of the queue.
-                if (outMessageQueue.TryPeek(out thispending) && answerPending)
+                if (outMessageQueue.TryPeek(out pending) && answerPending)
                 {
-                    res = tryMatch(thispending, message);
+                    res = tryMatch(pending, message);
                     if (res != ResponseType.NonMatch)
                     {
 
-                        if (outMessageQueue.TryDequeue(out thispending))
+                        if (outMessageQueue.TryDequeue(out pending))
                         {
-                            SaveIdMappingAndMessageQueue(thispending);
+                            SaveIdMappingAndMessageQueue(pending);
                             
                             try
                             {
                                 // If the reply's entity could be remapped onto the sent entity,
                                 // listeners receive the command's own item object instead of the
                                 // parsed one.
-                                if (reMapSameEntity(thispending.Item, message.Item))
+                                if (reMapSameEntity(pending.Item, message.Item))
                                 {
-                                    message.Item = thispending.Item;
+                                    message.Item = pending.Item;
                                 }
                             }
                             catch (SellazaUnexpectedException) { }
