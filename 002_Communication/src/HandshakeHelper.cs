@@ -78,8 +78,8 @@ namespace Communication
         public static void VerifyFinalReply(string finalHandshake)
         {
             // Only the exact text "HANDSHAKE" followed by a carriage return is accepted.
-            Regex rejectRegex = new Regex(@"^(HANDSHAKE)\x0D$");
-            if (rejectRegex.IsMatch(finalHandshake))
+            Regex handshakeRegex = new Regex(@"^(HANDSHAKE)\x0D$");
+            if (handshakeRegex.IsMatch(finalHandshake))
             {
                 // all done
             }
