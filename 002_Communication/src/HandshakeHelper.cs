@@ -91,7 +91,7 @@ namespace Communication
         }
 
 
-        public static void CheckCommandSet(string received, ClientBase socket)
+        public static void CheckCommandSet(string received, ClientBase client)
         {
             // check the command set format 
             // HELLO 1.2
@@ -110,7 +110,7 @@ namespace Communication
             {
                 // The hub is told REJECT before the exception, so it learns why the session ends.
                 byte[] reply = Encoding.UTF8.GetBytes("REJECT\r");
-                socket.Send(reply);
+                client.Send(reply);
                 throw new HandshakeGarbageReplyException(HandshakeExceptionSource.Hub, "Hub command set version too old");
             }
         }
