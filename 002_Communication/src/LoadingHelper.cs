@@ -1,7 +1,7 @@
 using System;
 using System.Timers;
 using BusinessLogic;
-using IEndPoint = Common.EndPoint;
+using EndPoint = Common.EndPoint;
 
 namespace Communication
 {
