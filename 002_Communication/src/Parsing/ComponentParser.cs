@@ -13,7 +13,7 @@ namespace Communication.Parsing
 	/// </summary>
 	public class ComponentParser : IHubResponseParser
 	{
-		// Group 0 ³'         : Complete match
+		// Group 0            : Complete match
 		// Group 1 'snr'      : Component serial number, 12 digits.
 		// Group 2 'status'   : Component status as integer
 		// Group 3 'name'     : The name of the Component

@@ -21,7 +21,7 @@ namespace Communication.Parsing
         }
 
 
-        // Group 0 ³'         :The complete matching
+        // Group 0            :The complete matching
         // Group 1 'snr'      :Hubs Serialnumber (12 digits)
         // Group 2 'name'     : Hub name
         // Group 3 'defaultawayoverridelength' : The DefaultAwayOverrideLength default length for away override in minutes

@@ -14,7 +14,7 @@ namespace Communication.Parsing
         IIdMapper<EntityType> idMapper;
 
 
-        // Group 0 ³'         :The complete matching
+        // Group 0            :The complete matching
         // Group 1 'id'       :The overrides id
         // Group 2 'mode'     :The mode 0=Comfort 1=Eco
         // Group 3 'type'     :The type n of parameters 0,T1 1,T1,T2 3=T2

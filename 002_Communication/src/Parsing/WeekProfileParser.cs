@@ -12,7 +12,7 @@ namespace Communication.Parsing
     /// </summary>
     public class WeekProfileParser : IHubResponseParser
     {
-        // Group 0 ³'         : Complete match
+        // Group 0            : Complete match
         // Group 1'id'        : The weekprofile's id
         // Group 2'profilename' : The weekprofile's name
         // Group 3'profile'   : The weekprofile data in format hhmmn 
