@@ -413,8 +413,7 @@ namespace Communication
                 /// </summary>
                 public void Start()
                 {
-                    var getAllResponses = makeGetAllResponses();
-                    foreach (var response in getAllResponses)
+                    foreach (var response in makeGetAllResponses())
                     {
                         handleMessageReceived(response);
                     }
