@@ -50,7 +50,7 @@ namespace Common
             Message = Encoding.UTF8.GetBytes(errorCode);
         }
 
-        public byte[] ToBytes(bool ToEncrypt = false)
+        public byte[] ToBytes(bool forEncryption = false)
         {
             var gdnStream = Encoding.UTF8.GetBytes("GDN");
             var type = new[] { (byte)this.MessageType };
@@ -81,7 +81,7 @@ namespace Common
 
             // The encrypted layout has no length field. A 16-byte random salt goes first, and the
             // header and the payload are each zero-padded to a multiple of 16.
-            if (ToEncrypt)
+            if (forEncryption)
             {
                 byte[] randomSalt = new byte[16];
                 using (var rng = new RNGCryptoServiceProvider())
