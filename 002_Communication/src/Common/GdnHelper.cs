@@ -52,7 +52,7 @@ namespace Common
 
         public byte[] ToBytes(bool forEncryption = false)
         {
-            var gdnStream = Encoding.UTF8.GetBytes("GDN");
+            var gdnBytes = Encoding.UTF8.GetBytes("GDN");
             var type = new[] { (byte)this.MessageType };
             var serialNumber = this.HubSerialNumber.ToByteArray();
 
@@ -91,10 +91,10 @@ namespace Common
 
                 // Example: 16 salt + 3 + 1 + 4 + 16 id = 40 bytes, padded to 48; the 5-byte
                 // payload then brings the total to 53, padded to 64.
-                return randomSalt.Concat(gdnStream).Concat(type).Concat(serialNumber).Concat(clientId).MakeMultiplumOf16().Concat(messageArray).MakeMultiplumOf16().ToArray();
+                return randomSalt.Concat(gdnBytes).Concat(type).Concat(serialNumber).Concat(clientId).MakeMultiplumOf16().Concat(messageArray).MakeMultiplumOf16().ToArray();
             }
 
-            return gdnStream.Concat(type).Concat(serialNumber).Concat(clientId).Concat(lengthArray).Concat(messageArray).ToArray();
+            return gdnBytes.Concat(type).Concat(serialNumber).Concat(clientId).Concat(lengthArray).Concat(messageArray).ToArray();
         }
     }
 
@@ -126,13 +126,13 @@ namespace Common
         /// </summary>
         public static IEnumerable<byte> ToByteArray(this string serialNumber)
         {
-            var gdnList = new byte[4];
+            var serialBytes = new byte[4];
             for (var i = 0; i < 4; i++)
             {
-                gdnList[i] = Byte.Parse(serialNumber.Substring(3 * i, 3));
+                serialBytes[i] = Byte.Parse(serialNumber.Substring(3 * i, 3));
             }
 
-            return gdnList;
+            return serialBytes;
         }
 
         public static string ToSerialNumber(this IEnumerable<byte> bytes)
