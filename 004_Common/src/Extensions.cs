@@ -43,11 +43,11 @@ namespace Common
             if (components.Count == 0)
                 return TemperatureSettingCapabilities.CanSetForNoComponents;
 
-            var noComfortTemperature = components.Count(c => c.Type == ComponentType.ThermostatHeater3 || c.Type == ComponentType.ThermostatWall3);
+            var canSetComfortCount = components.Count(c => c.Type == ComponentType.ThermostatHeater3 || c.Type == ComponentType.ThermostatWall3);
 
-            if (noComfortTemperature == components.Count)
+            if (canSetComfortCount == components.Count)
                 return TemperatureSettingCapabilities.CanSetForAllComponents;
-            if (noComfortTemperature == 0)
+            if (canSetComfortCount == 0)
                 return TemperatureSettingCapabilities.CanSetForNoComponents;
             return TemperatureSettingCapabilities.CanSetForSomeComponents;
             
@@ -58,10 +58,10 @@ namespace Common
             if (components.Count == 0)
                 return TemperatureSettingCapabilities.CanSetForNoComponents;
 
-            var ecoTemperature = components.Count(c => c.Type == ComponentType.ThermostatHeater2 || c.Type == ComponentType.ThermostatHeater3 || c.Type == ComponentType.ThermostatWall2 || c.Type == ComponentType.ThermostatWall3);
-            if (ecoTemperature == components.Count)
+            var canSetEcoCount = components.Count(c => c.Type == ComponentType.ThermostatHeater2 || c.Type == ComponentType.ThermostatHeater3 || c.Type == ComponentType.ThermostatWall2 || c.Type == ComponentType.ThermostatWall3);
+            if (canSetEcoCount == components.Count)
                 return TemperatureSettingCapabilities.CanSetForAllComponents;
-            if (ecoTemperature == 0)
+            if (canSetEcoCount == 0)
                 return TemperatureSettingCapabilities.CanSetForNoComponents;
             return TemperatureSettingCapabilities.CanSetForSomeComponents;
         }
