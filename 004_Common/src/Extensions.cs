@@ -26,13 +26,13 @@ namespace Common
                 return false;
             if (snr.Length != 12)
                 return false;
-            var array = new int[4];
-                for (int i = 0; i < array.Length; ++i)
+            var segments = new int[4];
+                for (int i = 0; i < segments.Length; ++i)
                 {
-                    var x = 0;
-                    if (!(int.TryParse(snr.Substring(i * 3, 3), out x)))
+                    var segment = 0;
+                    if (!(int.TryParse(snr.Substring(i * 3, 3), out segment)))
                         return false;
-                    if (x < 0 || 255 < x)
+                    if (segment < 0 || 255 < segment)
                         return false;
                 }
             return true;
