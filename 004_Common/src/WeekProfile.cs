@@ -226,15 +226,15 @@ namespace Common
         public ISellazaSerializable Copy()
         {
             // As in Clone, IsReadOnly and IsDefault are copied.
-            var c = new WeekProfile(Name) { Id = Id, IsReadOnly = IsReadOnly, IsDefault = IsDefault };
+            var copy = new WeekProfile(Name) { Id = Id, IsReadOnly = IsReadOnly, IsDefault = IsDefault };
             foreach (var pair in this.Profile)
             {
-                var arr = new int[pair.Value.Length];
-                Array.Copy(pair.Value, arr, arr.Length);
-                c.Profile[pair.Key] = arr;
+                var daySlots = new int[pair.Value.Length];
+                Array.Copy(pair.Value, daySlots, daySlots.Length);
+                copy.Profile[pair.Key] = daySlots;
             }
 
-            return c;
+            return copy;
         }
 
         public bool IsCreatedFromEntity(IIdMapper<EntityType> mapper, ISellazaSerializable obj, bool isADeleteCommand)
