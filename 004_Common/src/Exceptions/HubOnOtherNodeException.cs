@@ -8,11 +8,11 @@ namespace Common.Exceptions
     /// </summary>
     public class HubOnOtherNodeException : Exception
     {
-        public readonly int m_port;
+        public readonly int Port;
 
         public HubOnOtherNodeException(int port)
         {
-            m_port = port;
+            Port = port;
         }
     }
 }
