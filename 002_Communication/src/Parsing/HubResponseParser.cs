@@ -21,7 +21,7 @@ namespace Communication.Parsing
 			IHubResponseParser profileParser = new WeekProfileParser(idMapper);
 			IHubResponseParser encryptionParser = new EncryptionParser(idMapper);
 
-			IHubResponseParser outCommandParser = new CommandResponseParser();
+			IHubResponseParser commandResponseParser = new CommandResponseParser();
 			// The key is the first three characters of a message. A prefix missing from this table
 			// makes parsing return null. Y03 goes to the component parser, since pairing results
 			// carry a component serial.
@@ -43,11 +43,11 @@ namespace Communication.Parsing
 				{"S00", zoneParser},
 				{"H01", zoneParser},
 
-				{"H00", outCommandParser}, // Command/Response mode
+				{"H00", commandResponseParser}, // Command/Response mode
 				{"H05", hubParser},
 				{"V03", hubParser},
-				{"Y00", outCommandParser},
-				{"Y01", outCommandParser}, // Pairing session started/cancelled
+				{"Y00", commandResponseParser},
+				{"Y01", commandResponseParser}, // Pairing session started/cancelled
 				{"Y03", componentParser},
 
 				{"V06", encryptionParser}, // Response to H-encryptionkey
