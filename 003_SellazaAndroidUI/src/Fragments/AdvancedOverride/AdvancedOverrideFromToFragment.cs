@@ -160,26 +160,26 @@ namespace Sellaza.AndroidUI.Fragments.AdvancedOverride
 
 		private void OnPositiveClick(object sender, EventArgs eventArgs)
 		{
-			var fd = (DateTimeArrayAdapter)fromDateSpinner.Adapter;
-			var fdt = fd.GetItem(fromDateSpinner.SelectedItemPosition);
-			var ft = (DateTimeArrayAdapter)fromTimeSpinner.Adapter;
-			var ftt = ft.GetItem(fromTimeSpinner.SelectedItemPosition);
+			var fromDates = (DateTimeArrayAdapter)fromDateSpinner.Adapter;
+			var fromDate = fromDates.GetItem(fromDateSpinner.SelectedItemPosition);
+			var fromTimes = (DateTimeArrayAdapter)fromTimeSpinner.Adapter;
+			var fromTime = fromTimes.GetItem(fromTimeSpinner.SelectedItemPosition);
 
 			// check calculated datetime with system time
-			DateTime startDate = new DateTime(fdt.Year, fdt.Month, fdt.Day, ftt.Hour, ftt.Minute, 0);
+			DateTime startDate = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day, fromTime.Hour, fromTime.Minute, 0);
 
-			var td = (DateTimeArrayAdapter)toDateSpinner.Adapter;
-			var tdt = td.GetItem(toDateSpinner.SelectedItemPosition);
-			var tt = (DateTimeArrayAdapter)toTimeSpinner.Adapter;
-			var ttt = tt.GetItem(toTimeSpinner.SelectedItemPosition);
+			var toDates = (DateTimeArrayAdapter)toDateSpinner.Adapter;
+			var toDate = toDates.GetItem(toDateSpinner.SelectedItemPosition);
+			var toTimes = (DateTimeArrayAdapter)toTimeSpinner.Adapter;
+			var toTime = toTimes.GetItem(toTimeSpinner.SelectedItemPosition);
 
-			DateTime endDate = new DateTime(tdt.Year, tdt.Month, tdt.Day, ttt.Hour, ttt.Minute, 0);
+			DateTime endDate = new DateTime(toDate.Year, toDate.Month, toDate.Day, toTime.Hour, toTime.Minute, 0);
 
 			// A start time in the past is moved up to now. The end date is sent as chosen.
 			startDate = (startDate > DateTime.Now) ? startDate : DateTime.Now;
 
-			var co = CommandFactory.Override.CreateFromToOverride(m_mode, m_target, m_targetId, startDate, endDate);
-			m_callback.CreateOverride(co);
+			var fromToOverride = CommandFactory.Override.CreateFromToOverride(m_mode, m_target, m_targetId, startDate, endDate);
+			m_callback.CreateOverride(fromToOverride);
 		}
 	}
 }

@@ -126,8 +126,8 @@ namespace Sellaza.AndroidUI.Fragments.AdvancedOverride
 			int daysToAdd = (int)daysSpinner.SelectedItem;
 			int hoursToAdd = (int)hoursSpinner.SelectedItem;
 			DateTime overrideTime = now.AddDays(daysToAdd).AddHours(hoursToAdd);
-			var co = CommandFactory.Override.CreateTimerOverride(m_mode, m_target, m_targetId, overrideTime);
-			m_callback.CreateOverride(co);
+			var timerOverride = CommandFactory.Override.CreateTimerOverride(m_mode, m_target, m_targetId, overrideTime);
+			m_callback.CreateOverride(timerOverride);
 		}
 	}
 }
