@@ -206,18 +206,18 @@ namespace Sellaza.AndroidUI
         /// </summary>
         private bool CheckIsAppReallyInBackground()
         {
-            var decisionGoneReally = false;
+            var timedOut = false;
 
             const int sleepTime = 100;
             var sleptTime = 0;
-            while (!isActivityInForeground && !decisionGoneReally)
+            while (!isActivityInForeground && !timedOut)
             {
                 Thread.Sleep(sleepTime);
                 sleptTime += sleepTime;
 
                 if (sleptTime > 3000)
                 {
-                    decisionGoneReally = true;
+                    timedOut = true;
                 }
             }
 
