@@ -39,7 +39,7 @@ namespace Sellaza.AndroidUI
         /// Constructor Xamarin.Android uses when the runtime wraps an existing Java instance; keep
         /// it so the object can be recreated from its JNI handle.
         /// </summary>
-        public MainApplication(IntPtr handle, JniHandleOwnership ownerHandle) : base(handle, ownerHandle)
+        public MainApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
 

@@ -41,8 +41,8 @@ namespace Sellaza.AndroidUI.Widgets
             Init(attrs);
         }
 
-        public UberGrid(IntPtr ptr, JniHandleOwnership handle)
-            : base(ptr, handle)
+        public UberGrid(IntPtr javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
         {
             Init(null);
         }
