@@ -285,8 +285,8 @@ namespace Sellaza.AndroidUI.Adapters
 
 			// Any action other than Cancel and Up shows the pressed image. Cancel and Up restore
 			// the status image.
-			var touch = (e as View.TouchEventArgs).Event.Action;
-			if (touch != MotionEventActions.Cancel && touch != MotionEventActions.Up)
+			var action = (e as View.TouchEventArgs).Event.Action;
+			if (action != MotionEventActions.Cancel && action != MotionEventActions.Up)
 			{
 				IOverride o = null;
 				if (Globals.CurrentOverrideLogic.isLocalOverrideSet (zone, ref o) || Globals.CurrentOverrideLogic.isGlobalOverrideSet(zone, ref o, Globals.ActiveHub))

@@ -312,10 +312,10 @@ namespace Sellaza.AndroidUI.Fragments
             }
             else
             {                
-                // When the component's zone is not in the store, origin is null and no zone change
-                // is detected for a non-switch receiver.
-                var origin = Globals.CurrentZoneLogic.ItemStore.Items.FirstOrDefault(z => z.Id == m_component.ZoneId);
-                if (origin != null && origin != m_adapter[m_zoneSpinner.SelectedItemPosition])
+                // When the component's zone is not in the store, storedZone is null and no zone
+                // change is detected for a non-switch receiver.
+                var storedZone = Globals.CurrentZoneLogic.ItemStore.Items.FirstOrDefault(z => z.Id == m_component.ZoneId);
+                if (storedZone != null && storedZone != m_adapter[m_zoneSpinner.SelectedItemPosition])
                 {
                     needSave = true;
                 }
