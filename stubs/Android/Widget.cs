@@ -452,6 +452,8 @@ namespace Android.Widget
     /// <summary>A view that shows an adapter's items: it asks the adapter for every item view when the data changes.</summary>
     public abstract class AdapterView : ViewGroup
     {
+        public const int InvalidPosition = -1;
+
         readonly DataSetObserver watcher;
         protected IAdapter RawAdapter;
 
@@ -465,7 +467,7 @@ namespace Android.Widget
         public IOnItemSelectedListener OnItemSelectedListener { get; set; }
         public View EmptyView { get; set; }
         public int Count => RawAdapter?.Count ?? 0;
-        public virtual int SelectedItemPosition { get; protected set; } = -1;
+        public virtual int SelectedItemPosition { get; protected set; } = InvalidPosition;
         public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItem(SelectedItemPosition) : null;
         public long GetItemIdAtPosition(int position) => RawAdapter?.GetItemId(position) ?? position;
 

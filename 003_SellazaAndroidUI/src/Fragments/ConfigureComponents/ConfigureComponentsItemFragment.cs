@@ -291,7 +291,7 @@ namespace Sellaza.AndroidUI.Fragments.ConfigureComponents
 		private bool ValidateZoneSpinner()
 		{
 			// -1 means no item is selected, for example when the adapter has no zones.
-			if (m_zoneSpinner.SelectedItemPosition == -1)
+			if (m_zoneSpinner.SelectedItemPosition == AdapterView.InvalidPosition)
 			{
 				Toast.MakeText(Activity, Resource.String.ConfigureComponents_Zone_NotSelected, ToastLength.Short).Show();
 				return false;

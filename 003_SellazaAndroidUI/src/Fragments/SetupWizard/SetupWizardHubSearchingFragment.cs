@@ -124,7 +124,7 @@ namespace Sellaza.AndroidUI.Fragments.SetupWizard
 
 			// SelectedItemPosition is -1 when nothing is selected. In that case no key is written
 			// and the restore falls back to -1.
-			if (m_listView.SelectedItemPosition > -1)
+			if (m_listView.SelectedItemPosition > AdapterView.InvalidPosition)
 			{
 				p0.PutInt("selectedPosition", m_listView.SelectedItemPosition);
 			}
