@@ -220,19 +220,19 @@ namespace Sellaza.AndroidUI.Activities
             var currentTag = m_tags[m_pager.CurrentItem];
             if (currentTag == tag_manual_add)
             {
-                var item = (AddComponentManualAddFragment)m_pagerAdapter.GetItem(m_pager.CurrentItem);
+                var manualAddFragment = (AddComponentManualAddFragment)m_pagerAdapter.GetItem(m_pager.CurrentItem);
                 // Manual entry must report completion before the flow continues; automatic search
                 // continues with whatever it has found.
-                if (item != null && item.IsDone())
+                if (manualAddFragment != null && manualAddFragment.IsDone())
                 {
-                    item.OnBecomingInactive();
+                    manualAddFragment.OnBecomingInactive();
                     openConfigureActivity();
                 }
             }
             else if (currentTag == tag_searching)
             {
-                var auto = (AddComponentSearchingForReceiversFragment)m_pagerAdapter.GetItem(m_pager.CurrentItem);
-                auto.OnBecomingInactive();
+                var autosearchFragment = (AddComponentSearchingForReceiversFragment)m_pagerAdapter.GetItem(m_pager.CurrentItem);
+                autosearchFragment.OnBecomingInactive();
                 openConfigureActivity();
             }
         }
