@@ -95,26 +95,26 @@ namespace Sellaza.AndroidUI.Activities
                                                                           .FirstOrDefault()) : 0;
 
 
-            var cf_frags = new List<Android.Support.V4.App.Fragment>(components.Count);
-            var cf_tags = new List<string>(components.Count);
+            var fragments = new List<Android.Support.V4.App.Fragment>(components.Count);
+            var fragmentTags = new List<string>(components.Count);
 
             // Each configure page gets its index and the total, for example page 1 of 3, plus the
             // zone position to preselect.
             for (var i = 0; i < components.Count; i++)
             {
 
-                var cf = ConfigureComponentsItemFragment.NewInstance(i, components.Count, initiallySelectedZonePosition);
+                var itemFragment = ConfigureComponentsItemFragment.NewInstance(i, components.Count, initiallySelectedZonePosition);
                 var tag = tag_frag_prefix + i;
-                cf_frags.Add(cf);
-                cf_tags.Add(tag);
+                fragments.Add(itemFragment);
+                fragmentTags.Add(tag);
             }
 
             // The save page is appended after one page per component, so for 3 serial numbers it
             // sits at index 3.
-            cf_frags.Add(SaveUnitsFragment.NewInstance());
-            cf_tags.Add(tag_save_units);
+            fragments.Add(SaveUnitsFragment.NewInstance());
+            fragmentTags.Add(tag_save_units);
 
-            m_pagerAdapter = new SellazaViewPagerAdapter(SupportFragmentManager, cf_frags, cf_tags);
+            m_pagerAdapter = new SellazaViewPagerAdapter(SupportFragmentManager, fragments, fragmentTags);
 
             m_pager.Adapter = m_pagerAdapter;
 
@@ -255,10 +255,10 @@ namespace Sellaza.AndroidUI.Activities
                         dialog.Show(ft, "frag_readonly_notice");
                         return;
                     case Common.Enums.SaveComponentResult.TooLong:
-                        var dialog2 = (SellazaAlertDialogFragment)SupportFragmentManager.FindFragmentByTag("frag_readonly_notice")
+                        var tooLongDialog = (SellazaAlertDialogFragment)SupportFragmentManager.FindFragmentByTag("frag_readonly_notice")
                                                              ?? SellazaAlertDialogFragment.NewInstance(0, Resource.String.component_naming_too_long, Resource.String.ok_button);
 
-                        dialog2.Show(ft, "frag_readonly_notice");
+                        tooLongDialog.Show(ft, "frag_readonly_notice");
                         return;
                     case Common.Enums.SaveComponentResult.DeviceReadOnly:
                     case Common.Enums.SaveComponentResult.DeviceOffline:
