@@ -142,11 +142,11 @@ namespace Sellaza.AndroidUI.Classes
             var wifi = (WifiManager)(ctx.GetSystemService(Context.WifiService));
             // Passed to the connection manager; Android filters multicast Wi-Fi packets unless
             // such a lock is held.
-            var wifiMlock = wifi.CreateMulticastLock("multicastlock");
+            var multicastLock = wifi.CreateMulticastLock("multicastlock");
 
             return new AndroidHubConnectionManager(
                     new HubConnector(() => endPoint, () => new Communication.Internet.Client(Globals.ClientId, SettingsManager.Instance.GetClientKey(ctx))),
-                    hub, new Scheduler(), wifiMlock);
+                    hub, new Scheduler(), multicastLock);
         }
 
         public override IHub Create()
