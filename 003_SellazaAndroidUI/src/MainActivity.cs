@@ -364,9 +364,9 @@ namespace Sellaza.AndroidUI {
 					StartActivity(intent);
 					break;
 				case 3: // help, open page
-					var intent2 = new Intent(this, typeof(HelpActivity));
-					intent2.PutExtra("url", SharedUtils.UserGuideUrls.UserGuideHome);
-					StartActivity(intent2);
+					var helpIntent = new Intent(this, typeof(HelpActivity));
+					helpIntent.PutExtra("url", SharedUtils.UserGuideUrls.UserGuideHome);
+					StartActivity(helpIntent);
 					m_drawerLayout.CloseDrawer(GravityCompat.Start);
 					break;
 				default:
@@ -441,8 +441,8 @@ namespace Sellaza.AndroidUI {
 		// IAddEntityListener implementation
 		public void OnAddZoneChosen() {
 			var ft = SupportFragmentManager.BeginTransaction();
-			var zonedialog = NewZoneDialogFragment.newInstance();
-			zonedialog.Show(ft, "new_zone_dialog_fragment");
+			var zoneDialog = NewZoneDialogFragment.newInstance();
+			zoneDialog.Show(ft, "new_zone_dialog_fragment");
 		}
 
 		// IAddEntityListener implementation
