@@ -22,7 +22,7 @@ namespace Sellaza.AndroidUI
 	{
 		private const string TAG = "SellazaEnergy.HomePage";
 
-		private const int overrideTimeUpdateInterval = 6000;			// 6 sek.
+		private const int overrideTimeUpdateInterval = 6000;			// 6 seconds
 
 		private CircularHomePageButtons homePageButtons;
 		private System.Timers.Timer overrideTimer;

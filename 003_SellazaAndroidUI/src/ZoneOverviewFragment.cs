@@ -23,7 +23,7 @@ namespace Sellaza.AndroidUI
 		private const string TAG = "SellazaEnergy.ZoneOverview";
 		private IAddEntityListener callback;
 
-		private const int overrideTimeUpdateInterval = 6000;			// 6 sek.
+		private const int overrideTimeUpdateInterval = 6000;			// 6 seconds
 		
 		RelativeLayout m_container;
 		TextView m_emptyView;
