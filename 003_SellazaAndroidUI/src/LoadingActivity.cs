@@ -118,9 +118,9 @@ namespace Sellaza.AndroidUI {
 			// A caller can ask to show the core's last connection error as soon as the helper has
 			// started.
 			if (Intent.GetBooleanExtra("show_error_dialog_immediately", false)) {
-				var lasterror = Sellaza.AndroidUI.Classes.App.Instance.Core.LastException;
+				var lastException = Sellaza.AndroidUI.Classes.App.Instance.Core.LastException;
 
-				ShowConnectionErrorDialog(BusinessLogicUtils.GetErrorCodeFromException(lasterror));
+				ShowConnectionErrorDialog(BusinessLogicUtils.GetErrorCodeFromException(lastException));
 			}
 		}
 

@@ -260,9 +260,9 @@ namespace Sellaza.AndroidUI
                     }
                     return true;
                 case Resource.Id.menu_help:
-                    var switchActivityIntent = new Intent(this, typeof(HelpActivity));
-                    switchActivityIntent.PutExtra("url", UserGuideUrls.WeekProgram);
-                    StartActivity(switchActivityIntent);
+                    var helpIntent = new Intent(this, typeof(HelpActivity));
+                    helpIntent.PutExtra("url", UserGuideUrls.WeekProgram);
+                    StartActivity(helpIntent);
                     return true;
             }
 
