@@ -197,8 +197,8 @@ namespace Sellaza.AndroidUI
 				case EntityType.WeekProfile:
 					// First throws if no week program is marked default; the message names the
 					// default program.
-					var defaultWp = Globals.CurrentWeekProfileLogic.ItemStore.Items.First(w => w.IsDefault).Name;
-					var message = string.Format(Resources.GetString(Resource.String.week_program_delete_message), defaultWp);
+					var defaultProfileName = Globals.CurrentWeekProfileLogic.ItemStore.Items.First(w => w.IsDefault).Name;
+					var message = string.Format(Resources.GetString(Resource.String.week_program_delete_message), defaultProfileName);
 					newFragment = SellazaAlertDialogFragment.NewInstance(
 							       Resources.GetString(Resource.String.week_program_delete_title),
 							       message,
