@@ -98,9 +98,7 @@ namespace Sellaza.AndroidUI
             var scale = context.Resources.DisplayMetrics.Density;
             // Adding 0.5 before truncation rounds to the nearest pixel; example: 10 dp at density
             // 1.5 gives (int)15.5 = 15, and at 2.75 gives (int)28.0 = 28.
-            var px = (int) ((dp * scale) + 0.5f);
-
-            return px;
+            return (int) ((dp * scale) + 0.5f);
         }
 
         public static T Cast<T>(this Java.Lang.Object obj) where T : class
