@@ -225,7 +225,7 @@ namespace Sellaza.AndroidUI
             {
                 var imageResId = 0;
                 var description = string.Empty;
-                var imageSource = string.Empty;
+                var title = string.Empty;
 
                 switch (component.ProductName)
                 {
@@ -264,15 +264,15 @@ namespace Sellaza.AndroidUI
                         break;
                 }
 
-                // Components with no text and no image show no dialog, and the task ends at once.
-                if (string.IsNullOrEmpty(imageSource) && string.IsNullOrEmpty(description))
+                // Components with no title and no text show no dialog, and the task ends at once.
+                if (string.IsNullOrEmpty(title) && string.IsNullOrEmpty(description))
                 {
                     return;
                 }
 
                 var waitDismissResetEvent = new System.Threading.ManualResetEvent(false);
 
-                var fragment = ExtraComponentInfoDialogFragment.NewInstance(imageSource, description, imageResId);
+                var fragment = ExtraComponentInfoDialogFragment.NewInstance(title, description, imageResId);
 
                 var transaction = context.SupportFragmentManager.BeginTransaction();
                 // Dismissed is a static event, so the handler is removed after the wait so it does
