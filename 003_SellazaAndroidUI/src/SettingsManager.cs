@@ -43,7 +43,7 @@ namespace Sellaza.AndroidUI
         public const string PREF_KEY_SEEN_VERSION_POP_UP_BEFORE = "pref_versionpopup";
         public const string PREF_KEY_HAS_ACCEPTED_GDPR_TERMS = "pref_hasacceptedgdpr";
 
-        private Context m_c;
+        private Context m_context;
 
         private SettingsManager()
         {
@@ -56,7 +56,7 @@ namespace Sellaza.AndroidUI
         /// </summary>
         public void Init(Context c)
         {
-            this.m_c = c;
+            this.m_context = c;
             PreferenceManager.SetDefaultValues(c, Resource.Xml.preferences, false);
         }
 
@@ -64,15 +64,15 @@ namespace Sellaza.AndroidUI
         /// Every getter reads the default shared preferences, so keys are shared with the
         /// preference screen defined in XML.
         /// </summary>
-        protected int GetIntSetting(Context c, string key, int defvalue = -1)
+        protected int GetIntSetting(Context c, string key, int defaultValue = -1)
         {
             ISharedPreferences prefs = PreferenceManager.GetDefaultSharedPreferences(c);
-            return prefs.GetInt(key, defvalue);
+            return prefs.GetInt(key, defaultValue);
         }
 
         protected override string GetStringSetting(string key)
         {
-            return GetStringSetting(m_c, key);
+            return GetStringSetting(m_context, key);
         }
 
         protected string GetStringSetting(Context c, string key)
@@ -89,7 +89,7 @@ namespace Sellaza.AndroidUI
 
         protected override void SaveSetting(string name, string value)
         {
-            SaveSetting(m_c, name, value);
+            SaveSetting(m_context, name, value);
         }
 
         /// <summary>
