@@ -156,8 +156,7 @@ namespace Sellaza.AndroidUI
                     sb.Append(" - ");
                 }
 
-                var k = clientKey[i];
-                sb.AppendFormat("{0:x2}", k);
+                sb.AppendFormat("{0:x2}", clientKey[i]);
             }
             return sb.ToString();
         }
