@@ -18,7 +18,7 @@ namespace Sellaza.AndroidUI
         readonly PreferencesActivity _preferencesActivity;
         public TimeSpanChooserDialogPreference m_awayOverridePreference;
         public Preference m_licensesPreference;
-        public Preference m_InternetPreference;
+        public Preference m_internetPreference;
 
         /// <summary>
         /// Keeps the owning activity so toasts and intents use the activity context.
@@ -37,14 +37,14 @@ namespace Sellaza.AndroidUI
             SetPreferencesFromResource(Resource.Xml.preferences, rootKey);
             m_awayOverridePreference = (TimeSpanChooserDialogPreference)FindPreference(SettingsManager.PREF_KEY_AWAY_OVERRIDE);
             m_licensesPreference = FindPreference("pref_licenses");
-            m_InternetPreference = FindPreference("pref_internet");
-            ((TwoStatePreference)m_InternetPreference).Checked = BusinessLogic.Globals.CurrentHubLogic.AllowInternetAccess;
+            m_internetPreference = FindPreference("pref_internet");
+            ((TwoStatePreference)m_internetPreference).Checked = BusinessLogic.Globals.CurrentHubLogic.AllowInternetAccess;
 
             m_licensesPreference.PreferenceClick += m_licensesPreference_PreferenceClick;
-            m_InternetPreference.PreferenceClick += m_InternetPreference_PreferenceClick;
+            m_internetPreference.PreferenceClick += m_internetPreference_PreferenceClick;
         }
 
-        private void m_InternetPreference_PreferenceClick(object sender, Preference.PreferenceClickEventArgs e)
+        private void m_internetPreference_PreferenceClick(object sender, Preference.PreferenceClickEventArgs e)
         {
             var pref = (TwoStatePreference)sender;
             if (pref != null)
@@ -58,7 +58,7 @@ namespace Sellaza.AndroidUI
                 }
                 else
                 {
-                    ((TwoStatePreference)m_InternetPreference).Checked = BusinessLogic.Globals.CurrentHubLogic.AllowInternetAccess;
+                    ((TwoStatePreference)m_internetPreference).Checked = BusinessLogic.Globals.CurrentHubLogic.AllowInternetAccess;
                     Toast.MakeText(_preferencesActivity, Resource.String.internet_pref_disallowed, ToastLength.Short).Show();
                 }
             }
@@ -110,7 +110,7 @@ namespace Sellaza.AndroidUI
                 {
                     //GSM INTERNET DISABLED
                     PreferenceCategory appSetting = (PreferenceCategory)FindPreference("pref_app_settings");
-                    appSetting.RemovePreference(m_InternetPreference);
+                    appSetting.RemovePreference(m_internetPreference);
 
                     //CLIENT KEY NOT SUPPORTED
                     if (encryptionKeyPref != null)
