@@ -106,8 +106,7 @@ namespace Sellaza.AndroidUI
 		public override bool OnOptionsItemSelected(IMenuItem item)
 		{
 			Android.Support.V4.App.FragmentTransaction ft;
-			var id = item.ItemId;
-			switch (id)
+			switch (item.ItemId)
 			{
 				case Resource.Id.menu_rename:
 					ft = SupportFragmentManager.BeginTransaction();
