@@ -124,9 +124,9 @@ namespace Sellaza.AndroidUI
                     removeWarningFragment.Show(ft, FragTagRemove);
                     return true;
                 case Resource.Id.menu_help:
-                    var switchActivityIntent = new Intent(this, typeof(HelpActivity));
-                    switchActivityIntent.PutExtra("url", UserGuideUrls.UnitInfo);
-                    StartActivity(switchActivityIntent);
+                    var helpIntent = new Intent(this, typeof(HelpActivity));
+                    helpIntent.PutExtra("url", UserGuideUrls.UnitInfo);
+                    StartActivity(helpIntent);
                     return true;
             }
 
