@@ -159,7 +159,7 @@ namespace Sellaza.AndroidUI
 					{
                         spinnerAnimation = AnimationUtils.LoadAnimation(activity, Resource.Animation.rotate);
                         // A repeat count of -1 makes the rotation loop until cleared.
-                        spinnerAnimation.RepeatCount = -1;
+                        spinnerAnimation.RepeatCount = Animation.Infinite;
 					}
 
 					if (networkActivityIndicator.IsNetworkIndicatorVisible)

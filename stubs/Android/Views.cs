@@ -635,6 +635,8 @@ namespace Android.Views.Animations
 {
     public class Animation : Java.Lang.Object
     {
+        public const int Infinite = -1;
+
         public long Duration { get; set; }
         public int RepeatCount { get; set; }
     }
