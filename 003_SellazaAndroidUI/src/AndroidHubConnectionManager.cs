@@ -5,18 +5,18 @@ namespace Sellaza.AndroidUI
 {
 	public class AndroidHubConnectionManager : HubConnectionManager
 	{
-		WifiManager.MulticastLock mcl;
+		WifiManager.MulticastLock multicastLock;
 
-		public AndroidHubConnectionManager(IHubConnector connector, IHub hub, IScheduler scheduler, WifiManager.MulticastLock mcl) : base(connector, hub, scheduler)
+		public AndroidHubConnectionManager(IHubConnector connector, IHub hub, IScheduler scheduler, WifiManager.MulticastLock multicastLock) : base(connector, hub, scheduler)
 		{
-			this.mcl = mcl;
+			this.multicastLock = multicastLock;
 		}
 
 		protected override void preConnect()
 		{
 			// The multicast lock is held only across the connect attempt, so hub discovery can
 			// receive multicast packets; postConnect releases it.
-			mcl.Acquire();
+			multicastLock.Acquire();
 			base.preConnect();
 		}
 
@@ -25,7 +25,7 @@ namespace Sellaza.AndroidUI
 			base.postConnect();
 			// Released after the base step so the lock stays held for the whole base postConnect
 			// work.
-			mcl.Release();
+			multicastLock.Release();
 		}
 	}
 }
