@@ -60,12 +60,12 @@ namespace Sellaza.AndroidUI
             {
                 const string channelId = "foreground_service";
 
-                var chan = new NotificationChannel(channelId,
+                var channel = new NotificationChannel(channelId,
                     "Foreground Service",
                     NotificationImportance.Low);
 
                 var manager = (NotificationManager) GetSystemService(NotificationService);
-                manager.CreateNotificationChannel(chan);
+                manager.CreateNotificationChannel(channel);
 
                 var notification =
                     new NotificationCompat.Builder(this, channelId)
