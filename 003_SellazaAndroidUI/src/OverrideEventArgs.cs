@@ -10,9 +10,9 @@ namespace Sellaza.AndroidUI
 	{
 		public IOverride Override { get; set; }
 
-		public OverrideEventArgs(IOverride overrideMode)
+		public OverrideEventArgs(IOverride override_)
 		{
-			this.Override = overrideMode;
+			this.Override = override_;
 		}
 	}
 }
