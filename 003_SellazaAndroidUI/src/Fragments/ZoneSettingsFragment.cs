@@ -222,8 +222,8 @@ namespace Sellaza.AndroidUI.Fragments
             // and that first call must not show the one-time override toast.
             m_checkBoxPopulated = true;
 
-            // These capabilities decide per picker: None means every component supports the
-            // setting, so the picker shows without a note. NotAvailable hides the picker. Some
+            // These capabilities decide per picker: CanSetForAllComponents shows the picker
+            // without a note. CanSetForNoComponents hides the picker. CanSetForSomeComponents
             // shows the picker plus the names of the components that cannot take the value.
             var comfortTempSetting = m_components.GetComfortTemperatureCapabilities();
             var ecoTempSetting = m_components.GetEcoTemperatureCapabilities();

@@ -3,7 +3,7 @@ using System;
 namespace Sellaza.AndroidUI.Interfaces
 {
     /// <summary>
-    /// This interface extends the capability of Activities that can implement NameChangeDialogHandler.
+    /// This interface extends the capability of Activities that can implement INameChangeDialogHandler.
     /// </summary>
     public interface INewProfileCreator
     {

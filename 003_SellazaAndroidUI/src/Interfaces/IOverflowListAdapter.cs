@@ -4,8 +4,8 @@ using Android.Widget;
 namespace Sellaza.AndroidUI.Interfaces
 {
     /// <summary>
-    /// This interface is to be implemented by all the list adapters used in any SellazaOverflowFragment, to ensure the Overflow 
-    /// menu functionality using the "ThreeDotImageButton" with the Listview header.
+    /// This interface is to be implemented by list adapters whose list offers an overflow menu
+    /// through a three-dot button in the list header.
     /// </summary>
     public interface IOverflowListAdapter : IListAdapter
     {
