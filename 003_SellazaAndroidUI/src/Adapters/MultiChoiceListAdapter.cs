@@ -39,7 +39,7 @@ namespace Sellaza.AndroidUI.Adapters
 			if (typeof(T) == typeof(IZone))
 				view.ImageView.SetImageResource (Resource.Drawable.roombutton);
 			else if (typeof(T) == typeof(IComponent))
-				view.ImageView.SetImageResource (((IComponent)(object)item).GetThumbnail ());
+				view.ImageView.SetImageResource (((IComponent)item).GetThumbnail ());
 			else if (typeof(T) == typeof(IHub))
 				view.ImageView.SetImageResource (Resource.Drawable.Sellaza);
 
