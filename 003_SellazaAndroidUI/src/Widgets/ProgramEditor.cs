@@ -409,10 +409,10 @@ namespace Sellaza.AndroidUI.Widgets
         {
             var x = getNearestGridXPosition(e.RawX + touchDelta);
             var tb = ttv.ParentTimeBar;
-            var tbEltX = tb.Right + Left;
+            var tbRightX = tb.Right + Left;
             // Moves of less than half a unit are ignored. So are moves made while a layout is
             // pending, since tb.Right still shows the previous change until it finishes.
-            if ((Math.Abs(x - tbEltX) < timeUnitWidth/2) || IsLayoutRequested)
+            if ((Math.Abs(x - tbRightX) < timeUnitWidth/2) || IsLayoutRequested)
             {
                 return; // not enough change to update
             }
@@ -424,9 +424,9 @@ namespace Sellaza.AndroidUI.Widgets
             // Example: with 10px units, a boundary 27px to the right gives round(2.7) = 3 units,
             // capped at what nextTb holds. The total stays the same, and a bar may reach 0 units
             // until Up removes it.
-            if (x > tbEltX)
+            if (x > tbRightX)
             {
-                timeUnitDiff = (int) Math.Round((x - tbEltX)/timeUnitWidth);
+                timeUnitDiff = (int) Math.Round((x - tbRightX)/timeUnitWidth);
                 timeUnitDiff = Math.Min(timeUnitDiff, nextTb.TimeUnits);
 
                 tb.TimeUnits += timeUnitDiff;
@@ -434,7 +434,7 @@ namespace Sellaza.AndroidUI.Widgets
             }
             else
             {
-                timeUnitDiff = (int) Math.Round((tbEltX - x)/timeUnitWidth);
+                timeUnitDiff = (int) Math.Round((tbRightX - x)/timeUnitWidth);
                 timeUnitDiff = Math.Min(timeUnitDiff, tb.TimeUnits);
 
                 tb.TimeUnits -= timeUnitDiff;
