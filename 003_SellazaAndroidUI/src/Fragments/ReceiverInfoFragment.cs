@@ -31,7 +31,7 @@ namespace Sellaza.AndroidUI.Fragments
         private IComponent m_component;
         private bool m_nameChanged;
         private TextView m_nameTxt;
-        private TextView m_temperature;
+        private TextView m_temperatureTxt;
         private CheckBox m_reverseOnOffCheckBox;
         private Spinner m_zoneSpinner;
         private TextView m_zoneTxt;
@@ -78,9 +78,9 @@ namespace Sellaza.AndroidUI.Fragments
             m_zoneSpinner = v.FindViewById<Spinner>(Resource.Id.zoneSpinner);
             m_nameTxt = v.FindViewById<TextView>(Resource.Id.name);
             m_zoneTxt = v.FindViewById<TextView>(Resource.Id.zoneTxt);
-            m_temperature = v.FindViewById<TextView>(Resource.Id.compInfo_currentTemperatureTV);
+            m_temperatureTxt = v.FindViewById<TextView>(Resource.Id.compInfo_currentTemperatureTV);
             m_nameTxt.Text = string.Format(Resources.GetString(Resource.String.deviceInfo_namePlaceholder), m_component.Name);
-            m_temperature.Text = m_component.IsTemperatureReader ? CultureInfo.InvariantCulture.TextInfo.ToTitleCase(Resources.GetString(Resource.String.heatingBasedOnTemperature).ToLower()) + ": " + m_component.Temperature : "";
+            m_temperatureTxt.Text = m_component.IsTemperatureReader ? CultureInfo.InvariantCulture.TextInfo.ToTitleCase(Resources.GetString(Resource.String.heatingBasedOnTemperature).ToLower()) + ": " + m_component.Temperature : "";
             // The list is sorted by name here and again in ZoneLogic_DataChanged, so adapter
             // positions mean the same thing in both places.
             m_adapter = new SellazaArrayAdapter<IZone>(Activity, Android.Resource.Layout.SimpleSpinnerItem, Globals.CurrentZoneLogic.ItemStore.Items.OrderBy(z => z.Name).ToList());
