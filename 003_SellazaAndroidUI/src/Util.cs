@@ -123,12 +123,12 @@ namespace Sellaza.AndroidUI
                 return c.Resources.GetString(Resource.String.constant_text);
             }
 
-            var o = or as ITimerOverride;
-            if (o != null) 
+            var timerOverride = or as ITimerOverride;
+            if (timerOverride != null) 
             {
                 // Remaining time is measured from the local clock; once EndTime has passed, the
                 // parts are zero or negative.
-                var t = o.EndTime - DateTime.Now;
+                var t = timerOverride.EndTime - DateTime.Now;
                 // Under one day the text shows hours and minutes; from one day up, days and hours,
                 // dropping minutes.
                 if (t.Days > 0) 
