@@ -49,7 +49,7 @@ namespace Sellaza.AndroidUI
 
         #endregion
 
-        #region IActivity implementation
+        #region Activity creation
 
         /// <summary>
         /// Reads the program to edit from the intent and builds the view. The program list itself

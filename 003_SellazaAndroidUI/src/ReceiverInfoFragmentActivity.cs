@@ -99,7 +99,7 @@ namespace Sellaza.AndroidUI
             Util.ChangeFonts(FindViewById<ViewGroup>(Android.Resource.Id.Content));
         }
 
-        #region IActivity implementation
+        #region Options menu
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
@@ -133,7 +133,7 @@ namespace Sellaza.AndroidUI
             return base.OnOptionsItemSelected(item);
         }
 
-        #endregion IActivity implementation
+        #endregion Options menu
 
         #region handlers
 
