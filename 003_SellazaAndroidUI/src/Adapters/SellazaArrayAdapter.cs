@@ -84,12 +84,12 @@ namespace Sellaza.AndroidUI.Adapters
         }
 
         /// <summary>
-        /// <see cref="android.content.Context"/> used for inflating layout resources.
+        /// <see cref="Android.Content.Context"/> used for inflating layout resources.
         /// </summary>
         protected content.Context Context { get; set; }
 
         /// <summary>
-        /// <see cref="android.view.LayoutInflater"/> used for inflating layout resources.
+        /// <see cref="Android.Views.LayoutInflater"/> used for inflating layout resources.
         /// </summary>
         protected views.LayoutInflater Inflater
         {
