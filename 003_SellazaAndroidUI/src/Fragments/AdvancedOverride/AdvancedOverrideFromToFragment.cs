@@ -131,31 +131,31 @@ namespace Sellaza.AndroidUI.Fragments.AdvancedOverride
 
 		private void fromDateSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
-			var dt = fromDateAdapter.GetItem(e.Position);
-			var ft = fromTimeAdapter.GetItem(this.fromTimeSpinner.SelectedItemPosition);
-			toDateAdapter.FirstValidDateTime = dt;
+			var fromDate = fromDateAdapter.GetItem(e.Position);
+			var fromTime = fromTimeAdapter.GetItem(this.fromTimeSpinner.SelectedItemPosition);
+			toDateAdapter.FirstValidDateTime = fromDate;
 			// Adding one second makes the earliest valid end time strictly later than the start
 			// time. On a later end date, any time is allowed.
-			var td = toDateAdapter.GetItem(toDateSpinner.SelectedItemPosition);
-			toTimeAdapter.FirstValidDateTime = (td > dt) ? DateTime.MinValue : ft.AddSeconds(1);
+			var toDate = toDateAdapter.GetItem(toDateSpinner.SelectedItemPosition);
+			toTimeAdapter.FirstValidDateTime = (toDate > fromDate) ? DateTime.MinValue : fromTime.AddSeconds(1);
 		}
 
 		private void fromTimeSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
-			var t = fromTimeAdapter.GetItem(e.Position);
-			var d = toDateAdapter.GetItem(toDateSpinner.SelectedItemPosition);
-			var fd = fromDateAdapter.GetItem(fromDateSpinner.SelectedItemPosition);
+			var fromTime = fromTimeAdapter.GetItem(e.Position);
+			var toDate = toDateAdapter.GetItem(toDateSpinner.SelectedItemPosition);
+			var fromDate = fromDateAdapter.GetItem(fromDateSpinner.SelectedItemPosition);
 			// The end time is only limited when both the start date and the end date are the same
 			// day. On a later end date, any time is allowed.
-			toTimeAdapter.FirstValidDateTime = (fd == d) ? t.AddSeconds(1) : DateTime.MinValue;
+			toTimeAdapter.FirstValidDateTime = (fromDate == toDate) ? fromTime.AddSeconds(1) : DateTime.MinValue;
 		}
 
 		private void toDateSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
-			var dt = toDateAdapter.GetItem(e.Position);
-			var fdt = fromDateAdapter.GetItem(fromDateSpinner.SelectedItemPosition);
-			var ft = fromTimeAdapter.GetItem(fromTimeSpinner.SelectedItemPosition);
-			toTimeAdapter.FirstValidDateTime = (dt > fdt) ? DateTime.MinValue : ft.AddSeconds(1);
+			var toDate = toDateAdapter.GetItem(e.Position);
+			var fromDate = fromDateAdapter.GetItem(fromDateSpinner.SelectedItemPosition);
+			var fromTime = fromTimeAdapter.GetItem(fromTimeSpinner.SelectedItemPosition);
+			toTimeAdapter.FirstValidDateTime = (toDate > fromDate) ? DateTime.MinValue : fromTime.AddSeconds(1);
 		}
 
 		private void OnPositiveClick(object sender, EventArgs eventArgs)
