@@ -56,6 +56,10 @@ namespace Sellaza.AndroidUI {
 				return;
 			}
 
+			showLoadingLayout();
+		}
+
+		void showLoadingLayout() {
 			SetContentView(Resource.Layout.loading);
 			updateText(Resource.String.start_check_wifi);
 			Util.ChangeFonts(FindViewById<ViewGroup>(Android.Resource.Id.Content));
@@ -72,9 +76,7 @@ namespace Sellaza.AndroidUI {
 				if (!helper.Init()) {
 					return;
 				}
-				SetContentView(Resource.Layout.loading);
-				updateText(Resource.String.start_check_wifi);
-				Util.ChangeFonts(FindViewById<ViewGroup>(Android.Resource.Id.Content));
+				showLoadingLayout();
 			}
 
 			startAppCore();

@@ -130,8 +130,7 @@ namespace Sellaza.AndroidUI.Activities
             if (m_pager.CurrentItem > 0)
             {
                 // A search still waiting for the hub does not start once its page is left.
-                App.Instance.Core.Hub.OnNetworkActivityStopped -= startAutosearch;
-                App.Instance.Core.Hub.OnSessionInitFinished -= startAutosearch;
+                stopWaitingForHub();
                 if (m_pager.CurrentItem == m_tags.IndexOf(tag_manual_add))
                 {
                     m_manualAddFragment.OnBecomingInactive();
@@ -182,8 +181,7 @@ namespace Sellaza.AndroidUI.Activities
         {
             // The active page's work is stopped before closing, so a search or manual entry does
             // not keep running after finish, and a search still waiting for the hub never starts.
-            App.Instance.Core.Hub.OnNetworkActivityStopped -= startAutosearch;
-            App.Instance.Core.Hub.OnSessionInitFinished -= startAutosearch;
+            stopWaitingForHub();
             if (m_pager.CurrentItem == m_tags.IndexOf(tag_manual_add))
             {
                 m_manualAddFragment.OnBecomingInactive();
@@ -278,11 +276,16 @@ namespace Sellaza.AndroidUI.Activities
             }
         }
 
+        void stopWaitingForHub()
+        {
+            App.Instance.Core.Hub.OnNetworkActivityStopped -= startAutosearch;
+            App.Instance.Core.Hub.OnSessionInitFinished -= startAutosearch;
+        }
+
         void startAutosearch(object sender, EventArgs e)
         {
             // Unsubscribing both handlers makes the search start once, even if both events fire.
-            App.Instance.Core.Hub.OnNetworkActivityStopped -= startAutosearch;
-            App.Instance.Core.Hub.OnSessionInitFinished -= startAutosearch;
+            stopWaitingForHub();
 
             // The hub events may arrive off the UI thread, so the pager is changed on the UI
             // thread.
